@@ -1,0 +1,16 @@
+using UnityEngine;
+
+/// <summary>
+/// Has no behaviour; Start and Update are empty.
+/// </summary>
+public class Animationslow : MonoBehaviour
+{
+
+   // Use this for initialization
+   void Start ()
+   {}
+   
+   // Update is called once per frame
+   void Update ()
+   {}
+}

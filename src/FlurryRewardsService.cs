@@ -1,0 +1,145 @@
+using UnityEngine;
+using FLU;
+using System;
+using System.Collections.Generic;
+using MiniJSON;
+
+public class FlurryRewardsService : FLU.Service
+{
+	public FLU.RequestFactory requestFactory;
+	public GotCrackBucksDelegate gotCrackBucksDelegate;
+	
+	public FlurryRewardsService() 
+	{
+		requestFactory = new FLU.RequestFactory("api.flurry.com");
+		requestFactory.useSSL = true;
+	}
+	
+	float currentTimestamp;
+	
+	public void FetchInstallsAfterTimestamp(float timestamp)
+	{
+		// Only one request may be in flight; a call made while one is running is dropped, so
+		// currentTimestamp stays tied to the pending response.
+		if(IsRunning()) return;
+		
+		currentTimestamp = timestamp;
+		
+		// build request from factory
+		Dictionary<string,string> queryArguments = new Dictionary<string, string>();
+		queryArguments["apiAccessCode"] = "YOUR_FLURRY_API_ACCESS_CODE";
+		queryArguments["apiKey"] = GameConstants.FLURRY_KEY;
+		queryArguments["UDID"] = SystemInfo.deviceUniqueIdentifier;
+		queryArguments["phoneIdPrefix"] = "IPHONE";
+		string requestString = requestFactory.BuildRequest("/rewards/Installs", queryArguments);
+		
+		// execute request
+		Execute(requestString);
+		
+	}
+	
+	protected override void OnData(byte[] data)
+	{		
+		int remainder = 0;
+		// Starts at the caller's timestamp so an empty or unparsable response reports the same
+		// time back with a count of zero.
+		float ltimestamp = currentTimestamp;
+			
+		string s = System.Text.Encoding.UTF8.GetString(data);
+			
+		List<Reward> rewards = new List<Reward>();
+		try
+		{
+			// Any parse or cast failure drops to the finally block, which still reports whatever
+			// rewards were gathered before the throw.
+			var dict = (IDictionary<string, object>)Json.Deserialize(s);
+			var installInfo = dict["incentivizedInstall"];
+			// if installInfo is a dictionary just add it, if its a list add the dictionaries in the list 
+			if (installInfo.GetType() == typeof(Dictionary<string,object>))
+			{
+				Reward dictObj = new Reward((Dictionary<string,object>) installInfo);
+				if (dictObj.isValid) rewards.Add(dictObj);
+			}
+			else if (installInfo.GetType() == typeof(List<object>))
+			{
+				List<object> objList = (List<object>)installInfo;
+				foreach (object obj in objList) {
+					Dictionary<string, object> objDict = (Dictionary<string,object>) obj;
+					Reward dictObj = new Reward(objDict);
+					if (dictObj.isValid) rewards.Add(dictObj);
+				}
+			}
+		}
+		catch {}
+		finally
+		{
+			foreach (Reward r in rewards)
+			{
+				// Strict comparison skips installs at exactly the given time, so passing back the
+				// reported timestamp never counts an install twice.
+				if (r.installTimestamp > currentTimestamp && r.cookies.ContainsKey("currency"))
+				{
+					int u = 0;
+					if (Int32.TryParse(r.cookies["currency"], out u)) {
+						remainder += u;
+					
+						// Only installs whose currency parsed can advance the reported time, so a
+						// bad cookie is retried on the next fetch.
+						if (r.installTimestamp > ltimestamp) ltimestamp = r.installTimestamp;
+					}
+				}
+			}
+		
+			if (gotCrackBucksDelegate != null)
+				gotCrackBucksDelegate(remainder, ltimestamp);
+		}
+		base.OnData (data);
+	}
+
+	protected override void OnFailed (string error)
+	{
+		base.OnFailed (error);
+		UtilScript.Log("AppCircle failed: "+error);
+	}
+	public class Reward
+	{
+		public bool isValid;
+		public string udid;
+		public float installTimestamp;
+		public float referralTimestamp;
+		public Dictionary<string,string> cookies;
+		
+		public Reward(Dictionary<string,object> jsonObject)
+		{
+			try
+			{
+				udid = (string)jsonObject["udid"];
+				// Converts milliseconds to seconds; for example 1348963200000 becomes 1348963200,
+				// which a float holds only to about 128 seconds.
+				installTimestamp = float.Parse((string)jsonObject["installTimestamp"]) / 1000F;
+				referralTimestamp = float.Parse((string)jsonObject["referralTimestamp"]) / 1000F;
+				cookies = new Dictionary<string, string>();
+				// A missing cookie leaves cookies empty but the reward valid; OnData then ignores
+				// it because no currency key exists.
+				if (jsonObject.ContainsKey("cookie"))
+				{
+					Dictionary<string,object> cookie = (Dictionary<string,object>)jsonObject["cookie"];
+					string key = (string)cookie["@name"];
+					string value = (string)cookie["@value"];
+					cookies[key] = value;
+				}
+				
+				isValid = true;
+			}
+			catch
+			{
+				// Any missing field or wrong type marks the reward invalid instead of throwing, so
+				// one bad entry does not end the loop.
+				isValid = false;
+			}
+		}
+	}
+	
+	
+	public delegate void GotCrackBucksDelegate(int count, float latestTimestamp);
+}
