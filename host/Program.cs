@@ -2,7 +2,6 @@
 // player loop as the typed commands say (see README).
 using System;
 using System.Globalization;
-using System.Linq;
 using UnityEngine;
 
 public static class Program
@@ -39,10 +38,28 @@ public static class Program
             case "frames": Frames(int.Parse(words[1])); break;
             case "wait": Frames((int)Math.Ceiling(float.Parse(words[1]) / Engine.FrameTime - 1e-3)); break;
             case "show": Show(); break;
+            case "tap": Console.WriteLine(EZGUIHost.Tap(line.Substring(4).Trim()) ? "tapped" : "no such control: " + words[1]); Frames(1); break;
+            case "slide": Console.WriteLine(EZGUIHost.Slide(words[1], float.Parse(words[2])) ? "slid" : "no such slider: " + words[1]); Frames(1); break;
+            case "key": Input.QueueKey((KeyCode)Enum.Parse(typeof(KeyCode), words[1], true)); Frames(1); break;
+            case "swipe": Swipe(words[1]); break;
+            case "tilt": Input.acceleration = new Vector3(float.Parse(words[1]), 0, -1); break;
+            case "pause": Engine.Broadcast("OnApplicationPause", true); break;
+            case "resume": Engine.Broadcast("OnApplicationPause", false); Frames(1); break;
             case "pref": Console.WriteLine(Pref(words[1])); break;
             case "quit": Application.Quit(); break;
             default: Console.WriteLine("unknown command: " + words[0]); break;
         }
+    }
+
+    /// <summary>A swipe: a touch that begins mid-screen, moves and ends 200 pixels away over three frames.</summary>
+    static void Swipe(string direction)
+    {
+        Vector2 d = direction == "left" ? new Vector2(-1, 0) : direction == "right" ? new Vector2(1, 0) : direction == "up" ? new Vector2(0, 1) : direction == "down" ? new Vector2(0, -1) : throw new ArgumentException(direction);
+        var start = new Vector2(Screen.width / 2, Screen.height / 2);
+        Input.QueueTouches(new Touch { phase = TouchPhase.Began, position = start });
+        Input.QueueTouches(new Touch { phase = TouchPhase.Moved, position = start + d * 100, deltaPosition = d * 100 });
+        Input.QueueTouches(new Touch { phase = TouchPhase.Ended, position = start + d * 200, deltaPosition = d * 100 });
+        Frames(3);
     }
 
     static string Pref(string key)
@@ -54,12 +71,12 @@ public static class Program
         return key + " = " + (float.IsNaN(f) ? PlayerPrefs.GetInt(key).ToString() : f.ToString(CultureInfo.InvariantCulture));
     }
 
-    /// <summary>Each active SpriteText as "name: text".</summary>
+    /// <summary>Each showing panel, then each active text as "name: text".</summary>
     static void Show()
     {
         Console.WriteLine("-- showing at " + Time.realtimeSinceStartup.ToString("0.00") + " s");
-        foreach (SpriteText t in UnityEngine.Object.FindObjectsOfType(typeof(SpriteText)).Cast<SpriteText>())
-            Console.WriteLine(t.name + ": " + t.Text);
+        foreach (string panel in EZGUIHost.ShowingPanels()) Console.WriteLine("panel " + panel);
+        foreach (string text in EZGUIHost.ActiveTexts()) Console.WriteLine(text);
     }
 
     static void Quit()
