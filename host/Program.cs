@@ -2,6 +2,8 @@
 // player loop as the typed commands say (see README).
 using System;
 using System.Globalization;
+using System.Linq;
+using System.Text.RegularExpressions;
 using UnityEngine;
 
 public static class Program
@@ -71,12 +73,23 @@ public static class Program
         return key + " = " + (float.IsNaN(f) ? PlayerPrefs.GetInt(key).ToString() : f.ToString(CultureInfo.InvariantCulture));
     }
 
-    /// <summary>Each showing panel, then each active text as "name: text".</summary>
+    /// <summary>Each showing panel, then each active text that has something to read, as "name: text", without its colour
+    /// markup (EZ GUI colours text inline with "[#RRGGBB]" tags and Color values written into it).</summary>
     static void Show()
     {
         Console.WriteLine("-- showing at " + Time.realtimeSinceStartup.ToString("0.00") + " s");
-        foreach (string panel in EZGUIHost.ShowingPanels()) Console.WriteLine("panel " + panel);
-        foreach (string text in EZGUIHost.ActiveTexts()) Console.WriteLine(text);
+        foreach (string panel in EZGUIHost.ShowingPanels())
+        {
+            Console.WriteLine("panel " + panel);
+            foreach (string control in EZGUIHost.PanelControls(panel)) Console.WriteLine("  button " + control);
+        }
+        foreach (string text in EZGUIHost.ActiveTexts())
+        {
+            string plain = Regex.Replace(text, @"\[#[0-9A-Fa-f]{6,8}\]|RGBA\([^)]*\)", "");
+            if (!plain.TrimEnd().EndsWith(":")) Console.WriteLine(plain);
+        }
+        var sounds = UnityEngine.Object.FindObjectsOfType(typeof(AudioSource)).Cast<AudioSource>().Where(a => a.isPlaying).Select(a => a.clip.name).Distinct();
+        if (sounds.Any()) Console.WriteLine("playing: " + string.Join(", ", sounds));
     }
 
     static void Quit()

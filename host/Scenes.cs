@@ -14,11 +14,6 @@ public static partial class Scenes
         load.loadImageRenderer = Child<MeshRenderer>(camera, "loadImage");
     }
 
-    /// <summary>The Game scene.</summary>
-    public static void Game()
-    {
-    }
-
     static T Child<T>(GameObject parent, string name) where T : Component
     {
         var go = new GameObject(name);

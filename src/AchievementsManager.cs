@@ -587,6 +587,7 @@ public class AchievementsManager : MonoBehaviour
 		// value is then 100, later reports do not give it again.
 		if(oldAchPct < 100 && achPct >= 100) //Achieved it!
 		{
+			BadgeUtility.AddNewAchievement(BadgeUtility.BadgeableItem.Achievement, achievement.code);
 			string message = "Achievement completed:\n" + achievement.achievementName;
 			
 			if(achievement.rewardItem != null)

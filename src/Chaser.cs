@@ -527,7 +527,7 @@ public class Chaser : MonoBehaviour
         {
             Slide();
         }
-        else if (currentTile.currentType == Tile.TileType.Jump || currentTile.currentType == Tile.TileType.JumpLeanAvoidDeath || currentTile.currentType == Tile.TileType.JumpSlideAvoidDeath)
+        else if (currentTile.currentType == Tile.TileType.JumpAvoidDeath || currentTile.currentType == Tile.TileType.JumpLeanAvoidDeath || currentTile.currentType == Tile.TileType.JumpSlideAvoidDeath)
         {
             Jump();
         }

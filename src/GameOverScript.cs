@@ -478,7 +478,7 @@ public class GameOverScript : MonoBehaviour {
 
 	void StoreButtonDelegate(ref POINTER_INFO pointer) {
 		if(pointer.evt == POINTER_INFO.INPUT_EVENT.RELEASE) {
-			GameHud.GetInstance.ShowStore("Game Over Store Btn");
+			GameHud.GetInstance.ShowStore("Game Over Store Btn", false);
 		}
 	}
 	
@@ -834,7 +834,7 @@ public class GameOverScript : MonoBehaviour {
 	
 	protected void BuyBucksButtonDelegate(ref POINTER_INFO pointer) {
 		if(pointer.evt == POINTER_INFO.INPUT_EVENT.RELEASE) {
-			GameHud.GetInstance.ShowInAppStore("Game Over");
+			GameHud.GetInstance.ShowInAppStore("Game Over", false);
 			GameHud.GetInstance.PlayButtonSound();
 		}
 	}

@@ -27,6 +27,8 @@ public class InitGameCenter : MonoBehaviour{
 	void ProcessAuthentication (bool success){
 		if (success) {
 			LeaderboardManager.instance.InitLeaderboard();
+		} else {
+			UtilScript.Log("[InitGameCenter] Game Center sign-in failed on resume");
 		}
 	}
 }

@@ -317,6 +317,21 @@ public class InventoryManager : MonoBehaviour
         }
         return false;
     }
+
+    // Store items by key, for StoreManager.GetItem: a consumable (consumables and mounts), an equipable, or any item held.
+    public ItemBase GetConsumable(string itemKey) {
+        StoreItem item = StoreManager.instance.GetProduct(itemKey);
+        return (item is ConsumableItem || item is MountItem) ? item : null;
+    }
+
+    public ItemBase GetEquipment(string itemKey) {
+        StoreItem item = StoreManager.instance.GetProduct(itemKey);
+        return (item is EquipableItem) ? item : null;
+    }
+
+    public ItemBase GetInventoryItem(string itemKey) {
+        return OwnsItem(itemKey) ? StoreManager.instance.GetProduct(itemKey) : null;
+    }
     
     public void RegisterConsumableText(ComsumableType cType, SpriteText spriteText) {
         // A new display is set to the current count at once; registering the same text twice has
@@ -480,9 +495,9 @@ public class InventoryManager : MonoBehaviour
         } else if (item is ProductBundle) {
 			bool doIT = false;
 			
-			// On Amazon, bundle currency is granted only when the PurchasedViaYerdy flag is set;
-			// the flag is deleted after use, so one flag grants one bundle.
-			doIT = GameConstants.app_platform != "Amazon";
+			// Bundle currency is granted here only when the PurchasedViaYerdy flag is set (a purchase
+			// grants it in ProductBundle.CompletePurchase); the flag is deleted after use, so one flag
+			// grants one bundle.
 
 			if (doIT || KeychainPrefs.HasKey("PurchasedViaYerdy")) {
                 TransactionType transactionType = TransactionType.IAP;

@@ -309,7 +309,7 @@ public class ItemButton : MonoBehaviour
                 }
                 else if (currentPrice > 0)
                 {
-                    if (storeItem.GetCurrencyUsed() == CurrencyType.GEMS)
+                    if (storeItem.GetCurrencyUsed() == InventoryManager.ComsumableType.Coins)
                     {
                         if (gemIcon != null)
                         {

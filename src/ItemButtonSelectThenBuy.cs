@@ -15,9 +15,9 @@ public class ItemButtonSelectThenBuy : ItemButton {
 			// A tap on the selected button deselects it; a tap on any other button selects it and
 			// shows the sale price state instead of buying.
 			if (IsCurrentlySelected ()) 
-				SetUnselected ();
+				SetUnselected (false);
 			else {
-				SetSelected ();
+				SetSelected (false);
 				SetState (2);			// on sale price
 				UtilScript.Log ("HandleBuy skipped on this type of button");
 			}

@@ -194,11 +194,11 @@ public class ItemsList : AbstractItemsList {
 		// The equipped item wins; the default item is selected only when nothing of its equip type
 		// is equipped.
 		if (equippedButton) {
-			equippedButton.SetSelected();
+			equippedButton.SetSelected(false);
 		} else if (defaultButton && defaultButton.storeItem is EquipableItem) {
 			EquipableItem equipItem = (EquipableItem) defaultButton.storeItem;
 			if (storeManager.GetEquippedItemOfType(equipItem.equipType()) == null)
-				defaultButton.SetSelected();
+				defaultButton.SetSelected(true);
 		}
 		
 		EnableDisableScrollArrows(storeItems);

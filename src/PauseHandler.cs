@@ -103,11 +103,12 @@ public class PauseHandler : MonoBehaviour {
 	            countdownText.enabled = false;
 	        }
 	        yield return new WaitForEndOfFrame();
-	        // Blocks the main thread for 0.75 s per step, so nothing renders during the wait; the
-	        // end-of-frame yield first lets the new digit draw.
+	        // Each digit shows for 0.75 s of real time, waited frame by frame (a loop that never yields
+	        // would never see the clock move on).
 	        float countdownEndTime = Time.realtimeSinceStartup + 0.75f;
 	        while ( Time.realtimeSinceStartup < countdownEndTime )
             {
+	            yield return null;
 	        }
         }
         gameHud.inGameHud.pauseButton.gameObject.SetActive(false);

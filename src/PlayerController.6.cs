@@ -115,9 +115,9 @@ public partial class PlayerController : MonoBehaviour
         else if (queuedAction == Action.TurnLeft || targetShift < -.44f)
             deathAnimation = "slipOffRoofLeft";
 
-        // A jump over a roof1 tile or a turn tile overrides the sideways choice, so this check has
+        // A jump over a pit row or a turn tile overrides the sideways choice, so this check has
         // to come after it.
-        if (jumping && (tileGenerator.currentTile.myType == TileGenerator.TileType.roof1 || tileGenerator.currentTile.turn))
+        if (jumping && (tileGenerator.currentTile.myType == Tile.TileType.PitRow || tileGenerator.currentTile.turn))
             deathAnimation = "jumpIntoPitDeath";
 
         Running(false);

@@ -127,7 +127,6 @@ public partial class PlayerController : MonoBehaviour {
 	float prevAccel;
 	float sumAccel;
 	public float targetShift;
-	Vector3 tiltVelocity;
 	
 	[HideInInspector]
 	public int sliding = 0;

@@ -1,7 +1,7 @@
 using UnityEngine;
 using e2.P31.APITailorUnity;
 
-public class StoreItem : MonoBehaviour, System.IComparable {
+public class StoreItem : ItemBase, System.IComparable {
 
 	public enum ActionType {
 		None,

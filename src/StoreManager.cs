@@ -184,4 +184,278 @@ public abstract class StoreManager : MonoBehaviour
 
     protected abstract void InitializePreview();
 
+    /// <summary>
+    /// Equip slots: one item of each type is equipped at a time.
+    /// </summary>
+    public enum EquipType {
+        Streaker,
+        Censor,
+        Fun,
+        GameMode
+    }
+
+    /// <summary>
+    /// Dialog for store messages; item buttons ignore taps while it shows.
+    /// </summary>
+    public GenericDialog dialog;
+
+    // Real-money bundles live beside the products, in their own folder.
+    private const string BUNDLES_PATH = "ProductBundles";
+
+    // The item PreviewItem last showed; a store with a preview area (InitializePreview) displays it.
+    protected StoreItem previewedItem;
+
+    /// <summary>
+    /// The catalogue by productKey: every StoreItem prefab under STORE_ROOT_PATH() and the bundles,
+    /// loaded on first use.
+    /// </summary>
+    public Dictionary<string, StoreItem> GetProductList()
+    {
+        if (storeItems.Count == 0)
+        {
+            LoadCatalogue(STORE_ROOT_PATH());
+            LoadCatalogue(BUNDLES_PATH);
+        }
+        return storeItems;
+    }
+
+    private void LoadCatalogue(string path)
+    {
+        foreach (Object loaded in Resources.LoadAll(path, typeof(StoreItem)))
+        {
+            StoreItem item = (StoreItem)loaded;
+            // A missing or repeated key would hide another item, so such an item is left out.
+            if (string.IsNullOrEmpty(item.productKey) || storeItems.ContainsKey(item.productKey))
+            {
+                UtilScript.LogError("StoreManager: store item " + item.name + " has a missing or repeated productKey '" + item.productKey + "'");
+                continue;
+            }
+            storeItems.Add(item.productKey, item);
+        }
+    }
+
+    /// <summary>
+    /// Null for an unknown key.
+    /// </summary>
+    public StoreItem GetProduct(string productKey)
+    {
+        GetProductList();
+        return GetStoreItem(productKey);
+    }
+
+    /// <summary>
+    /// Looks a product up by any of its codes: a store product id (Apple/Amazon or Google) or its productKey.
+    /// </summary>
+    public StoreItem GetProductForCode(string productIdentifier)
+    {
+        return FindProduct(item => item.appleProductId == productIdentifier || item.googleProductId == productIdentifier || item.productKey == productIdentifier, productIdentifier);
+    }
+
+    /// <summary>
+    /// A real-money product by its store product id.
+    /// </summary>
+    public StoreItem GetInAppProduct(string productId)
+    {
+        return FindProduct(item => !item.usesInGameCurrency && (item.appleProductId == productId || item.googleProductId == productId), productId);
+    }
+
+    /// <summary>
+    /// A product by its Google Play product id.
+    /// </summary>
+    public StoreItem GetAndroidInAppProduct(string productId)
+    {
+        return FindProduct(item => item.googleProductId == productId, productId);
+    }
+
+    private StoreItem FindProduct(System.Predicate<StoreItem> match, string code)
+    {
+        if (string.IsNullOrEmpty(code))
+        {
+            return null;
+        }
+        foreach (StoreItem item in GetProductList().Values)
+        {
+            if (match(item))
+            {
+                return item;
+            }
+        }
+        return null;
+    }
+
+    /// <summary>
+    /// The item the inventory has equipped in that slot (the saved choice, else the default), or null.
+    /// </summary>
+    public StoreItem GetEquippedItemOfType(StoreManager.EquipType equipType)
+    {
+        return InventoryManager.instance.GetCurrentlyEquipped(equipType);
+    }
+
+    /// <summary>
+    /// Equips the item (SaveEquippedItem) and writes the prefs out at once.
+    /// </summary>
+    public void EquipAndSaveItem(StoreItem storeItem)
+    {
+        SaveEquippedItem(storeItem);
+        KeychainPrefs.Save();
+    }
+
+    /// <summary>
+    /// Keeps the item the player is looking at for the store's preview.
+    /// </summary>
+    public void PreviewItem(StoreItem storeItem)
+    {
+        previewedItem = storeItem;
+        UtilScript.Log("StoreManager: previewing " + storeItem.productName);
+    }
+
+    /// <summary>
+    /// Buys the item and equips it if it is equipable. An item priced in gems (Coins) or bucks is refused
+    /// when the balance is short (the store then offers that currency), as are maxed upgrades; an owned
+    /// equipable is only equipped again.
+    /// </summary>
+    public void purchaseAndEquipItem(StoreItem storeItem, InventoryManager.PurchaseType purchaseType)
+    {
+        UpgradeItem upgrade = storeItem as UpgradeItem;
+        if (upgrade != null && upgrade.IsMaxed())
+        {
+            UtilScript.Log("StoreManager: " + storeItem.productName + " is already at its top level");
+            return;
+        }
+        if (!canPurchase(storeItem))
+        {
+            if (storeItem is EquipableItem)
+            {
+                EquipAndSaveItem(storeItem);
+            }
+            return;
+        }
+        // purchaseItem charges items priced in game currency, so the balance is checked first.
+        if (storeItem.usesInGameCurrency && !CanAfford(storeItem))
+        {
+            InventoryManager.ComsumableType currency = storeItem.GetCurrencyUsed();
+            UtilScript.Log("StoreManager: not enough " + currency + " for " + storeItem.productName);
+            if (GameHud.GetInstance != null && GameHud.GetInstance.storePopup != null)
+            {
+                GameHud.GetInstance.storePopup.TriggerBuyCurrencyDialog(currency);
+            }
+            return;
+        }
+        purchaseItem(storeItem, purchaseType);
+        if (storeItem is EquipableItem)
+        {
+            EquipAndSaveItem(storeItem);
+        }
+        UpdateConsumableValues();
+    }
+
+    private bool CanAfford(StoreItem storeItem)
+    {
+        return InventoryManager.GetConsumableCount(storeItem.GetCurrencyUsed()) >= storeItem.GetCurrentPrice(this);
+    }
+
+    /// <summary>
+    /// Applies the cloud price table (FetchPrices) to the item: regular price, sale price and sale text.
+    /// Sales come only from the cloud, so an item without an entry is not on sale.
+    /// </summary>
+    public void UpdateCloudPrices(StoreItem storeItem)
+    {
+        Dictionary<string, FetchPrices.ProductPrice> prices = FetchPrices.GetProdNameToPrice;
+        FetchPrices.ProductPrice cloudPrice;
+        if (prices == null || storeItem.productKey == null || !prices.TryGetValue(storeItem.productKey, out cloudPrice))
+        {
+            storeItem.isOnSale = false;
+            return;
+        }
+        if (cloudPrice.price >= 0)
+        {
+            storeItem.regularPrice = cloudPrice.price;
+        }
+        storeItem.salePrice = cloudPrice.salePrice;
+        storeItem.isOnSale = cloudPrice.isOnSale;
+        if (!string.IsNullOrEmpty(cloudPrice.saleDesc))
+        {
+            storeItem.saleDesc = cloudPrice.saleDesc;
+        }
+    }
+
+    /// <summary>
+    /// How many items the player could buy with game currency now: visible, not owned, not maxed, affordable.
+    /// </summary>
+    public int HowManyBuyable()
+    {
+        return GetBuyables(true, true).Count;
+    }
+
+    /// <summary>
+    /// A random item the player can buy (optionally only affordable ones, only ones priced in game
+    /// currency), or null when there is none.
+    /// </summary>
+    public StoreItem GetRandomBuyable(bool affordableOnly, bool inGameCurrencyOnly)
+    {
+        return PickRandom(GetBuyables(affordableOnly, inGameCurrencyOnly));
+    }
+
+    private List<StoreItem> GetBuyables(bool affordableOnly, bool inGameCurrencyOnly)
+    {
+        List<StoreItem> buyables = new List<StoreItem>();
+        foreach (StoreItem item in GetProductList().Values)
+        {
+            UpdateCloudPrices(item);
+            if (inGameCurrencyOnly && !item.usesInGameCurrency)
+            {
+                continue;
+            }
+            // IsBuyable rules out hidden, default, achievement-only, maxed and owned equipable items.
+            if (item.IsBuyable() && !isOwned(item) && (!affordableOnly || !item.usesInGameCurrency || CanAfford(item)))
+            {
+                buyables.Add(item);
+            }
+        }
+        return buyables;
+    }
+
+    /// <summary>
+    /// A random visible equipable of that slot, owned or not (e.g. a random streaker for the menu).
+    /// </summary>
+    public StoreItem GetRandomProduct(StoreManager.EquipType equipType)
+    {
+        List<StoreItem> candidates = new List<StoreItem>();
+        foreach (StoreItem item in GetProductList().Values)
+        {
+            EquipableItem equipable = item as EquipableItem;
+            if (equipable != null && equipable.isVisible && equipable.equipType() == equipType)
+            {
+                candidates.Add(item);
+            }
+        }
+        return PickRandom(candidates);
+    }
+
+    private StoreItem PickRandom(List<StoreItem> items)
+    {
+        if (items.Count == 0)
+        {
+            return null;
+        }
+        return items[Random.Range(0, items.Count)];
+    }
+
+    /// <summary>
+    /// Grants every catalogue item that unlocks with this achievement; returns the last one granted, or null.
+    /// </summary>
+    public StoreItem CheckForAchievementRewards(Achievement achievement)
+    {
+        StoreItem rewarded = null;
+        foreach (StoreItem item in GetProductList().Values)
+        {
+            if (item.unlockWithAchievement != null && item.unlockWithAchievement.code == achievement.code)
+            {
+                InventoryManager.instance.AchievementComplete(item);
+                rewarded = item;
+            }
+        }
+        return rewarded;
+    }
+
 }

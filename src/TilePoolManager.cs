@@ -590,7 +590,7 @@ public class TilePoolManager : MonoBehaviour
         //yard
         else if (tileSet == TileGenerator.TileSet.Yard)
         {
-            if (tileType == Tile.TileType.JumpSlideAvoidDeath || tileType == Tile.TileType.JumpLeanAvoidDeath || tileType == Tile.TileType.StumbleCenter || tileType == Tile.TileType.Hurdle || tileType == Tile.TileType.StumbleSide || tileType == Tile.TileType.SlideAvoidDeath)
+            if (tileType == Tile.TileType.JumpSlideAvoidDeath || tileType == Tile.TileType.JumpLeanAvoidDeath || tileType == Tile.TileType.StumbleCenter || tileType == Tile.TileType.JumpAvoidDeath || tileType == Tile.TileType.StumbleSide || tileType == Tile.TileType.SlideAvoidDeath)
                 tileType = Tile.TileType.Straight;
         }
 
@@ -662,7 +662,7 @@ public class TilePoolManager : MonoBehaviour
             if (counter++ > 100)
                 break; //INFINITE LOOP TERMINATION BLOCK
 
-            if (type == Tile.TileFormat.obstacle)
+            if (type == Tile.TileFormat.terrain)
             {
                 TileGenerator.TileSet set = TileGenerator.TileSet.RoadTerrain;
                 if (currentTileSet == TileGenerator.TileSet.Road)

@@ -457,9 +457,9 @@ public class TruckAdControl : MonoBehaviour
             Debug.LogError("Campaign over, no truck ads reported");
             return;
         }
-		// Adds this session's sightings to the campaign total, so call it once per session to
-		// avoid double counting.
+		// Adds the sightings since the last report to the campaign total.
 		currentCampaign.UpdateTrucksPassed(trucksActuallySeen);
+		trucksActuallySeen = 0;
 	}
 	
 	public void GameOverHappened()

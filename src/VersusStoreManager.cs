@@ -105,7 +105,7 @@ public class VersusStoreManager : StoreManager
         {
             int price = storeItem.GetCurrentPrice(this);
             InventoryManager.ComsumableType currency = storeItem.GetCurrencyUsed();
-            InventoryManager.instance.AddItemCount(currency, price, InventoryManager.TransactionType.Spent);
+            InventoryManager.instance.AddItemCount(currency, -price, InventoryManager.TransactionType.Spent);
         }
 
         InventoryManager.instance.PurchaseItem(storeItem, purchaseType);

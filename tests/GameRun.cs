@@ -11,10 +11,10 @@ public sealed class GameRun
 
     public GameRun() { Directory.CreateDirectory(Data); }
 
-    /// <summary>Writes saved prefs before a start: ints, as PlayerPrefs keeps them.</summary>
-    public void SavePrefs(string intsJson)
+    /// <summary>Writes saved prefs before a start, as PlayerPrefs keeps them: JSON objects of ints, floats and strings.</summary>
+    public void SavePrefs(string intsJson, string floatsJson = "{}", string stringsJson = "{}")
     {
-        File.WriteAllText(Path.Combine(Data, "PlayerPrefs.json"), "{\"int\":" + intsJson + ",\"float\":{},\"string\":{}}");
+        File.WriteAllText(Path.Combine(Data, "PlayerPrefs.json"), "{\"int\":" + intsJson + ",\"float\":" + floatsJson + ",\"string\":" + stringsJson + "}");
     }
 
     public string Start(params string[] commands)

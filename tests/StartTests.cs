@@ -23,17 +23,19 @@ public class StartTests
         Assert.DoesNotContain("EXCEPTION", output);
     }
 
+    /// <summary>On a later start the screen waits 1.4 s; the launch-ad check of the menu (GameHud.HandleLaunch) shows and
+    /// hides it at about 0.3 s, as no ad is there to wait for.</summary>
     [Fact]
     public void LaterStartKeepsTheScreenUpWhileTheCaptionCycles()
     {
         var game = new GameRun();
         game.SavePrefs("{\"StartupCount\":1}");
-        string output = game.Start("frames 2", "show", "frames 7", "show", "frames 7", "show", "frames 7", "show", "wait 1", "show", "pref StartupCount", "quit");
+        string output = game.Start("frames 2", "show", "frames 6", "show", "wait 2", "show", "pref StartupCount", "quit");
         Assert.Contains("LOG: InitialLoad.Load - update visibility after 1.4", output);
-        string[] captions = Shows(output).Take(4).Select(s => Regex.Match(s, "loadingText: (Loading\\.*)").Groups[1].Value).ToArray();
-        for (int i = 1; i < captions.Length; i++)
-            Assert.Equal(captions[i - 1].Length == 10 ? 8 : captions[i - 1].Length + 1, captions[i].Length);
-        Assert.DoesNotContain("loadingText", Shows(output)[4]);
+        string[] shows = Shows(output);
+        Assert.Contains("loadingText: Loading.\n", shows[0]);
+        Assert.Contains("loadingText: Loading..\n", shows[1]);
+        Assert.DoesNotContain("loadingText", shows[2]);
         Assert.Contains("StartupCount = 1", output);
     }
 }

@@ -7,9 +7,16 @@ using UnityEngine;
 
 public static class EZGUIHost
 {
-    static IEnumerable<T> Active<T>() where T : UnityEngine.Object
+    /// <summary>Active components of a type that are on the screen: a panel slid away (e.g. by ten units) can be neither seen nor
+    /// touched. The GUI's screen spans a few units around its camera.</summary>
+    static IEnumerable<T> Active<T>() where T : Component
     {
-        return UnityEngine.Object.FindObjectsOfType(typeof(T)).Cast<T>();
+        return UnityEngine.Object.FindObjectsOfType(typeof(T)).Cast<T>().Where(OnScreen);
+    }
+    static bool OnScreen(Component c)
+    {
+        Vector3 p = c.transform.position - c.transform.root.position;
+        return Mathf.Abs(p.x) < 4f && Mathf.Abs(p.y) < 4f;
     }
 
     /// <summary>Taps the active control named name: PRESS, TAP and RELEASE go through its OnInput (its input delegates, a toggle
@@ -47,9 +54,18 @@ public static class EZGUIHost
         return Active<UIPanelBase>().Where(p => p.Showing).Select(p => p.name).ToList();
     }
 
-    /// <summary>Each active SpriteText as "name: text".</summary>
+    /// <summary>Names of the active, enabled controls of a showing panel (not those of a panel inside it).</summary>
+    public static IEnumerable<string> PanelControls(string panelName)
+    {
+        UIPanelBase panel = Active<UIPanelBase>().FirstOrDefault(p => p.Showing && p.name == panelName);
+        if (panel == null) return new string[0];
+        return panel.GetComponentsInChildren<AutoSpriteControlBase>().Where(c => c.enabled && c.GetComponentInParent<UIPanelBase>() == panel)
+            .Select(c => c.name).Distinct().ToList();
+    }
+
+    /// <summary>Each active SpriteText that is drawn (its renderer enabled) as "name: text".</summary>
     public static IEnumerable<string> ActiveTexts()
     {
-        return Active<SpriteText>().Select(t => t.name + ": " + t.Text).ToList();
+        return Active<SpriteText>().Where(t => t.renderer == null || t.renderer.enabled).Select(t => t.name + ": " + t.Text).ToList();
     }
 }

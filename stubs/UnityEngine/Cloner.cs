@@ -14,6 +14,7 @@ namespace UnityEngine
 
         public static Object Clone(Object original, Vector3? position, Quaternion? rotation)
         {
+            if (original == null) throw new ArgumentException("The Object you want to instantiate is null.");
             GameObject root = original as GameObject ?? (original as Component)?.gameObject;
             if (root == null) return CloneAsset(original);
             var map = new Dictionary<Object, Object>();

@@ -32,6 +32,18 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>Fills a prefab as Unity's serialization would: blank parts for the engine and EZ GUI fields; a game component
+        /// field takes one of the prefab's own components of that type, or stays empty (a prefab cannot point into a scene).</summary>
+        public static void FillPrefab(GameObject root)
+        {
+            prefabRoot = root;
+            try { foreach (Transform t in root.transform.SelfAndDescendants().ToList()) foreach (Component c in t.gameObject.components.ToList()) FillComponent(c, new string[0]); }
+            finally { prefabRoot = null; }
+        }
+        static GameObject prefabRoot;
+        /// <summary>Fields that a prefab's data sets to null on purpose (an optional reference left unassigned): they stay empty.</summary>
+        internal static readonly HashSet<(Component, string)> prefabNulls = new HashSet<(Component, string)>();
+
         static bool IsGameType(Type t) { return t.Assembly != typeof(Object).Assembly; }
 
         static void FillComponent(Component c, string[] keepNull)
@@ -47,7 +59,7 @@ namespace UnityEngine
                     if (ft.IsArray) { if (v == null) f.SetValue(c, Array.CreateInstance(ft.GetElementType(), 0)); continue; }
                     if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) { if (v == null) f.SetValue(c, Activator.CreateInstance(ft)); continue; }
                     if (!typeof(Object).IsAssignableFrom(ft) || (v is Object o && o)) continue;
-                    if (keepNull.Contains(t.Name + "." + f.Name)) continue;
+                    if (keepNull.Contains(t.Name + "." + f.Name) || prefabNulls.Contains((c, f.Name))) continue;
                     Object made = Make(ft, f.Name, c.gameObject);
                     if (made != null) f.SetValue(c, made);
                 }
@@ -59,7 +71,9 @@ namespace UnityEngine
             if (concrete.TryGetValue(t, out ct)) t = ct;
             if (typeof(Component).IsAssignableFrom(t) && IsGameType(t))
             {
-                Object existing = Engine.SceneObjects().SelectMany(g => g.components).FirstOrDefault(x => t.IsInstanceOfType(x) && !x.destroyed);
+                IEnumerable<GameObject> where = prefabRoot != null ? prefabRoot.transform.SelfAndDescendants().Select(x => x.gameObject) : Engine.SceneObjects();
+                Object existing = where.SelectMany(g => g.components).FirstOrDefault(x => t.IsInstanceOfType(x) && !x.destroyed);
+                if (prefabRoot != null) return existing;
                 if (existing != null || t.IsAbstract) return existing;
             }
             if (t == typeof(GameObject) || typeof(Component).IsAssignableFrom(t))

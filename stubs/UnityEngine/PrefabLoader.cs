@@ -2,7 +2,8 @@
 // { "name", "tag", "layer", "active", "position": [x,y,z], "rotation": [x,y,z] (euler), "scale": [x,y,z],
 //   "components": [ { "type": "BoxCollider", "size": [1,2,1], "someField": value, ... } ], "children": [ ...same... ] }
 // A field that holds an object takes a string: "/" the prefab's root, "/a/b" a child path inside the prefab, else a Resources
-// path (another prefab or asset). Vectors and colours are arrays, enums are names, lists are arrays.
+// path (another prefab or asset), or null for a reference the prefab leaves unassigned (it gets no blank part). Vectors and
+// colours are arrays, enums are names, lists are arrays.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -28,6 +29,7 @@ namespace UnityEngine
                 {
                     root = Build(doc.RootElement, null, pending, path);
                     foreach (Action a in pending) a();
+                    Placeholders.FillPrefab(root);
                 }
             }
             finally { Engine.assetMode--; }
@@ -82,6 +84,7 @@ namespace UnityEngine
             foreach (JsonProperty p in fields.EnumerateObject())
             {
                 if (p.Name == "type") continue;
+                if (p.Value.ValueKind == JsonValueKind.Null && target is Component unset) Placeholders.prefabNulls.Add((unset, p.Name));
                 FieldInfo f = null;
                 for (Type t = target.GetType(); t != null && f == null; t = t.BaseType) f = t.GetField(p.Name, Members | BindingFlags.DeclaredOnly);
                 if (f != null) { f.SetValue(target, Convert(p.Value, f.FieldType, root)); continue; }

@@ -59,13 +59,22 @@ namespace UnityEngine
             return baseUrl + u.PathAndQuery;
         }
 
+        /// <summary>As in Unity, the download is kept in the cache on disk (under temporaryCachePath) by URL and version, so a
+        /// later start finds it without the network.</summary>
         public static WWW LoadFromCacheOrDownload(string url, int version)
         {
             string key = url + "#" + version;
+            string file = System.IO.Path.Combine(Application.temporaryCachePath, "WWWCache", Uri.EscapeDataString(key));
             byte[] cached;
-            if (bundleCache.TryGetValue(key, out cached)) return new WWW { url = url, data = cached, isDone = true };
+            if (!bundleCache.TryGetValue(key, out cached) && System.IO.File.Exists(file)) cached = bundleCache[key] = System.IO.File.ReadAllBytes(file);
+            if (cached != null) return new WWW { url = url, data = cached, isDone = true };
             var w = new WWW(url);
-            if (w.error == null) bundleCache[key] = w.data;
+            if (w.error == null)
+            {
+                bundleCache[key] = w.data;
+                System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(file));
+                System.IO.File.WriteAllBytes(file, w.data);
+            }
             return w;
         }
         WWW() { }

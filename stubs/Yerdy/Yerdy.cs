@@ -36,6 +36,18 @@ public static class Yerdy
         Debug.Log("Yerdy LogAdFill " + network);
     }
 
+    /// <summary>No service: there is never a pull message to show.</summary>
+    public static bool IsMessageAvailable(string placement)
+    {
+        return false;
+    }
+
+    public static bool ShowMessage(string placement)
+    {
+        Debug.Log("Yerdy ShowMessage " + placement + ": no message");
+        return false;
+    }
+
     static string Format(Dictionary<string, int> currencies)
     {
         if (currencies == null) return "{}";

@@ -1,0 +1,152 @@
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using UnityEngine;
+using Xunit;
+
+public class MenuTests
+{
+    static GameRun Returning(string floats = "")
+    {
+        var game = new GameRun();
+        game.SavePrefs("{\"StartupCount\":1}", "{" + floats + "}");
+        return game;
+    }
+
+    static string Last(string output, string command)
+    {
+        return output.Substring(output.LastIndexOf("> " + command));
+    }
+
+    [Fact]
+    public void ALaterStartShowsTheMenuBehindTheBetaExpiredDialog()
+    {
+        string output = Returning().Start("wait 2", "show", "quit");
+        string show = Last(output, "show");
+        Assert.Contains("panel timeBombDialog", show);
+        Assert.Contains("timeBombDialogTitle: Beta Expired!", show);
+        Assert.Contains("panel mainMenuPanel\n  button mainMenuPlayButton", show);
+        Assert.Contains("versionText: v1.0.0", show);
+        Assert.Contains("spinnerBadgeCount: 1", show);
+        Assert.Contains("playing: menu", show);
+        Assert.DoesNotContain("EXCEPTION", output);
+    }
+
+    [Fact]
+    public void TheBetaExpiredOkQuits()
+    {
+        string output = Returning().Start("wait 1", "tap timeBombDialogOk", "show", "quit");
+        Assert.Contains("TIME BOMBED", output);
+        Assert.DoesNotContain("> show", output);
+    }
+
+    [Fact]
+    public void TheMenuLeadsToOptionsAndStatsAndBack()
+    {
+        GameRun game = Returning("\"bestScore\":4800");
+        string output = game.Start("wait 2", "tap mainMenuOptionsButton", "wait 1", "show", "tap optionsMainMenuButton", "wait 1", "show",
+            "tap mainMenuStatsButton", "wait 1", "show", "tap statsMainMenuButton", "wait 1", "show", "quit");
+        string[] shows = Regex.Split(output, "-- showing at ").Skip(1).ToArray();
+        Assert.Contains("panel optionsPanel", shows[0]);
+        Assert.DoesNotContain("panel optionsPanel", shows[1]);
+        Assert.Contains("panel statsPanel", shows[2]);
+        Assert.Contains("hiScoreText: 4800", shows[2]);
+        Assert.Contains("multiplierText: 10*", shows[2]);
+        Assert.DoesNotContain("panel statsPanel", shows[3]);
+        Assert.Contains("panel mainMenuPanel", shows[3]);
+        Assert.DoesNotContain("EXCEPTION", output);
+    }
+
+    [Fact]
+    public void BackOnTheMenuAsksBeforeQuitting()
+    {
+        string output = Returning().Start("wait 2", "key Escape", "show", "tap dialogNo", "show", "key Escape", "tap dialogYes", "show", "quit");
+        string[] shows = Regex.Split(output, "-- showing at ").Skip(1).ToArray();
+        Assert.Contains("dialogMessage: Are you sure you want to leave the game?", shows[0]);
+        Assert.DoesNotContain("panel dialog\n", shows[1]);
+        Assert.Equal(2, shows.Length);
+    }
+
+    [Fact]
+    public void OptionsAreSavedAndHoldAtTheNextStart()
+    {
+        GameRun game = Returning();
+        game.Start("wait 2", "tap mainMenuOptionsButton", "tap soundToggleButton", "slide musicSlider 0.5", "tap subtitleOffButton", "tap tutorialOffButton", "quit");
+        string output = game.Start("wait 2", "pref SoundVolume", "pref MusicVolume", "pref ShowSubtitles", "pref ShowTutorial", "quit");
+        Assert.Contains("SoundVolume = 0\n", output);
+        Assert.Contains("MusicVolume = 0.5\n", output);
+        Assert.Contains("ShowSubtitles = 0\n", output);
+        Assert.Contains("ShowTutorial = 0\n", output);
+    }
+
+    static SoundManager Sounds()
+    {
+        return new GameObject("sounds").AddComponent<SoundManager>();
+    }
+
+    [Fact]
+    public void MutingSilencesGameSoundsButNotTheGuiOrMusic()
+    {
+        SoundManager sounds = Sounds();
+        sounds.SetSoundVol(0.8f);
+        sounds.SetMusicVol(0.4f);
+        var clip = new AudioClip { name = "thud" };
+        sounds.MuteGameSound();
+        Assert.Equal(0f, sounds.GetSoundVol());
+        Assert.Equal(0.8f, sounds.GetGuiSoundVol());
+        Assert.Equal(0.4f, sounds.GetMusicVol());
+        sounds.UnmuteGameSound();
+        Assert.Equal(0.8f, sounds.GetSoundVol());
+        AudioSource source = sounds.PlaySoundNoSource(clip, 0.5f, SoundManager.SoundType.Environment);
+        Assert.Equal(0.5f * sounds.GetVolumeByType(SoundManager.SoundType.Environment), source.volume, 3);
+        Assert.True(sounds.IsPlaying(clip));
+        sounds.SetSoundVol(0);
+        Assert.False(sounds.GetSoundOn());
+    }
+
+    [Fact]
+    public void MusicPlaysItsIntroThenItsLoop()
+    {
+        SoundManager sounds = Sounds();
+        var intro = new AudioClip { name = "intro", length = 0.1f };
+        var loop = new AudioClip { name = "loop" };
+        sounds.PlayMusic(intro, loop);
+        Assert.True(sounds.IsPlaying(intro));
+        for (int i = 0; i < 10; i++) Engine.Step();
+        Assert.True(sounds.IsPlaying(loop));
+        Assert.False(sounds.IsPlaying(intro));
+    }
+
+    [Fact]
+    public void DialogButtonsCallTheirDelegatesAndClose()
+    {
+        var go = new GameObject("dialog");
+        go.SetActive(false);
+        var dialog = go.AddComponent<GenericDialog>();
+        dialog.yesButton = new GameObject("yes").AddComponent<UIButton>();
+        dialog.noButton = new GameObject("no").AddComponent<UIButton>();
+        dialog.okButton = new GameObject("ok").AddComponent<UIButton>();
+        foreach (UIButton b in new[] { dialog.yesButton, dialog.noButton, dialog.okButton }) b.transform.parent = go.transform;
+        dialog.titleText = go.AddComponent<SpriteText>();
+        go.SetActive(true);
+        string said = "";
+        dialog.ShowYesNo("Title", "[#FF0000]Sure?", "Yes", "No", () => said += "yes", () => said += "no");
+        Assert.Equal("Title", dialog.titleText.Text);
+        Tap(dialog.noButton);
+        Assert.Equal("no", said);
+        Assert.False(go.activeSelf);
+        dialog.ShowOk("Done", "ok?", "Ok", () => said += "ok");
+        Assert.True(go.activeSelf);
+        Tap(dialog.okButton);
+        Assert.Equal("nook", said);
+    }
+
+    static void Tap(UIButton button)
+    {
+        foreach (var evt in new[] { POINTER_INFO.INPUT_EVENT.PRESS, POINTER_INFO.INPUT_EVENT.TAP, POINTER_INFO.INPUT_EVENT.RELEASE })
+        {
+            var ptr = new POINTER_INFO { evt = evt, targetObj = button };
+            button.OnInput(ref ptr);
+        }
+    }
+}

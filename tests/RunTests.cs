@@ -1,0 +1,356 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using UnityEngine;
+using Xunit;
+
+/// <summary>A run, played through the start as a player would: the intro, the HUD, steering, gems, the chaser, obstacles, game
+/// over, pause and the tutorial. Runs on a made-up track take their tile weights from the content server.</summary>
+public class RunTests
+{
+    static readonly string[] Bands = { "0", "250", "500", "750", "1000", "1500", "2000", "2500", "3000", "4000", "5000", "Roof", "Yard" };
+
+    /// <summary>A returning player who has done the tutorial and seen the long intro.</summary>
+    static GameRun Returning()
+    {
+        var game = new GameRun();
+        game.SavePrefs("{\"StartupCount\":1,\"ShowTutorial\":0,\"SeenLongMaleIntro\":1}");
+        return game;
+    }
+
+    /// <summary>A returning player on a track of one tile type after the starting straights (an obstacle is followed by a straight).</summary>
+    static string OnTrackOf(string tileType, params string[] commands)
+    {
+        using (var server = new ContentServer())
+        {
+            File.WriteAllText(Path.Combine(server.Folder, "weights.txt"), string.Concat(Bands.Select(b => "{" + b + "}\n*" + tileType + "*[100]\n*ringBalance*[100]\n")));
+            GameRun game = Returning();
+            game.Settings["GAME_CONTENT_URL"] = server.Url;
+            return game.Start(new[] { "wait 1.5", "tap mainMenuPlayButton" }.Concat(commands).Concat(new[] { "quit" }).ToArray());
+        }
+    }
+
+    static string[] Shows(string output)
+    {
+        return Regex.Split(output, "-- showing at ").Skip(1).ToArray();
+    }
+
+    static int Number(string show, string text)
+    {
+        return int.Parse(Regex.Match(show, "\n" + text + ": \\D*(\\d+)").Groups[1].Value);
+    }
+
+    [Fact]
+    public void PlayRunsTheIntroThenTheRunWhoseScoreGrows()
+    {
+        string output = Returning().Start("wait 1.5", "show", "tap mainMenuPlayButton", "wait 3", "show", "wait 4", "show", "wait 3", "show", "quit");
+        string[] shows = Shows(output);
+        Assert.Contains("panel mainMenuPanel", shows[0]);
+        Assert.DoesNotContain("panel mainMenuPanel", shows[1]);
+        Assert.Contains("windowOpen", shows[1]);
+        Assert.Contains("panel HudFull(Clone)", shows[2]);
+        Assert.Contains("gemText: 0", shows[2]);
+        Assert.True(Number(shows[3], "scoreText") > Number(shows[2], "scoreText") + 400);
+        Assert.DoesNotContain("EXCEPTION", output);
+    }
+
+    [Fact]
+    public void SteeringTurnsJumpsSlidesAndTiltsThroughTheTutorialsObstacles()
+    {
+        string output = new GameRun().Start("frames 3", "wait 16.1", "show", "swipe up", "wait 0.9", "show", "swipe down", "wait 0.8", "show",
+            "swipe left", "wait 0.6", "show", "tilt -0.5", "wait 1", "show", "tilt 0", "swipe right", "wait 1", "show", "wait 1.5", "quit");
+        string[] shows = Shows(output);
+        Assert.Contains("tutorialText: Swipe up to jump!", shows[0]);
+        Assert.Contains("tutorialText: Swipe down to slide!", shows[1]);
+        Assert.Contains("Male/Jump/jump1", output);
+        Assert.Contains("tutorialText: Swipe left to turn!", shows[2]);
+        Assert.Contains("slideSound", shows[2]);
+        Assert.Contains("tutorialText: Tilt to move aside!", shows[3]);
+        Assert.Contains("tutorialText: Swipe right to turn!", shows[4]);
+        Assert.Contains("tutorialText: Well done! Now keep running!", shows[5]);
+        // Past the pit, under the branch, round both corners and by the barricade: no fall, no stumble.
+        Assert.DoesNotContain("gameOverSound", output.Substring(0, output.LastIndexOf("> wait 1.5")));
+        Assert.DoesNotContain("Damage/damage1", output);
+        Assert.Contains("LOG: [TileGenerator] Tutorial finished", output);
+        Assert.DoesNotContain("EXCEPTION", output);
+    }
+
+    [Fact]
+    public void TheTutorialResetsOnFailureAndOnceFinishedTheNextStartShowsTheMenu()
+    {
+        var game = new GameRun();
+        // The first pit is not jumped: the runner falls and the tutorial starts over; the second time every obstacle is passed.
+        string first = game.Start("frames 3", "wait 16.1", "show", "wait 1", "show", "wait 1.5", "show", "wait 0.5", "show",
+            "swipe up", "wait 0.9", "swipe down", "wait 0.8", "swipe left", "wait 0.6", "tilt -0.5", "wait 1", "tilt 0", "swipe right", "wait 1", "show",
+            "wait 1.5", "pref StartupCount", "pref ShowTutorial", "quit");
+        string[] shows = Shows(first);
+        Assert.Contains("tutorialText: Swipe up to jump!", shows[0]);
+        Assert.Contains("gameOverSound", shows[1]);
+        Assert.Contains("tutorialText: Run! Don't let him catch you!", shows[2]);
+        Assert.Contains("tutorialText: Swipe up to jump!", shows[3]);
+        Assert.Contains("tutorialText: Well done! Now keep running!", shows[4]);
+        Assert.Contains("LOG: [TileGenerator] Tutorial finished", first);
+        Assert.Contains("StartupCount = 1", first);
+        Assert.Contains("ShowTutorial = 0", first);
+
+        string next = game.Start("wait 2", "show", "quit");
+        Assert.Contains("panel mainMenuPanel", Shows(next)[0]);
+        Assert.DoesNotContain("Tutorial Started", next);
+        Assert.DoesNotContain("EXCEPTION", first + next);
+    }
+
+    /// <summary>Metres run, from the HUD: the score is (metres + 5 x gems) x multiplier + bonus.</summary>
+    static int Metres(string show, int bonus)
+    {
+        return (Number(show, "scoreText") - bonus) / 10 - 5 * Number(show, "gemText");
+    }
+
+    [Fact]
+    public void OnAStraightTrackGemsGiveABonusEveryHundredSpeedRisesPast500mAndStumblesGetTheRunnerCaught()
+    {
+        string output = OnTrackOf("Straight", "pref Coins", "wait 16", "show", "wait 8", "show", "wait 12", "show",
+            "tap pauseButton", "show", "tap pauseResumeButton", "wait 3.5", "show", "wait 8", "show",
+            "tilt 0.5", "wait 1.5", "show", "wait 1", "show", "tilt 0",
+            "swipe left", "show", "wait 1.5", "swipe right", "wait 1.5", "swipe left", "wait 4", "show", "tap noThanksButton", "wait 1", "show",
+            "pref Coins", "pref totalCollected");
+        string[] shows = Shows(output);
+        Assert.InRange(Number(shows[0], "gemText"), 10, 40);
+        Assert.True(Number(shows[1], "gemText") > Number(shows[0], "gemText") + 30);
+        // Past a hundred gems the bonus step adds 600 times the multiplier to the score.
+        string pause = shows[3];
+        Assert.Contains("panel pausePanel", pause);
+        int metres = Number(pause, "distanceText"), total = Number(pause, "ringText"), score = Number(pause, "scoreText");
+        Assert.InRange(total, 100, 199);
+        Assert.Contains("multiplierText: 10*", pause);
+        Assert.InRange(score, (metres + 5 * total) * 10 + 6000 - 100, (metres + 5 * total) * 10 + 6000);
+        // Eight seconds past 500 m cover more ground than eight seconds before it.
+        int before = Metres(shows[1], 0) - Metres(shows[0], 0), after = Metres(shows[5], 6000) - Metres(shows[4], 6000);
+        Assert.InRange(before, 150, 156);
+        Assert.InRange(after, before + 3, before + 12);
+        // Tilted aside, the runner leaves the row of gems in the middle lane.
+        Assert.Equal(Number(shows[6], "gemText"), Number(shows[7], "gemText"));
+        // A side swipe on a straight stumbles; three close together bring the chaser in: he tackles and the run ends as caught
+        // (past 500 m a resurrection is offered first), the gems banked.
+        Assert.Contains("Damage/damage1", shows[8]);
+        Assert.Contains("LOG: event Death {Cause=Caught}", output);
+        Assert.Contains("panel resurrectPanel", shows[9]);
+        string over = shows[10];
+        Assert.Contains("panel gameOverPanel", over);
+        int banked = Number(over, "ringText");
+        Assert.True(banked > total);
+        int coins = int.Parse(Regex.Match(output, "Coins = (\\d+)").Groups[1].Value);
+        Assert.Contains("Coins = " + (coins + banked), output);
+        Assert.Contains("totalCollected = " + banked, output);
+        Assert.DoesNotContain("EXCEPTION", output);
+    }
+
+    [Theory]
+    [InlineData("JumpAvoidDeath", "Pit", "swipe up")]
+    [InlineData("SlideAvoidDeath", "TreeBranch", "swipe down")]
+    [InlineData("CarRow", "Car", "tilt 0.5")]
+    public void AnObstacleIsPassedWithItsMoveAndOtherwiseEndsTheRunWithItsDeathType(string tileType, string death, string move)
+    {
+        // The first obstacle lies on the tile at 120 m: the move passes it; the next one, 40 m on, ends the run.
+        string[] timing = move.StartsWith("tilt") ? new[] { "wait 11.1", move, "wait 1.4", "tilt 0" } : new[] { "wait 11.85", move };
+        string output = OnTrackOf(tileType, timing.Concat(new[] { "wait 8", "show" }).ToArray());
+        Assert.Single(Regex.Matches(output, "LOG: event Death"));
+        Assert.Contains("LOG: event Death {Cause=" + death + "}", output);
+        string over = Shows(output).Last();
+        Assert.Contains("panel gameOverPanel", over);
+        Assert.InRange(Number(over, "distanceText"), 140, 160);
+        Assert.DoesNotContain("EXCEPTION", output);
+    }
+
+    [Fact]
+    public void GameOverShowsTheRunSavesTheBestAndRetriesOrGoesHome()
+    {
+        // The first run jumps the first pit and falls into the second; the retried run falls into the first.
+        string output = OnTrackOf("JumpAvoidDeath", "wait 11.85", "swipe up", "wait 8", "show",
+            "pref bestDistance", "pref bestScore", "pref totalDistance", "pref totalCollected",
+            "tap gameOverRetryButton", "wait 8", "show", "wait 8", "show", "pref bestDistance",
+            "tap gameOverHomeButton", "wait 1", "tap fbLeaderboardCloseButton", "wait 1", "show");
+        string[] shows = Shows(output);
+        string first = shows[0];
+        Assert.Contains("panel gameOverPanel", first);
+        int metres = Number(first, "distanceText"), score = Number(first, "scoreText"), gems = Number(first, "ringText");
+        Assert.Contains("highscoreText: " + score, first);
+        Assert.Contains("newHighScoreStamp: New Best!", first);
+        Assert.Contains("multiplierText: 10*", first);
+        Assert.Contains("bestDistance = " + metres, output);
+        Assert.Contains("bestScore = " + score, output);
+        Assert.Contains("totalDistance = " + metres, output);
+        Assert.Contains("totalCollected = " + gems, output);
+        Assert.Contains("panel HudFull(Clone)", shows[1]);
+        string second = shows[2];
+        Assert.Contains("panel gameOverPanel", second);
+        Assert.True(Number(second, "distanceText") < metres);
+        Assert.Contains("highscoreText: " + score, second);
+        Assert.DoesNotContain("newHighScoreStamp", second);
+        Assert.Equal(2, Regex.Matches(output, "bestDistance = " + metres).Count);
+        Assert.Contains("panel mainMenuPanel", shows[3]);
+        Assert.DoesNotContain("EXCEPTION", output);
+    }
+
+    [Fact]
+    public void PauseStopsTheRunShowsItAndResumesAfterACountdownRetryAndMenuAskFirst()
+    {
+        string output = OnTrackOf("Straight", "wait 13", "tap pauseButton", "show", "wait 2", "show", "tap pauseResumeButton", "wait 2", "show",
+            "wait 1.5", "show", "pause", "show", "tap pauseRetryButton", "show", "tap dialogYes", "wait 8", "show",
+            "pause", "tap pauseMainMenuButton", "show", "tap dialogYes", "wait 1", "show");
+        string[] shows = Shows(output);
+        string paused = shows[0];
+        Assert.Contains("panel pausePanel\n  button pauseMainMenuButton\n  button pauseResumeButton\n  button pauseRetryButton", paused);
+        Assert.DoesNotContain("panel HudFull", paused);
+        int metres = Number(paused, "distanceText"), gems = Number(paused, "ringText");
+        Assert.True(gems > 0);
+        Assert.Contains("multiplierText: 10*", paused);
+        Assert.InRange(Number(paused, "scoreText"), (metres + 5 * gems) * 10 - 100, (metres + 5 * gems) * 10);
+        // Time stands still while paused.
+        Assert.Equal(metres, Number(shows[1], "distanceText"));
+        // Resume counts down three steps of 0.75 s before the run goes on.
+        Assert.DoesNotContain("panel HudFull", shows[2]);
+        Assert.DoesNotContain("panel pausePanel", shows[2]);
+        Assert.Contains("countdownSound", shows[2]);
+        Assert.Contains("panel HudFull(Clone)", shows[3]);
+        Assert.True(Number(shows[3], "scoreText") > Number(paused, "scoreText"));
+        // The app going to the background pauses the run.
+        Assert.Contains("panel pausePanel", shows[4]);
+        Assert.Contains("dialogTitle: Restart Game?", shows[5]);
+        Assert.Contains("panel HudFull(Clone)", shows[6]);
+        Assert.True(Number(shows[6], "scoreText") < Number(shows[3], "scoreText"));
+        Assert.Contains("dialogTitle: Quit Current Game?", shows[7]);
+        Assert.Contains("panel mainMenuPanel", shows[8]);
+        Assert.DoesNotContain("EXCEPTION", output);
+    }
+}
+
+/// <summary>The rules a run rests on, on parts made in this process: tile choice by weights and distance, turn tiles and their
+/// exits, and the track taking tiles from the pool ahead of the runner and giving them back behind.</summary>
+[Collection("In-process game objects")]
+public class RunRules
+{
+    static T Part<T>(string name, bool active = false) where T : Component
+    {
+        var go = new GameObject(name);
+        go.SetActive(active);
+        return go.AddComponent<T>();
+    }
+
+    class Weights : FetchTileWeights
+    {
+        public static void Load(string text)
+        {
+            var weights = Part<Weights>("weights");
+            weights.Awake();
+            weights.typeNames = new Dictionary<string, Tile.TileType>();
+            foreach (Tile.TileType t in Enum.GetValues(typeof(Tile.TileType))) weights.typeNames[t.ToString()] = t;
+            weights.Parse(text);
+        }
+    }
+
+    static PlayerController RunnerAt(float metres)
+    {
+        if (PlayerController.myInstance == null) PlayerController.myInstance = Part<PlayerController>("runner");
+        PlayerController.myInstance.StartDistance = 0;
+        PlayerController.myInstance.RunDistance = metres;
+        return PlayerController.myInstance;
+    }
+
+    static Dictionary<Tile.TileType, int> Picks(TileGenerator.TileSet set, bool allowTurns, bool afterObstacle)
+    {
+        var picks = new Dictionary<Tile.TileType, int>();
+        for (int i = 0; i < 2000; i++)
+        {
+            Tile.BuildInfo b = TileWeightManager.GetTile(set, Tile.TileFormat.any, allowTurns, afterObstacle);
+            picks[b._type] = (picks.TryGetValue(b._type, out int n) ? n : 0) + 1;
+        }
+        return picks;
+    }
+
+    [Fact]
+    public void TilesArePickedByTheWeightsOfTheDistanceBandOrOfTheirSet()
+    {
+        if (FetchTileWeights.GetInstance == null)
+        {
+            Weights.Load("{0}\n*Straight*[3]\n*Turn*[1]\n*ringBalance*[90]\n{500}\n*Straight*[1]\n*CarRow*[1]\n*JumpAvoidDeath*[2]\n{Roof}\n*ToYard*[1]\n");
+        }
+        UnityEngine.Random.InitState(7);
+        RunnerAt(100);
+        var start = Picks(TileGenerator.TileSet.Road, true, false);
+        Assert.Equal(new[] { Tile.TileType.Straight, Tile.TileType.Turn }, start.Keys.OrderBy(k => k));
+        Assert.InRange(start[Tile.TileType.Turn], 400, 600);
+        Assert.Equal(90, TileWeightManager._instance.ringBalance);
+        Assert.Equal(new[] { Tile.TileType.Straight }, Picks(TileGenerator.TileSet.Road, false, false).Keys);
+
+        // Past 500 m the 500 band's weights apply; after an obstacle only a free tile may follow; roofs have their own table.
+        RunnerAt(650);
+        var later = Picks(TileGenerator.TileSet.Road, true, false);
+        Assert.InRange(later[Tile.TileType.JumpAvoidDeath], 900, 1100);
+        Assert.InRange(later[Tile.TileType.CarRow], 400, 600);
+        Assert.Equal(new[] { Tile.TileType.Straight }, Picks(TileGenerator.TileSet.Road, true, true).Keys);
+        Assert.Equal(new[] { Tile.TileType.ToYard }, Picks(TileGenerator.TileSet.RoofTerrain, true, false).Keys);
+        Assert.Equal(Tile.TileType.TerrainTile, TileWeightManager.GetTile(TileGenerator.TileSet.Yard, Tile.TileFormat.terrain, true)._type);
+        Assert.Equal(TileGenerator.TileSet.YardTerrain, TileWeightManager.GetTile(TileGenerator.TileSet.Yard, Tile.TileFormat.terrain, true)._tileSet);
+    }
+
+    [Fact]
+    public void TheTrackTakesTilesAheadFromThePoolTurnsThemAndGivesThemBackBehind()
+    {
+        foreach (ObjectFinder.ObjectName n in new[] { ObjectFinder.ObjectName.Pool, ObjectFinder.ObjectName.AccessoryPool })
+            if (!ObjectFinder.mapping.ContainsKey(n) || ObjectFinder.mapping[n] == null) ObjectFinder.mapping[n] = new GameObject(n.ToString());
+        Time.timeScale = 1;
+        PlayerController runner = RunnerAt(0);
+        runner.transform.position = new Vector3(0, -1.5f, 0);
+        TilePoolManager pool = null;
+        TileGenerator track = null;
+        Engine.RunBuilding(() =>
+        {
+            if (FetchSettings.GetInstance == null) new GameObject("FetchSettings").AddComponent<FetchSettings>();
+            pool = new GameObject("TilePoolManager").AddComponent<TilePoolManager>();
+            pool.roadPaths = Resources.LoadAll("Tiles/Road", typeof(Tile)).Cast<Tile>().ToList();
+            pool.roofPaths = pool.yardPaths = pool.roadTerrain = pool.roofTerrain = pool.yardTerrain = new List<Tile>();
+            pool.roadAccessories = pool.roofAccessories = pool.yardAccessories = new List<TileAccessory>();
+            pool.ringGroupPrefab = Resources.Load<RingGroup>("Prefabs/RingGroup");
+            track = pool.gameObject.AddComponent<TileGenerator>();
+        });
+        Engine.Step();
+        List<Tile> straights = pool.nameToTileDict.Values.SelectMany(copies => copies).Where(t => t.myType == Tile.TileType.Straight).ToList();
+        Func<int> pooled = () => pool.tileSetToPool[TileGenerator.TileSet.Road][Tile.TileType.Straight].Count;
+        try
+        {
+            // Off the run the track is laid in straights: the runner's tile and five ahead, 20 m apart.
+            Assert.Equal(straights.Count - 6, pooled());
+            Assert.Equal(new Vector3(0, -1.5f, 0), track.currentTileCenter);
+            Assert.Equal(new Vector3(0, -1.5f, 20), track.nextTile.transform.position);
+            Assert.Equal(new[] { 0f, 20f, 40f, 60f, 80f, 100f }, straights.Where(t => !t.available).Select(t => t.transform.position.z).OrderBy(z => z));
+
+            // Three tiles on, one tile stays behind the runner; the two before it are back in the pool, and two more lie ahead.
+            runner.transform.position = new Vector3(0, -1.5f, 61);
+            Engine.Step();
+            Assert.Equal(new Vector3(0, -1.5f, 60), track.currentTileCenter);
+            Assert.Equal(new[] { 40f, 60f, 80f, 100f, 120f, 140f, 160f }, straights.Where(t => !t.available).Select(t => t.transform.position.z).OrderBy(z => z));
+            Assert.All(straights.Where(t => t.available), t => Assert.Equal(pool.poolPosition, t.transform.position));
+
+            // A left turn laid facing +x (a quarter turn clockwise) opens forward and left in world terms, and comes back unturned.
+            Tile turn = pool.nameToTileDict["RoadTurnLeft"][0];
+            track.RotateTile(turn, TileGenerator.Direction.R, 90);
+            Assert.Equal(90, turn.rotation);
+            Assert.True(turn.exitForward && turn.exitLeft && !turn.exitBack && !turn.exitRight);
+            track.RotateTile(turn, TileGenerator.Direction.R, 180);
+            Assert.True(turn.exitBack && turn.exitRight && !turn.exitForward && !turn.exitLeft);
+            pool.tileSetToPool[TileGenerator.TileSet.Road][Tile.TileType.Turn].Remove(turn);
+            pool.ResetTile(turn, track);
+            Assert.Equal(0, Mathf.RoundToInt(turn.transform.eulerAngles.y));
+            Assert.True(turn.exitBack && turn.exitLeft && !turn.exitForward && !turn.exitRight && turn.available);
+        }
+        finally
+        {
+            UnityEngine.Object.Destroy(pool.gameObject);
+            foreach (List<Tile> copies in pool.nameToTileDict.Values) foreach (Tile t in copies) UnityEngine.Object.Destroy(t.gameObject);
+            foreach (RingGroup g in pool.ringGroups) UnityEngine.Object.Destroy(g.gameObject);
+            Engine.Step();
+        }
+    }
+}

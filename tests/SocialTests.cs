@@ -1,0 +1,264 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using MiniJSON;
+using UnityEngine;
+using Xunit;
+
+/// <summary>Facebook, Twitter, Game Center, the friends' leaderboard and the distance markers; truck ads, game-over ads and
+/// the offerwall: as a returning player meets them, then the rules they rest on.</summary>
+public class SocialTests
+{
+    const string Player = "\"StartupCount\":1,\"ShowTutorial\":0";
+
+    static GameRun Returning(string ints = "")
+    {
+        var game = new GameRun();
+        game.SavePrefs("{" + Player + ints + "}");
+        return game;
+    }
+
+    /// <summary>No exception in the social, ads or offerwall code (other parts of the game report their own).</summary>
+    static string Checked(string output)
+    {
+        foreach (Match m in Regex.Matches(output, @"EXCEPTION: .*(\n   at .*)*"))
+            Assert.DoesNotMatch("Social|FB|Leaderboard|GameCenter|Notification|Truck|AdRunner|AdProvider|Offerwall|Tapjoy|Vungle|Tombstone", m.Value);
+        return output;
+    }
+
+    static string[] Shows(string output)
+    {
+        return Regex.Split(output, "-- showing at ").Skip(1).ToArray();
+    }
+
+    [Fact]
+    public void FacebookPromptsToConnectGameCenterFailsAtStartAndResumeAndTheNotificationChoiceIsSaved()
+    {
+        string output = Checked(Returning().Start("frames 3", "wait 2", "tap mainMenuOfferwallButton",
+            "tap mainMenuStatsButton", "wait 1", "tap statsFbLeaderboardButton", "frames 2", "show", "tap fbConnectButton", "frames 2", "show",
+            "tap statsMainMenuButton", "wait 1", "tap mainMenuOptionsButton", "wait 1", "tap optionsFbButton", "tap notificationsButton",
+            "frames 2", "show", "pref LocalNotificationsEnabled", "pause", "resume", "quit"));
+        string[] shows = Shows(output);
+        Assert.Contains("Social authentication FAILED in load scene", output);
+        Assert.Contains("[LeaderboardManager] Game Center / GameCircle sign-in failed", output);
+        // On Google the offerwall is not Tapjoy's, and with no offers its button stays hidden.
+        Assert.DoesNotContain("Starting Tapjoy!", output);
+        Assert.Contains("no such control: mainMenuOfferwallButton", output);
+        // Not connected: the connect screen offers to connect; the stand-in cancels the login and the screen closes.
+        Assert.Contains("fbConnectTitle: CONNECT TO", shows[0]);
+        Assert.Contains("fbConnectButtonText: Connect", shows[0]);
+        Assert.DoesNotContain("fbConnectShareButtonText", shows[0]);
+        Assert.Contains("Facebook login cancelled", output);
+        Assert.DoesNotContain("fbConnectTitle", shows[1]);
+        Assert.Contains("panel statsPanel", shows[1]);
+        // The options' Facebook button logs out, so it shows only while connected.
+        Assert.Contains("no such control: optionsFbButton", output);
+        Assert.Contains("dialogMessage: You will no longer be notified", shows[2]);
+        Assert.Contains("LocalNotificationsEnabled = 0", output);
+        Assert.Contains("[InitGameCenter] Game Center sign-in failed on resume", output.Substring(output.IndexOf("> resume")));
+    }
+
+    [Fact]
+    public void OnIOSTapjoyConnectsButTheOfferwallNeedsTheSettingAndTheAdNetworkToShow()
+    {
+        using var server = new ContentServer();
+        string settings = Path.Combine(server.Folder, "settings.txt");
+        File.WriteAllText(settings, File.ReadAllText(settings).Replace("\"OfferwallEnabled\": false", "\"OfferwallEnabled\": true"));
+        GameRun game = Returning(",\"Bucks\":7");
+        game.Settings["GAME_CONTENT_URL"] = server.Url;
+        game.Settings["GAME_PLATFORM"] = "IPhonePlayer";
+        string output = Checked(game.Start("frames 3", "wait 2", "tap mainMenuOfferwallButton", "pref Bucks", "quit"));
+        Assert.Contains("Tapjoy connected", output);
+        Assert.Contains("[OfferwallManager] - Offerwall enabled on cloud file: True", output);
+        Assert.Contains("no such control: mainMenuOfferwallButton", output);
+        Assert.Contains("Bucks = 7", output);
+    }
+
+    [Fact]
+    public void AtGameOverShareTweetsAndPromptsAndTheFriendsLeaderboardShowsTheRunsScoreThenTheMenu()
+    {
+        using var server = new ContentServer();
+        string settings = Path.Combine(server.Folder, "settings.txt");
+        File.WriteAllText(settings, File.ReadAllText(settings).Replace("\"forceFBLeaderboard\": false", "\"forceFBLeaderboard\": true"));
+        GameRun game = Returning();
+        game.Settings["GAME_CONTENT_URL"] = server.Url;
+        string output = Checked(game.Start("frames 3", "wait 2", "tap mainMenuPlayButton", "wait 30", "tap collectionWonCloseButton",
+            "tap achievementsBackButton", "frames 2", "show", "tap gameOverShareButton", "show", "tap gameOverTwitterButton", "tap gameOverFbButton",
+            "show", "tap fbConnectCloseButton", "tap gameOverHomeButton", "wait 1", "show", "tap fbLeaderboardConnectButton", "show",
+            "tap fbConnectButton", "tap fbLeaderboardCloseButton", "wait 1", "show", "quit"));
+        string[] shows = Shows(output);
+        string score = Regex.Match(shows[0], @"scoreText: (\d+)").Groups[1].Value;
+        Assert.Contains("panel gameOverPanel", shows[0]);
+        Assert.DoesNotContain("gameOverTwitterButtonText", shows[0]);
+        Assert.Contains("gameOverTwitterButtonText: Tweet", shows[1]);
+        Assert.Contains("gameOverFbButtonText: Facebook", shows[1]);
+        Assert.Contains("Tweet cancelled", output);
+        Assert.Contains("fbConnectTitle: CONNECT TO", shows[2]);
+        Assert.Contains("show fb leaderboard panel", output);
+        Assert.DoesNotContain("panel gameOverPanel", shows[3]);
+        Assert.Contains("fbName: You\nfbScore: " + score + "\n", shows[3]);
+        Assert.Contains("fbRunScoreText: " + score, shows[3]);
+        Assert.Contains("fbLeaderboardConnectText: Connect to Facebook", shows[3]);
+        Assert.Contains("fbConnectButtonText: Connect", shows[4]);
+        Assert.Contains("Facebook login cancelled", output);
+        Assert.DoesNotContain("fbName", shows[5]);
+        Assert.Contains("panel mainMenuPanel", shows[5]);
+    }
+
+    /// <summary>The texts shown once a second from the 15th to the 25th second of a run that starts with these saved distances.</summary>
+    static string RunWithSaved(int lastRun, int bestRun)
+    {
+        var commands = new List<string> { "frames 3", "wait 2", "tap mainMenuPlayButton", "wait 13" };
+        for (int i = 0; i < 10; i++) commands.AddRange(new[] { "wait 1", "show" });
+        commands.Add("quit");
+        return Checked(Returning(",\"lastrundistance\":" + lastRun + ",\"bestDistance\":" + bestRun).Start(commands.ToArray()));
+    }
+
+    [Fact]
+    public void ARunPassesTheLastRunMarkerBeforeTheBestAndTheBestAloneWhenTheyAreOne()
+    {
+        string both = RunWithSaved(55, 80), one = RunWithSaved(55, 55);
+        Assert.Contains("tombstoneName: Last Run", both);
+        Assert.DoesNotContain("tombstoneName: Best Run", both.Substring(0, both.IndexOf("tombstoneName: Last Run")));
+        Assert.Contains("tombstoneName: Best Run", one);
+        Assert.DoesNotContain("tombstoneName: Last Run", one);
+    }
+
+    /// <summary>A returning player whose new achievements are behind them, so each game over goes straight to its screen.</summary>
+    static GameRun Settled(string ints, string strings = "{}")
+    {
+        var game = new GameRun();
+        game.SavePrefs("{" + Player + ",\"LaunchCountForAds\":5" + ints + "}", "{\"streaker.storeRank1\":100,\"streaker.storeRank6\":100}", strings);
+        game.Settings["GAME_SEED"] = "1";
+        return game;
+    }
+
+    static readonly string[] ThreeRuns = { "frames 3", "wait 2", "tap mainMenuPlayButton", "wait 30", "tap collectionWonCloseButton", "frames 2",
+        "pref TruckAdsTrucksPassed_launch_promo", "tap gameOverRetryButton", "wait 30", "tap collectionWonCloseButton", "frames 2",
+        "tap gameOverRetryButton", "wait 30", "frames 2", "show", "tap adClickedButton", "frames 2", "show", "pref TruckAdsTrucksPassed_launch_promo" };
+
+    [Fact]
+    public void TrucksShowTheCampaignsAdAndCountAndTheThirdGameOverShowsItsInterstitialWhoseClickOpensTheLink()
+    {
+        using var server = new ContentServer();
+        GameRun game = Settled(",\"TruckAdsTrucksPassed_launch_promo\":1", "{\"TruckAdsCurrentCampaign\":\"launch_promo\"}");
+        game.Settings["GAME_CONTENT_URL"] = server.Url;
+        string output = Checked(game.Start(ThreeRuns.Concat(new[] { "quit" }).ToArray()));
+        string[] shows = Shows(output);
+        // The first run passes a truck: the saved count of the priority campaign goes up by one.
+        Assert.Contains("TruckAdsTrucksPassed_launch_promo = 2", output);
+        // Ads are due by the settings but for the ad network, which has no interstitial: no ad is run.
+        Assert.Contains("EnoughSessionRunsForAds: True\n  EnoughLaunchesForAds: True\n  !InventoryManager.instance.IsNoAdsPurchased: True\n"
+            + "  interstitial available: False", output);
+        Assert.DoesNotContain("GameOverAdRunner", output);
+        Assert.Contains("Showed truck ad!", output);
+        Assert.Contains("adClickedButtonText: Open", shows[0]);
+        Assert.Contains("event TruckAd_LaunchPromo_Click {tag=LaunchPromo_Click, campaign=launch_promo, interstitial=promo_gameover1.png", output);
+        Assert.Contains("OPEN URL: http://www.example.com/promo?device=" + SystemInfo.deviceUniqueIdentifier, output);
+        Assert.DoesNotContain("adClickedButtonText", shows[1]);
+        Assert.Contains("TruckAdsTrucksPassed_launch_promo = 0", output.Substring(output.LastIndexOf("> pref")));
+    }
+
+    [Fact]
+    public void WithNoAdsOwnedNoGameOverAdIsDueAndWithoutAnyCampaignTrucksCountNothing()
+    {
+        string output = Checked(Settled(",\"NoAdsPurcashed\":1").Start(ThreeRuns.Take(7).Concat(new[] { "quit" }).ToArray()));
+        Assert.Contains("!InventoryManager.instance.IsNoAdsPurchased: False", output);
+        Assert.Contains("TruckAdsTrucksPassed_launch_promo is not set", output);
+        Assert.Contains("Campaign over, no truck ads reported", output);
+    }
+
+    // The rules.
+
+    static TruckAdCampaign Campaign(string json)
+    {
+        return TruckAdCampaign.FromJSONDictionary((Dictionary<string, object>)Json.Deserialize(json));
+    }
+
+    [Fact]
+    public void CampaignsParseWithTheirDefaultsAndBadEntriesAreDropped()
+    {
+        TruckAdCampaign c = Campaign("{\"uniqueId\":\"parse\",\"campaignType\":\"Priority\",\"truckAds\":[\"a.png\",\"b.png\"]}");
+        Assert.Equal(TruckAdCampaign.CampaignType.Priority, c.campaignType);
+        Assert.Equal(new[] { "a.png", "b.png" }, c.truckAds);
+        Assert.Empty(c.interstitialAds);
+        Assert.False(c.ConfiguredToShowInterstitial());
+        Assert.Null(c.GetInterstitialToShow());
+        Assert.True(c.CanShowTruckAds());
+        Assert.Null(Campaign("{\"campaignType\":\"Period\",\"truckAds\":[]}"));
+        Assert.Null(Campaign("{\"uniqueId\":\"x\",\"campaignType\":\"Weekly\",\"truckAds\":[]}"));
+        Assert.Null(Campaign("{\"uniqueId\":\"x\",\"campaignType\":\"Period\"}"));
+    }
+
+    [Fact]
+    public void CampaignsShowOnlyWithinTheirTimeWindowAndWithTruckAds()
+    {
+        string ads = ",\"campaignType\":\"Period\",\"truckAds\":[\"a.png\"]";
+        Assert.True(Campaign("{\"uniqueId\":\"now\",\"startTime\":1000,\"endTime\":4102444800" + ads + "}").CanShowTruckAds());
+        Assert.False(Campaign("{\"uniqueId\":\"later\",\"startTime\":4102444800" + ads + "}").CanShowTruckAds());
+        Assert.False(Campaign("{\"uniqueId\":\"over\",\"endTime\":1000" + ads + "}").CanShowTruckAds());
+        Assert.False(Campaign("{\"uniqueId\":\"empty\",\"campaignType\":\"Period\",\"truckAds\":[]}").CanShowTruckAds());
+    }
+
+    [Fact]
+    public void TheInterstitialIsDueAfterItsTrucksAndTheInterstitialsTakeTurns()
+    {
+        TruckAdCampaign c = Campaign("{\"uniqueId\":\"turns" + System.Guid.NewGuid().ToString("N") + "\",\"campaignType\":\"Period\","
+            + "\"truckAds\":[\"t.png\"],\"interstitialAds\":[\"one.png\",\"two.png\"],\"interstitialURL\":\"http://x/?id={{{UDID}}}\","
+            + "\"trucksBeforeInterstitial\":3,\"tag\":\"Turns\"}");
+        Assert.Equal(2, c.UpdateTrucksPassed(2));
+        Assert.False(c.ShouldShowInterstitial());
+        Assert.Equal(3, c.UpdateTrucksPassed(1));
+        Assert.True(c.ShouldShowInterstitial());
+        Assert.Equal("one.png", c.GetInterstitialToShow());
+        Assert.Equal("Turns_Click", c.ClickFlurryParams()["tag"]);
+        Assert.Equal("http://x/?id={{{UDID}}}", c.ClickFlurryParams()["url"]);
+        Assert.Equal("Turns_Dismiss", c.DismissFlurryParams()["tag"]);
+        c.ShowedInterstitialAd();
+        Assert.Equal("two.png", c.GetInterstitialToShow());
+        c.ShowedInterstitialAd();
+        Assert.Equal("one.png", c.GetInterstitialToShow());
+        c.ResetTrucksPassed();
+        Assert.False(c.ShouldShowInterstitial());
+    }
+
+    [Fact]
+    public void TapjoyPointsAreCreditedAsBucksOnce()
+    {
+        InventoryManager inventory = InventoryManager.instance ?? new GameObject("inventory").AddComponent<InventoryManager>();
+        OfferwallManager manager = OfferwallManager.Instance ?? new GameObject("offerwall").AddComponent<OfferwallManager>();
+        var tapjoy = new GameObject("tapjoy").AddComponent<TapjoyOfferwallIOS>();
+        Assert.True(tapjoy.SupportsPlatform(RuntimePlatform.IPhonePlayer));
+        Assert.False(tapjoy.SupportsPlatform(RuntimePlatform.Android));
+        tapjoy.Manager = manager;
+        tapjoy.Initialize();
+        Assert.True(tapjoy.HasOffers());
+        int bucks = inventory.GetItemCount(InventoryManager.ComsumableType.Bucks);
+        TapjoyPlugin.SetTapPoints(25);
+        tapjoy.CheckForNewCurrency();
+        tapjoy.CheckForNewCurrency();
+        Assert.Equal(bucks + 25, inventory.GetItemCount(InventoryManager.ComsumableType.Bucks));
+        Assert.Equal(0, TapjoyPlugin.QueryTapPoints());
+        Object.Destroy(tapjoy.gameObject);
+    }
+
+    [Fact]
+    public void ThePresentableListHasTheRunsScoreAndFriendsArePassedOnceEach()
+    {
+        List<FBScore> scores = new FBScoreManager(null).BuildPresentableScoreList(1234);
+        Assert.Equal("You", Assert.Single(scores).player.name);
+        Assert.Equal(1234, scores[0].score);
+
+        var friends = new List<FBScore> { new FBScore(new FBPlayer("Ann"), 300), new FBScore(new FBPlayer("Bob"), 100),
+            new FBScore(new FBPlayer("Cid"), null), new FBScore(new FBPlayer("Dee"), 200) };
+        var tracker = new FBTombstoneTracker(friends);
+        string name;
+        Assert.False(tracker.CheckTombstone(100, out name));
+        Assert.True(tracker.CheckTombstone(101, out name));
+        Assert.Equal("Bob", name);
+        Assert.True(tracker.CheckTombstone(350, out name));
+        Assert.Equal("Ann", name);
+        Assert.False(tracker.CheckTombstone(5000, out name));
+    }
+}
