@@ -15,6 +15,8 @@ public static partial class Scenes
         var social = Add<SocialManager>("SocialManager", managers);
         Add<LeaderboardManager>("LeaderboardManager", managers);
         Add<InitGameCenter>("InitGameCenter", managers);
+        // The Flurry rewards: the handler removes itself when it wakes, so they stay off.
+        Add<FlurryRewardsHandler>("FlurryRewardsHandler", managers);
 
         // The truck ad interstitial: a slide-up panel with the campaign's image, its link and its done button.
         var adPanel = Add<SlideUpPanelScript>("adPanel", gui);
