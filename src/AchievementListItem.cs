@@ -13,12 +13,8 @@ public class AchievementListItem : MonoBehaviour
 	public GameObject completedIcon;
 	public GameObject newIcon;
 
-	private Achievement achievement;
-
 	public void SetAchievement(Achievement achievement)
 	{
-		this.achievement = achievement;
-
 		bool completed = achievement.IsCompleted();
 		int target = Mathf.Max(1, achievement.targetEventCount);
 		// The event count as AchievementsManager stores it.

@@ -6,8 +6,5 @@ using UnityEngine;
 /// </summary>
 public abstract class EquipableItem : StoreItem {
 
-	/// <summary>
-	/// The equip slot this item fills.
-	/// </summary>
 	public abstract StoreManager.EquipType equipType();
 }

@@ -2,12 +2,12 @@ using UnityEngine;
 using System.Collections.Generic;
 
 /// <summary>
-/// Turns the runner's touches and keys into swipe and tap events. Events wait in order until
+/// Turns the runner's touches and keys into swipe events. Events wait in order until
 /// GetInputEvent reads them, one per read; an event left unread too long is dropped.
 /// </summary>
 public class InputHandler : MonoBehaviour
 {
-	public enum InputEvent { None, SwipeLeft, SwipeRight, SwipeUp, SwipeDown, Tap }
+	public enum InputEvent { None, SwipeLeft, SwipeRight, SwipeUp, SwipeDown }
 
 	public static InputHandler instance;
 
@@ -71,10 +71,6 @@ public class InputHandler : MonoBehaviour
 
 			if (touch.phase == TouchPhase.Ended || touch.phase == TouchPhase.Canceled)
 			{
-				if (!swipeSent && touch.phase == TouchPhase.Ended)
-				{
-					Add(InputEvent.Tap);
-				}
 				tracking = false;
 			}
 		}

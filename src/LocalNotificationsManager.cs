@@ -36,9 +36,6 @@ public class LocalNotificationsManager : MonoBehaviour
 		return KeychainPrefs.GetInt(ENABLED_KEY, 1) == 1;
 	}
 
-	/// <summary>
-	/// Flips the choice and returns the new one.
-	/// </summary>
 	public bool ToggleLocalNotificationsEnabled()
 	{
 		bool enabled = !IsLocalNotificationsEnabled();

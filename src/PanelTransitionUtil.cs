@@ -2,14 +2,13 @@ using UnityEngine;
 
 /// <summary>
 /// Moves a panel on and off the screen: BringIn puts it back where it sits on screen, DismissLeftUp and DismissRightDown
-/// put it offscreenDistance away to the left or right (up or down for a vertical panel). The move is made at once;
-/// transitionTime is how long callers give it before they tidy up. The panel stays active: its owner shows and hides it.
+/// put it offscreenDistance away to the left or right. The move is made at once; transitionTime is how long callers give
+/// it before they tidy up. The panel stays active: its owner shows and hides it.
 /// </summary>
 public class PanelTransitionUtil : MonoBehaviour
 {
 	public float transitionTime = 0.3f;
 	public float offscreenDistance = 10f;
-	public bool vertical = false;
 
 	private Vector3 onscreenPosition;
 	private bool onscreenPositionKnown;
@@ -28,13 +27,13 @@ public class PanelTransitionUtil : MonoBehaviour
 	public void DismissLeftUp()
 	{
 		RememberOnscreenPosition();
-		transform.localPosition = onscreenPosition + (vertical ? Vector3.up : Vector3.left) * offscreenDistance;
+		transform.localPosition = onscreenPosition + Vector3.left * offscreenDistance;
 	}
 
 	public void DismissRightDown()
 	{
 		RememberOnscreenPosition();
-		transform.localPosition = onscreenPosition + (vertical ? Vector3.down : Vector3.right) * offscreenDistance;
+		transform.localPosition = onscreenPosition + Vector3.right * offscreenDistance;
 	}
 
 	// The panel starts where it shows.

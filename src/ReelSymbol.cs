@@ -8,9 +8,6 @@ public class ReelSymbol : MonoBehaviour, System.IComparable<ReelSymbol>
 {
 	public bool isFiller;
 
-	/// <summary>
-	/// The symbol's object is shown while active.
-	/// </summary>
 	public bool active
 	{
 		get { return gameObject.activeSelf; }

@@ -446,9 +446,6 @@ public class SpinnerManager : MonoBehaviour
 
 	// ----- Counts
 
-	/// <summary>
-	/// Reads the spin count from the inventory.
-	/// </summary>
 	public void CalculateConsumables()
 	{
 		spinCount = InventoryManager.instance != null ? InventoryManager.instance.GetItemCount(InventoryManager.ComsumableType.Spins) : 0;

@@ -1,12 +1,12 @@
 using UnityEngine;
 
 /// <summary>
-/// Puts the translation of Key into the SpriteText on this object, at start and whenever Key changes. Without a
-/// translation the text stays as it is.
+/// Puts the translation of Key into the SpriteText on this object whenever Key is set. Without a translation the text
+/// stays as it is.
 /// </summary>
 public class SpriteTextLocalizer : MonoBehaviour
 {
-	public string key = "";
+	private string key = "";
 
 	public string Key
 	{
@@ -16,11 +16,6 @@ public class SpriteTextLocalizer : MonoBehaviour
 			key = value;
 			Localize();
 		}
-	}
-
-	void Start()
-	{
-		Localize();
 	}
 
 	private void Localize()

@@ -66,7 +66,7 @@ public class TileWeightManager
 		return false;
 	}
 
-	public static bool IsTurnType(Tile.TileType type)
+	static bool IsTurnType(Tile.TileType type)
 	{
 		return type == Tile.TileType.Turn || type == Tile.TileType.FastTurn;
 	}

@@ -2,12 +2,6 @@
 // from how the game reads it, not Prime31's code. The stand-in store has no items, so none is ever made.
 public class AmazonItem
 {
-    public string sku { get; private set; }
-    public string price { get; private set; }
-
-    internal AmazonItem(string sku, string price)
-    {
-        this.sku = sku;
-        this.price = price;
-    }
+    public string sku { get; }
+    public string price { get; }
 }

@@ -15,7 +15,7 @@ public interface IUIListObject : IUIObject
 
 public struct POINTER_INFO
 {
-    public enum INPUT_EVENT { NO_CHANGE, PRESS, RELEASE, TAP, MOVE, MOVE_OFF, RELEASE_OFF, DRAG }
+    public enum INPUT_EVENT { PRESS, RELEASE, TAP, MOVE_OFF, RELEASE_OFF, DRAG }
 
     public INPUT_EVENT evt;
     public IUIObject targetObj;

@@ -30,7 +30,6 @@ public class UIScrollList : MonoBehaviour
     public float ScrollPosition
     {
         get { return scrollPos; }
-        set { ScrollListTo(value); }
     }
 
     public void ScrollListTo(float pos)

@@ -2,14 +2,8 @@
 // from how the game reads it, not Prime31's code. The stand-in store lists no sku details, so none is ever made.
 public class GoogleSkuInfo
 {
-    public string productId { get; private set; }
-    public string price { get; private set; }
-
-    internal GoogleSkuInfo(string productId, string price)
-    {
-        this.productId = productId;
-        this.price = price;
-    }
+    public string productId { get; }
+    public string price { get; }
 
     public override string ToString()
     {

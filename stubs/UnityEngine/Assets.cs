@@ -5,14 +5,12 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Text;
 
 namespace UnityEngine
 {
     public class TextAsset : Object
     {
         public string text { get; internal set; } = "";
-        public byte[] bytes { get { return Encoding.UTF8.GetBytes(text); } }
     }
     public class Texture : Object
     {
@@ -23,8 +21,6 @@ namespace UnityEngine
     {
         public Texture2D() { }
         public Texture2D(int width, int height) { this.width = width; this.height = height; }
-        public bool LoadImage(byte[] data) { return data != null && data.Length > 0; }
-        public void Apply() { }
     }
     public class RenderTexture : Texture { }
     public class AudioClip : Object
@@ -32,7 +28,7 @@ namespace UnityEngine
         /// <summary>Seconds; a blank clip (missing art) lasts one second.</summary>
         public float length = 1f;
     }
-    public enum WrapMode { Default = 0, Once = 1, Clamp = 1, Loop = 2, PingPong = 4, ClampForever = 8 }
+    public enum WrapMode { Default = 0, Once = 1, Loop = 2, PingPong = 4, ClampForever = 8 }
     public class AnimationClip : Object
     {
         public float length = 1f;
@@ -44,9 +40,6 @@ namespace UnityEngine
     {
         public string functionName;
         public float time;
-        public float floatParameter;
-        public int intParameter;
-        public string stringParameter;
     }
     public class Shader : Object
     {
@@ -66,16 +59,11 @@ namespace UnityEngine
         public Texture mainTexture;
         public Shader shader;
         public Material() { }
-        public Material(Shader shader) { this.shader = shader; }
         public Material(Material source) { Cloner.CopyFields(source, this, new Dictionary<Object, Object>()); offsets = new Dictionary<string, Vector2>(source.offsets); scales = new Dictionary<string, Vector2>(source.scales); name = source.name; }
         public Vector2 mainTextureOffset { get { return GetTextureOffset("_MainTex"); } set { SetTextureOffset("_MainTex", value); } }
-        public Vector2 mainTextureScale { get { return GetTextureScale("_MainTex"); } set { SetTextureScale("_MainTex", value); } }
         public void SetTextureOffset(string prop, Vector2 offset) { offsets[prop] = offset; }
         public Vector2 GetTextureOffset(string prop) { Vector2 v; return offsets.TryGetValue(prop, out v) ? v : Vector2.zero; }
         public void SetTextureScale(string prop, Vector2 scale) { scales[prop] = scale; }
-        public Vector2 GetTextureScale(string prop) { Vector2 v; return scales.TryGetValue(prop, out v) ? v : Vector2.one; }
-        public void SetColor(string prop, Color c) { if (prop == "_Color") color = c; }
-        public Color GetColor(string prop) { return color; }
     }
     public struct CombineInstance
     {
@@ -127,7 +115,6 @@ namespace UnityEngine
             Object found = file != null ? Match(LoadFile(file, type), type) : null;
             return found ?? Placeholder(path, type);
         }
-        public static Object[] LoadAll(string path) { return LoadAll(path, typeof(Object)); }
         public static Object[] LoadAll(string path, Type type)
         {
             string dir = Path.Combine(Root, path);

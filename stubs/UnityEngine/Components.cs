@@ -11,7 +11,6 @@ namespace UnityEngine
     {
         Material mat;
         public bool enabled = true;
-        public bool castShadows, receiveShadows;
         public Material sharedMaterial;
         public Material[] sharedMaterials = new Material[0];
         public Material material
@@ -26,9 +25,7 @@ namespace UnityEngine
         public Material[] materials
         {
             get { return sharedMaterials.Length > 0 ? sharedMaterials : new[] { material }; }
-            set { sharedMaterials = value; }
         }
-        public bool isVisible { get { return enabled && gameObject.activeInHierarchy; } }
     }
     public class MeshRenderer : Renderer { }
     public class SkinnedMeshRenderer : Renderer { public Mesh sharedMesh; }
@@ -68,16 +65,13 @@ namespace UnityEngine
         public Vector3 size = Vector3.one;
         internal override void WorldBox(out Vector3 min, out Vector3 max) { Box(center, size, out min, out max); }
     }
-    public class SphereCollider : Collider { public Vector3 center; public float radius = 0.5f; }
-    public class CapsuleCollider : Collider { public Vector3 center; public float radius = 0.5f, height = 2; }
-    public class MeshCollider : Collider { }
 
-    public enum ForceMode { Force, Acceleration, Impulse, VelocityChange }
+    public enum ForceMode { Force, Acceleration, Impulse }
     public class Rigidbody : Component
     {
-        public Vector3 velocity, angularVelocity;
-        public bool isKinematic, useGravity = true, detectCollisions = true;
-        public float mass = 1, drag, angularDrag = 0.05f;
+        public Vector3 velocity;
+        public bool isKinematic, useGravity = true;
+        public float mass = 1;
         public void AddForce(Vector3 force) { AddForce(force, ForceMode.Force); }
         public void AddForce(float x, float y, float z) { AddForce(new Vector3(x, y, z), ForceMode.Force); }
         public void AddForce(Vector3 force, ForceMode mode)
@@ -88,28 +82,18 @@ namespace UnityEngine
                 case ForceMode.Force: velocity += force * (Time.fixedDeltaTime / mass); break;
                 case ForceMode.Acceleration: velocity += force * Time.fixedDeltaTime; break;
                 case ForceMode.Impulse: velocity += force / mass; break;
-                default: velocity += force; break;
             }
         }
-        public void AddTorque(Vector3 torque) { }
-        public void Sleep() { velocity = Vector3.zero; }
-        public void WakeUp() { }
-        public void MovePosition(Vector3 p) { transform.position = p; }
     }
 
     public class Camera : Behaviour
     {
-        public float orthographicSize = 5, fieldOfView = 60, nearClipPlane = 0.3f, farClipPlane = 1000;
-        public bool orthographic;
-        public int cullingMask = -1;
-        public float depth;
-        public Color backgroundColor = Color.black;
+        public float orthographicSize = 5;
         public static Camera main { get { return FindObjectsOfType(typeof(Camera)).Cast<Camera>().FirstOrDefault(c => c.tag == "MainCamera"); } }
         public Ray ScreenPointToRay(Vector3 p)
         {
             return new Ray(transform.position, transform.rotation * new Vector3(p.x / Screen.width - 0.5f, p.y / Screen.height - 0.5f, 1).normalized);
         }
-        public Vector3 WorldToScreenPoint(Vector3 p) { Vector3 l = transform.InverseTransformPoint(p); return new Vector3((l.x + 0.5f) * Screen.width, (l.y + 0.5f) * Screen.height, l.z); }
     }
 
     public class AudioSource : Behaviour
@@ -127,11 +111,8 @@ namespace UnityEngine
                 return clip != null && (loop || Time.realtimeSinceStartup - playStart < clip.length / Mathf.Max(Mathf.Abs(pitch), 0.01f));
             }
         }
-        public float time { get { return playStart < 0 ? 0 : (pausedAt >= 0 ? pausedAt : Time.realtimeSinceStartup) - playStart; } set { playStart = Time.realtimeSinceStartup - value; } }
+        public float time { get { return playStart < 0 ? 0 : (pausedAt >= 0 ? pausedAt : Time.realtimeSinceStartup) - playStart; } }
         public void Play() { if (clip != null) { playStart = Time.realtimeSinceStartup; pausedAt = -1; } }
-        public void Play(ulong delay) { Play(); }
-        public void PlayOneShot(AudioClip c) { }
-        public void PlayOneShot(AudioClip c, float volumeScale) { }
         public void Stop() { playStart = -1; pausedAt = -1; }
         public void Pause() { if (isPlaying) pausedAt = Time.realtimeSinceStartup; }
     }
@@ -146,27 +127,23 @@ namespace UnityEngine
         internal float startTime = -1;
         public AnimationClip clip;
         public string name;
-        public float speed = 1, weight = 1;
+        public float speed = 1;
         public bool enabled;
         public WrapMode wrapMode;
-        public int layer;
         public float length { get { return clip.length; } }
         public float time { get { return startTime < 0 ? 0 : (Time.time - startTime) * speed; } set { startTime = Time.time - value / (speed == 0 ? 1 : speed); } }
-        public float normalizedTime { get { return time / length; } set { time = value * length; } }
         public void AddMixingTransform(Transform mix) { }
-        public void AddMixingTransform(Transform mix, bool recursive) { }
         internal bool playing
         {
             get { return enabled && (wrapMode == WrapMode.Loop || wrapMode == WrapMode.PingPong || wrapMode == WrapMode.ClampForever || (owner.wrapMode == WrapMode.Loop && wrapMode == WrapMode.Default) || speed == 0 || time < length); }
         }
     }
-    public enum PlayMode { StopSameLayer = 0, StopAll = 4 }
+    public enum PlayMode { StopSameLayer = 0 }
     /// <summary>Clips by name; a state that the (missing) art does not hold answers as a blank one-second clip.</summary>
     public class Animation : Behaviour, IEnumerable
     {
         public AnimationClip clip;
         public List<AnimationClip> clips = new List<AnimationClip>();
-        public bool playAutomatically = true;
         public WrapMode wrapMode;
         [NonSerialized] Dictionary<string, AnimationState> states;
 
@@ -198,9 +175,7 @@ namespace UnityEngine
         public void RemoveClip(AnimationClip c) { foreach (var p in States.Where(p => p.Value.clip == c).ToList()) States.Remove(p.Key); }
         public void RemoveClip(string name) { States.Remove(name); }
         public AnimationClip GetClip(string name) { AnimationState s; return States.TryGetValue(name, out s) ? s.clip : null; }
-        public int GetClipCount() { return States.Count; }
         public bool Play() { return clip != null && Play(clip.name); }
-        public bool Play(PlayMode mode) { return Play(); }
         public bool Play(string name) { return Play(name, PlayMode.StopSameLayer); }
         public bool Play(string name, PlayMode mode)
         {
@@ -212,47 +187,29 @@ namespace UnityEngine
         }
         public void CrossFade(string name) { Play(name); }
         public void CrossFade(string name, float fadeLength) { Play(name); }
-        public void CrossFade(string name, float fadeLength, PlayMode mode) { Play(name); }
-        public AnimationState CrossFadeQueued(string name) { return this[name]; }
-        public AnimationState PlayQueued(string name) { return this[name]; }
         public void Blend(string name) { AnimationState s = this[name]; if (!s.enabled) { s.enabled = true; s.time = 0; } }
-        public void Blend(string name, float targetWeight) { Blend(name); }
-        public void Blend(string name, float targetWeight, float fadeLength) { Blend(name); }
         public void Stop() { foreach (AnimationState s in States.Values) s.enabled = false; }
         public void Stop(string name) { AnimationState s; if (States.TryGetValue(name, out s)) s.enabled = false; }
-        public void Sample() { }
         public IEnumerator GetEnumerator() { return States.Values.ToList().GetEnumerator(); }
     }
 
     public class ParticleSystem : Component
     {
         [NonSerialized] float playStart = -1;
-        public float duration = 1, startDelay, startSize = 1, startSpeed = 1, startLifetime = 1, playbackSpeed = 1, emissionRate = 10;
+        public float duration = 1, startDelay, startSize = 1;
         public Color startColor = Color.white;
-        public bool loop = true, playOnAwake = true, enableEmission = true;
+        public bool loop = true;
         public int particleCount { get; private set; }
         public bool isPlaying { get { return playStart >= 0 && (loop || Time.time - playStart < startDelay + duration); } }
-        public bool isStopped { get { return !isPlaying; } }
         public void Play() { playStart = Time.time; }
-        public void Play(bool withChildren) { Play(); }
         public void Stop() { playStart = -1; }
-        public void Stop(bool withChildren) { Stop(); }
-        public void Pause() { Stop(); }
         public void Clear() { particleCount = 0; }
         public void Emit(int count) { particleCount += count; }
     }
     public class ParticleEmitter : Component
     {
         public bool emit = true;
-        public float minSize, maxSize, minEnergy, maxEnergy;
-        public void Emit() { }
-        public void Emit(int count) { }
-        public void ClearParticles() { }
     }
-    public class ParticleAnimator : Component { public bool autodestruct; }
-    public class Light : Behaviour { public Color color = Color.white; public float intensity = 1; }
-    public class GUIText : Behaviour { public string text = ""; }
-    public class GUITexture : Behaviour { public Texture texture; public Color color = Color.white; }
 
     public class GUI
     {

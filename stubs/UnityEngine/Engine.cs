@@ -27,7 +27,6 @@ namespace UnityEngine
 
         public static int frameCount { get; private set; }
         public static bool quitRequested { get; internal set; }
-        public static string loadedLevelName { get; private set; } = "";
 
         class InvokeEntry { public MonoBehaviour owner; public string method; public float time, repeat; }
 
@@ -49,7 +48,6 @@ namespace UnityEngine
         {
             Action builder;
             if (!sceneBuilders.TryGetValue(name, out builder)) { Debug.LogError("Level '" + name + "' couldn't be loaded"); return; }
-            loadedLevelName = name;
             Time.levelLoadTime = Time.time;
             RunBuilding(builder);
         }
@@ -307,7 +305,6 @@ namespace UnityEngine
         {
             invokes.RemoveAll(i => i.owner == owner && (method == null || i.method == method));
         }
-        internal static bool IsInvoking(MonoBehaviour owner, string method) { return invokes.Any(i => i.owner == owner && i.method == method); }
         static void RunInvokes()
         {
             foreach (InvokeEntry i in invokes.OrderBy(i => i.time).ToList())
@@ -378,12 +375,8 @@ namespace UnityEngine
         public WaitForSeconds(float seconds) { this.seconds = seconds; }
     }
     public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
     public class AsyncOperation : YieldInstruction
     {
         public bool isDone { get; internal set; }
-        public float progress { get { return isDone ? 1 : 0; } }
-        public int priority { get; set; }
-        public bool allowSceneActivation { get; set; } = true;
     }
 }

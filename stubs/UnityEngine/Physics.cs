@@ -10,26 +10,19 @@ namespace UnityEngine
     {
         public Vector3 origin, direction;
         public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; this.direction = direction.normalized; }
-        public Vector3 GetPoint(float distance) { return origin + direction * distance; }
     }
     public struct RaycastHit
     {
         public Collider collider;
-        public Vector3 point, normal;
-        public float distance;
-        public Transform transform { get { return collider != null ? collider.transform : null; } }
-        public Rigidbody rigidbody { get { return collider != null ? collider.attachedRigidbody : null; } }
     }
     public struct ContactPoint
     {
-        public Vector3 point, normal;
-        public Collider thisCollider, otherCollider;
+        public Vector3 normal;
     }
     public class Collision
     {
         public Collider collider { get; internal set; }
         public ContactPoint[] contacts { get; internal set; }
-        public Vector3 relativeVelocity { get; internal set; }
         public GameObject gameObject { get { return collider.gameObject; } }
         public Transform transform { get { return collider.transform; } }
         public Rigidbody rigidbody { get { return collider.attachedRigidbody; } }
@@ -102,18 +95,15 @@ namespace UnityEngine
                     normal = pen.x <= pen.y && pen.x <= pen.z ? new Vector3(Mathf.Sign(d.x), 0, 0)
                         : pen.y <= pen.z ? new Vector3(0, Mathf.Sign(d.y), 0) : new Vector3(0, 0, Mathf.Sign(d.z));
                 }
-                arg = new Collision { collider = other, contacts = new[] { new ContactPoint { normal = normal, point = other.transform.position, thisCollider = self, otherCollider = other } } };
+                arg = new Collision { collider = other, contacts = new[] { new ContactPoint { normal = normal } } };
             }
             Engine.Send(self.gameObject, message, arg);
             Rigidbody rb = self.attachedRigidbody;
             if (rb != null && rb.gameObject != self.gameObject) Engine.Send(rb.gameObject, message, arg);
         }
 
-        public static bool Raycast(Vector3 origin, Vector3 direction) { return Raycast(origin, direction, Mathf.Infinity); }
         public static bool Raycast(Vector3 origin, Vector3 direction, float distance) { RaycastHit h; return Raycast(origin, direction, out h, distance); }
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hit) { return Raycast(origin, direction, out hit, Mathf.Infinity); }
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hit, float distance) { return Raycast(origin, direction, out hit, distance, DefaultRaycastLayers); }
-        public static bool Raycast(Ray ray, out RaycastHit hit, float distance) { return Raycast(ray.origin, ray.direction, out hit, distance); }
         /// <summary>The nearest non-trigger box that the ray enters within the distance (boxes holding the origin are not hit).</summary>
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hit, float distance, int layerMask)
         {
@@ -137,7 +127,7 @@ namespace UnityEngine
                 }
                 if (miss || tmin <= 0 || tmin > best) continue;
                 best = tmin;
-                hit = new RaycastHit { collider = c, distance = tmin, point = origin + dir * tmin, normal = -dir };
+                hit = new RaycastHit { collider = c };
             }
             return hit.collider != null;
         }

@@ -16,10 +16,7 @@ namespace UnityEngine
         public static float timeScale = 1f;
         public static float fixedDeltaTime = Engine.FrameTime;
         public static float time { get; private set; }
-        public static float unscaledTime { get { return realtimeSinceStartup; } }
         public static float deltaTime { get { return inFixedStep ? fixedDeltaTime : scaledDelta; } }
-        public static float unscaledDeltaTime { get { return Engine.FrameTime; } }
-        public static float smoothDeltaTime { get { return deltaTime; } }
         public static float fixedTime { get; private set; }
         public static float realtimeSinceStartup { get; private set; }
         public static float timeSinceLevelLoad { get { return time - levelLoadTime; } }
@@ -33,8 +30,8 @@ namespace UnityEngine
         }
     }
 
-    public enum RuntimePlatform { OSXEditor, OSXPlayer, WindowsPlayer, WindowsEditor, IPhonePlayer, Android, LinuxPlayer }
-    public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
+    public enum RuntimePlatform { IPhonePlayer, Android }
+    public enum NetworkReachability { NotReachable, ReachableViaLocalAreaNetwork }
 
     public static class Application
     {
@@ -62,10 +59,7 @@ namespace UnityEngine
         {
             get { return WWW.ContentUrl != null ? NetworkReachability.ReachableViaLocalAreaNetwork : NetworkReachability.NotReachable; }
         }
-        public static bool isEditor { get { return false; } }
-        public static bool isPlaying { get { return true; } }
         public static int targetFrameRate { get; set; } = 30;
-        public static string loadedLevelName { get { return Engine.loadedLevelName; } }
         public static void LoadLevel(string name) { Engine.LoadLevel(name); }
         public static AsyncOperation LoadLevelAdditiveAsync(string name) { return Engine.LoadLevelAdditive(name); }
         public static void OpenURL(string url) { Console.WriteLine("OPEN URL: " + url); }
@@ -78,12 +72,9 @@ namespace UnityEngine
         public static void LogWarning(object message) { Console.WriteLine("WARNING: " + message); }
         public static void LogError(object message) { Console.WriteLine("ERROR: " + message); }
         public static void DrawRay(Vector3 start, Vector3 dir) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
-        public static void DrawLine(Vector3 start, Vector3 end) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
     }
 
-    public enum ScreenOrientation { Unknown, Portrait, PortraitUpsideDown, LandscapeLeft, LandscapeRight, AutoRotation }
+    public enum ScreenOrientation { Portrait }
     public static class Screen
     {
         public static int width = 640;
@@ -94,24 +85,20 @@ namespace UnityEngine
     public static class SystemInfo
     {
         public static string deviceUniqueIdentifier { get { return Environment.GetEnvironmentVariable("GAME_DEVICE_ID") ?? "device-0001"; } }
-        public static string deviceModel { get { return "stand-in device"; } }
         public static int systemMemorySize { get { return 2048; } }
     }
 
     public enum KeyCode
     {
-        None, Backspace, Tab, Return, Escape, Space, Menu, UpArrow, DownArrow, LeftArrow, RightArrow,
-        A, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-        Alpha0, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9
+        Escape, UpArrow, DownArrow, LeftArrow, RightArrow,
+        A, D, E, Q, S, W
     }
-    public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
+    public enum TouchPhase { Began, Moved, Ended, Canceled }
     public struct Touch
     {
         public int fingerId;
         public Vector2 position;
         public Vector2 deltaPosition;
-        public float deltaTime;
-        public int tapCount;
         public TouchPhase phase;
     }
 
@@ -127,17 +114,13 @@ namespace UnityEngine
         public static Vector3 acceleration { get; set; }
         public static Touch[] touches { get { return current; } }
         public static int touchCount { get { return current.Length; } }
-        public static Touch GetTouch(int i) { return current[i]; }
         public static bool GetKey(KeyCode k) { return down.Contains(k); }
         public static bool GetKeyDown(KeyCode k) { return downThisFrame.Contains(k); }
-        public static bool GetKeyUp(KeyCode k) { return false; }
-        public static bool anyKeyDown { get { return downThisFrame.Count > 0; } }
 
         /// <summary>Queues one frame's touches (each later frame takes the next queued set).</summary>
         public static void QueueTouches(params Touch[] frame) { touchFrames.Enqueue(frame); }
         /// <summary>Queues a key that is down for one frame.</summary>
         public static void QueueKey(KeyCode k) { pressed.Enqueue(k); }
-        public static bool Idle { get { return touchFrames.Count == 0 && pressed.Count == 0 && current.Length == 0 && down.Count == 0; } }
         static Input() { Engine.FrameStarted += NextFrame; }
         static void NextFrame()
         {

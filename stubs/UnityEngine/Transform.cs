@@ -17,14 +17,12 @@ namespace UnityEngine
         public Vector3 localPosition { get { return localPos; } set { localPos = value; } }
         public Quaternion localRotation { get { return localRot; } set { localRot = value; } }
         public Vector3 localScale { get { return localScl; } set { localScl = value; } }
-        public Vector3 localEulerAngles { get { return localRot.eulerAngles; } set { localRot = Quaternion.Euler(value); } }
 
         public Transform parent
         {
             get { return parentTransform; }
             set { SetParent(value, true); }
         }
-        public void SetParent(Transform p) { SetParent(p, true); }
         public void SetParent(Transform p, bool worldPositionStays)
         {
             if (p == parentTransform) return;
@@ -37,22 +35,9 @@ namespace UnityEngine
             Engine.ActivationChanged(before);
         }
         public Transform root { get { Transform t = this; while (t.parentTransform != null) t = t.parentTransform; return t; } }
-        public int childCount { get { return children.Count; } }
         public Transform GetChild(int index) { return children[index]; }
         public IEnumerator GetEnumerator() { return new List<Transform>(children).GetEnumerator(); }
-        public Transform Find(string path)
-        {
-            Transform t = this;
-            foreach (string part in path.Split('/'))
-            {
-                t = t.children.Find(c => c.name == part);
-                if (t == null) return null;
-            }
-            return t;
-        }
-        public Transform FindChild(string path) { return Find(path); }
         public bool IsChildOf(Transform p) { for (Transform t = this; t != null; t = t.parentTransform) if (t == p) return true; return false; }
-        public void DetachChildren() { foreach (Transform c in new List<Transform>(children)) c.parent = null; }
         internal IEnumerable<Transform> SelfAndDescendants()
         {
             yield return this;
@@ -81,22 +66,12 @@ namespace UnityEngine
             set { localRot = parentTransform == null ? value : Quaternion.Inverse(parentTransform.rotation) * value; }
         }
         public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
-        public Vector3 lossyScale
-        {
-            get
-            {
-                Vector3 s = localScl;
-                return parentTransform == null ? s : Vector3.Scale(parentTransform.lossyScale, s);
-            }
-        }
 
-        public Vector3 forward { get { return rotation * Vector3.forward; } set { rotation = Quaternion.LookRotation(value); } }
+        public Vector3 forward { get { return rotation * Vector3.forward; } }
         public Vector3 right { get { return rotation * Vector3.right; } }
         public Vector3 up { get { return rotation * Vector3.up; } }
 
         public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
-        public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
-        public Vector3 TransformPoint(Vector3 p) { return localToWorldMatrix.MultiplyPoint3x4(p); }
         public Vector3 InverseTransformPoint(Vector3 p) { return worldToLocalMatrix.MultiplyPoint3x4(p); }
 
         public void Translate(Vector3 t) { Translate(t, Space.Self); }
@@ -105,7 +80,6 @@ namespace UnityEngine
         public void Translate(float x, float y, float z) { Translate(new Vector3(x, y, z), Space.Self); }
         public void Translate(float x, float y, float z, Space space) { Translate(new Vector3(x, y, z), space); }
 
-        public void Rotate(Vector3 euler) { Rotate(euler, Space.Self); }
         public void Rotate(Vector3 euler, Space space)
         {
             Quaternion q = Quaternion.Euler(euler);
@@ -113,19 +87,6 @@ namespace UnityEngine
             else rotation = q * rotation;
         }
         public void Rotate(float x, float y, float z) { Rotate(new Vector3(x, y, z), Space.Self); }
-        public void Rotate(float x, float y, float z, Space space) { Rotate(new Vector3(x, y, z), space); }
-        public void Rotate(Vector3 axis, float angle) { Rotate(axis, angle, Space.Self); }
-        public void Rotate(Vector3 axis, float angle, Space space)
-        {
-            if (space == Space.Self) localRot = localRot * Quaternion.AngleAxis(angle, axis);
-            else rotation = Quaternion.AngleAxis(angle, axis) * rotation;
-        }
-        public void RotateAround(Vector3 point, Vector3 axis, float angle)
-        {
-            Quaternion q = Quaternion.AngleAxis(angle, axis);
-            position = point + q * (position - point);
-            rotation = q * rotation;
-        }
         public void LookAt(Transform target) { LookAt(target.position); }
         public void LookAt(Vector3 worldPosition) { LookAt(worldPosition, Vector3.up); }
         public void LookAt(Vector3 worldPosition, Vector3 worldUp)

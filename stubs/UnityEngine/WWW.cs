@@ -20,7 +20,6 @@ namespace UnityEngine
         public string url { get; private set; }
         public string error { get; private set; }
         public bool isDone { get; private set; }
-        public float progress { get { return 1; } }
         public byte[] bytes { get { return data ?? new byte[0]; } }
         public string text { get { return data == null ? "" : Encoding.UTF8.GetString(data); } }
         public AssetBundle assetBundle
