@@ -1,6 +1,6 @@
 // Stand-in for the Prime31 Google In-App Billing plugin's GoogleIABManager: the object whose static events carry the billing
 // service's answers. Written for this project from how the game subscribes to it, not Prime31's code. Answers posted by
-// GoogleIAB are raised on the next frame by a GoogleIABManager in the scene (one is made, kept across scene loads, if none is).
+// GoogleIAB are raised on the next frame.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -17,33 +17,10 @@ public class GoogleIABManager : MonoBehaviour
     public static event Action<GooglePurchase> consumePurchaseSucceededEvent;
     public static event Action<string> consumePurchaseFailedEvent;
 
-    static readonly List<KeyValuePair<int, Action>> pending = new List<KeyValuePair<int, Action>>();
-    static GoogleIABManager runner;
-
-    /// <summary>Queues an answer for the next frame.</summary>
+    /// <summary>Answers come on the next frame, as the plugin's did.</summary>
     internal static void Post(Action answer)
     {
-        pending.Add(new KeyValuePair<int, Action>(Time.frameCount, answer));
-        if (runner == null) runner = (GoogleIABManager)FindObjectOfType(typeof(GoogleIABManager));
-        if (runner == null)
-        {
-            var go = new GameObject("GoogleIABManager");
-            DontDestroyOnLoad(go);
-            runner = go.AddComponent<GoogleIABManager>();
-        }
-    }
-
-    void Update()
-    {
-        // Answers posted in an earlier frame, in order; those posted while raising wait for the next frame.
-        while (true)
-        {
-            int i = pending.FindIndex(p => p.Key < Time.frameCount);
-            if (i < 0) break;
-            Action answer = pending[i].Value;
-            pending.RemoveAt(i);
-            answer();
-        }
+        Engine.Later(answer);
     }
 
     internal static void RaiseBillingSupported() { if (billingSupportedEvent != null) billingSupportedEvent(); }

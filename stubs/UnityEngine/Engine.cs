@@ -17,6 +17,7 @@ namespace UnityEngine
         static readonly List<InvokeEntry> invokes = new List<InvokeEntry>();
         static readonly List<KeyValuePair<Object, float>> destroys = new List<KeyValuePair<Object, float>>();
         static readonly Dictionary<string, Action> sceneBuilders = new Dictionary<string, Action>();
+        static List<Action> later = new List<Action>();
         static readonly List<KeyValuePair<string, AsyncOperation>> additiveLoads = new List<KeyValuePair<string, AsyncOperation>>();
         static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
         static string pendingLoad;
@@ -182,6 +183,13 @@ namespace UnityEngine
             frameCount++;
             Time.Advance();
             FrameStarted?.Invoke();
+            List<Action> due = later;
+            later = new List<Action>();
+            foreach (Action a in due)
+            {
+                try { a(); }
+                catch (Exception e) { Report(e); }
+            }
             foreach (var load in additiveLoads.ToList())
             {
                 additiveLoads.Remove(load);
@@ -231,6 +239,9 @@ namespace UnityEngine
             foreach (MonoBehaviour mb in behaviours.ToList())
                 if (mb.started && !mb.destroyed && mb.enabledFlag && mb.gameObject.activeInHierarchy) Call(mb, name, null);
         }
+
+        /// <summary>Runs an action at the start of the next frame (the stand-ins' answers that come later, like a plugin's).</summary>
+        internal static void Later(Action action) { later.Add(action); }
 
         // ---- coroutines ----
         internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine, string method)
