@@ -40,5 +40,6 @@ public sealed class ContentServer : IDisposable
     {
         try { process.Kill(true); } catch (InvalidOperationException) { }
         process.Dispose();
+        try { Directory.Delete(Root, true); } catch (IOException) { }
     }
 }

@@ -9,7 +9,11 @@ public sealed class GameRun
     public string Data { get; } = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
     public Dictionary<string, string> Settings { get; } = new Dictionary<string, string>();
 
-    public GameRun() { Directory.CreateDirectory(Data); }
+    public GameRun()
+    {
+        Directory.CreateDirectory(Data);
+        AppDomain.CurrentDomain.ProcessExit += (s, e) => { try { Directory.Delete(Data, true); } catch (IOException) { } };
+    }
 
     /// <summary>Writes saved prefs before a start, as PlayerPrefs keeps them: JSON objects of ints, floats and strings.</summary>
     public void SavePrefs(string intsJson, string floatsJson = "{}", string stringsJson = "{}")
