@@ -3,7 +3,8 @@
 //   "components": [ { "type": "BoxCollider", "size": [1,2,1], "someField": value, ... } ], "children": [ ...same... ] }
 // A field that holds an object takes a string: "/" the prefab's root, "/a/b" a child path inside the prefab, else a Resources
 // path (another prefab or asset), or null for a reference the prefab leaves unassigned (it gets no blank part). Vectors and
-// colours are arrays, enums are names, lists are arrays.
+// colours are arrays, enums are names, lists are arrays. The engine and EZ GUI fields that the file leaves out get blank parts, as a
+// scene's do (Placeholders.FillPrefab).
 using System;
 using System.Collections;
 using System.Collections.Generic;
