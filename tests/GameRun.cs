@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
 
 /// <summary>Starts the game as a player would, types the commands into it and gives back what it printed.</summary>
 public sealed class GameRun
@@ -19,6 +21,12 @@ public sealed class GameRun
     public void SavePrefs(string intsJson, string floatsJson = "{}", string stringsJson = "{}")
     {
         File.WriteAllText(Path.Combine(Data, "PlayerPrefs.json"), "{\"int\":" + intsJson + ",\"float\":" + floatsJson + ",\"string\":" + stringsJson + "}");
+    }
+
+    /// <summary>What each `show` printed, in order.</summary>
+    public static string[] Shows(string output)
+    {
+        return Regex.Split(output, "-- showing at ").Skip(1).ToArray();
     }
 
     public string Start(params string[] commands)

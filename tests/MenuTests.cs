@@ -46,7 +46,7 @@ public class MenuTests
         GameRun game = Returning("\"bestScore\":4800");
         string output = game.Start("wait 2", "tap mainMenuOptionsButton", "wait 1", "show", "tap optionsMainMenuButton", "wait 1", "show",
             "tap mainMenuStatsButton", "wait 1", "show", "tap statsMainMenuButton", "wait 1", "show", "quit");
-        string[] shows = Regex.Split(output, "-- showing at ").Skip(1).ToArray();
+        string[] shows = GameRun.Shows(output);
         Assert.Contains("panel optionsPanel", shows[0]);
         Assert.DoesNotContain("panel optionsPanel", shows[1]);
         Assert.Contains("panel statsPanel", shows[2]);
@@ -61,7 +61,7 @@ public class MenuTests
     public void BackOnTheMenuAsksBeforeQuitting()
     {
         string output = Returning().Start("wait 2", "key Escape", "show", "tap dialogNo", "show", "key Escape", "tap dialogYes", "show", "quit");
-        string[] shows = Regex.Split(output, "-- showing at ").Skip(1).ToArray();
+        string[] shows = GameRun.Shows(output);
         Assert.Contains("dialogMessage: Are you sure you want to leave the game?", shows[0]);
         Assert.DoesNotContain("panel dialog\n", shows[1]);
         Assert.Equal(2, shows.Length);

@@ -17,11 +17,6 @@ public class MetaTests
         return game;
     }
 
-    static string[] Shows(string output)
-    {
-        return Regex.Split(output, "-- showing at ").Skip(1).ToArray();
-    }
-
     static string[] Values(string show, string text)
     {
         return Regex.Matches(show, "^" + text + ": (.*)$", RegexOptions.Multiline).Select(m => m.Groups[1].Value.TrimEnd('\r')).ToArray();
@@ -34,7 +29,7 @@ public class MetaTests
             "\"bdgAchievement\":\"streaker.2500m\"");
         string output = game.Start("frames 3", "wait 2", "show", "tap achievementsButton", "wait 3", "show", "pref bdgAchievement",
             "tap achievementsBackButton", "wait 1", "show", "quit");
-        string[] shows = Shows(output);
+        string[] shows = GameRun.Shows(output);
         Assert.Equal(new[] { "1" }, Values(shows[0], "achievementBadgeCount"));
 
         string[] names = Values(shows[1], "achievementName");
@@ -61,7 +56,7 @@ public class MetaTests
         var game = ReturningPlayer("\"col_SkinnyGuy_Car_unlocked\":1", "", "\"bdgCollectionItem\":\"col_SkinnyGuy_Car\"");
         string output = game.Start("frames 3", "wait 2", "show", "tap collectionButton", "wait 2", "show", "pref bdgCollectionItem",
             "tap collectionBackButton", "wait 1", "show", "quit");
-        string[] shows = Shows(output);
+        string[] shows = GameRun.Shows(output);
         Assert.Equal(new[] { "1" }, Values(shows[0], "trophyBadgeCount"));
 
         string[] captions = Values(shows[1], "photoCaption");
@@ -98,7 +93,7 @@ public class MetaTests
         string output = game.Start("frames 3", "wait 2", "show", "tap mainMenuSpinnerButton", "wait 1", "show", "tap spinButton", "frames 5", "show",
             "wait 6", "show", "tap spinnerBackButton", "tap spinnerBackButton", "show", "pref Coins", "pref Bucks", "pref Spins",
             "pref Resurrects", "pref Tricycle", "pref EQUIPPED.Fun", "pref SpinPrizeGemMultiplier.multiplier", "pref SpinnerManager.totalSpins", "quit");
-        string[] shows = Shows(output);
+        string[] shows = GameRun.Shows(output);
         Assert.Equal(new[] { "1" }, Values(shows[0], "spinnerBadgeCount"));
         Assert.Contains("panel spinnerPanel", shows[1]);
         Assert.Contains("spinCountText: 1", shows[1]);
@@ -121,7 +116,7 @@ public class MetaTests
 
         // Spent and won spins are saved: the menu badge shows them on the next start.
         string again = game.Start("frames 3", "wait 2", "show", "quit");
-        Assert.Equal(prize == "Spins2" ? new[] { "2" } : new string[0], Values(Shows(again)[0], "spinnerBadgeCount"));
+        Assert.Equal(prize == "Spins2" ? new[] { "2" } : new string[0], Values(GameRun.Shows(again)[0], "spinnerBadgeCount"));
     }
 
     [Fact]
@@ -130,7 +125,7 @@ public class MetaTests
         var game = ReturningPlayer("\"Spins\":0");
         string output = game.Start("frames 3", "wait 2", "show", "tap mainMenuSpinnerButton", "wait 1", "show", "tap spinButton", "frames 3",
             "tap getSpinsButton", "wait 2", "show", "quit");
-        string[] shows = Shows(output);
+        string[] shows = GameRun.Shows(output);
         Assert.DoesNotContain("spinnerBadgeCount", shows[0]);
         Assert.Contains("spinCountText: 0", shows[1]);
         Assert.Contains("spinnerMessageText: You are out of spins!", shows[1]);
@@ -153,11 +148,6 @@ public class MetaRunTests
         return game;
     }
 
-    static string[] Shows(string output)
-    {
-        return Regex.Split(output, "-- showing at ").Skip(1).ToArray();
-    }
-
     [Fact]
     public void RunThatMeetsAnAchievementCompletesItAndItsDeathUnlocksThePhoto()
     {
@@ -167,7 +157,7 @@ public class MetaRunTests
             .Replace("\"float\":{}", "\"float\":{\"streaker.storeRank1\":100,\"streaker.storeRank6\":100}"));
         string output = game.Start("frames 3", "wait 2", "pref multiplier", "tap mainMenuPlayButton", "wait 30", "show", "tap collectionWonCloseButton",
             "wait 3", "show", "tap achievementsBackButton", "wait 2", "show", "pref Pogo", "pref streaker.marathon.c", "quit");
-        string[] shows = Shows(output);
+        string[] shows = GameRun.Shows(output);
         Assert.Contains("multiplier = 12", output);
 
         // The death's photo: unlocked, and its caption on the "collection won" panel.
@@ -189,7 +179,7 @@ public class MetaRunTests
         // shows unlocked in the gallery.
         string again = game.Start("frames 3", "wait 2", "show", "pref multiplier", "tap mainMenuStatsButton", "wait 1", "show", "tap statsMainMenuButton",
             "wait 1", "tap achievementsButton", "wait 3", "show", "tap achievementsBackButton", "wait 1", "tap collectionButton", "wait 2", "show", "quit");
-        shows = Shows(again);
+        shows = GameRun.Shows(again);
         Assert.Contains("trophyBadgeCount: 1", shows[0]);
         Assert.Contains("multiplier = 13", again);
         Assert.Contains("multiplierText: 13*", shows[1]);
@@ -225,7 +215,7 @@ public class MetaRunTests
         var game = Player("\"RunsSinceSpun\":4");
         string output = game.Start(new[] { "frames 3", "wait 2", "tap mainMenuPlayButton" }.Concat(Run).Concat(Run).Concat(Run)
             .Concat(new[] { "pref RunsSinceSpun", "pref hasSeenDailyForceToSpin", "quit" }).ToArray());
-        string[] shows = Shows(output);
+        string[] shows = GameRun.Shows(output);
         int offered = Array.FindIndex(shows, s => s.Contains("dialogTitle: Free Spin To Win"));
         Assert.True(offered >= 2 && offered % 2 == 0, "no free-spin dialog at a game over");
         Assert.Contains("dialogOkText: Spin Now!", shows[offered]);

@@ -35,11 +35,6 @@ public class PowerupTests
         return game;
     }
 
-    static string[] Shows(string output)
-    {
-        return Regex.Split(output, "-- showing at ").Skip(1).ToArray();
-    }
-
     static int Number(string show, string text)
     {
         return int.Parse(Regex.Match(show, "\n" + text + ": \\D*(\\d+)").Groups[1].Value);
@@ -52,7 +47,7 @@ public class PowerupTests
     {
         string output = Run(seed, Pits, "", "", "wait 27.5", "show", "pref totalBucksCollected", "wait 13", "show", "tap noThanksButton", "wait 3",
             "show", "pref Bucks");
-        string[] shows = Shows(output);
+        string[] shows = GameRun.Shows(output);
         Assert.Contains("bonusText: FOUND\n" + bucks + " [", shows[0]);
         Assert.Contains("totalBucksCollected = " + bucks, output);
         // Past 500 m a fall into a pit offers a resurrect; no thanks ends the run, which banks the bucks.
@@ -69,7 +64,7 @@ public class PowerupTests
     public void AFreeSpinIsAddedToTheInventory()
     {
         string output = Run(3, "*Straight*[100]", "\"Spins\":1", "", "wait 27.5", "show", "pref Spins", "pref totalSpinsCollected");
-        Assert.Contains("bonusText: FREE\nSPIN", Shows(output)[0]);
+        Assert.Contains("bonusText: FREE\nSPIN", GameRun.Shows(output)[0]);
         Assert.Contains("freeSpinSound", output);
         Assert.Contains("Spins = 2", output);
         Assert.Contains("totalSpinsCollected = 1", output);
@@ -82,7 +77,7 @@ public class PowerupTests
     public void AGemBurstAddsItsGemsOrItsUpgradesCount(string ints, string floats, int burst)
     {
         string output = Run(19, "*Straight*[100]", ints, floats, "wait 26.5", "show", "wait 0.5", "show");
-        string[] shows = Shows(output);
+        string[] shows = GameRun.Shows(output);
         Assert.Contains("pinataSound", shows[1]);
         // Half a second of the row's gems besides the burst.
         Assert.InRange(Number(shows[1], "gemText") - Number(shows[0], "gemText"), burst, burst + 5);
@@ -96,7 +91,7 @@ public class PowerupTests
         string[] commands = new[] { "wait 24", "show" }.Concat(Enumerable.Repeat(new[] { "wait 1", "show" }, 6).SelectMany(c => c))
             .Concat(new[] { "wait 15", "tap noThanksButton", "wait 3", "show" }).ToArray();
         string output = Run(16, "*Straight*[50]\n*Turn*[50]", "", "", commands);
-        string[] shows = Shows(output);
+        string[] shows = GameRun.Shows(output);
         int[] scores = shows.Take(7).Select(s => Number(s, "scoreText")).ToArray();
         Assert.Contains("pelicanPickupSound", shows[3]);
         // Carried by the pelican the score grows twice as fast as running (no bonus in these seconds).
@@ -114,7 +109,7 @@ public class PowerupTests
         // The runner leans aside right after taking it: the vacuum still pulls the middle row's gems in, until it stops.
         string output = Run(28, "*Straight*[100]", "", "", "wait 27.3", "show", "wait 0.5", "tilt 0.5", "wait 2", "show", "wait 4", "show",
             "wait 6", "show", "wait 4", "show");
-        string[] shows = Shows(output);
+        string[] shows = GameRun.Shows(output);
         Assert.Contains("vacuumPickupSound", shows[0]);
         Assert.Contains("vacuumLoopSound", shows[1]);
         Assert.True(Number(shows[2], "gemText") - Number(shows[1], "gemText") > 25);
@@ -128,7 +123,7 @@ public class PowerupTests
     {
         // A shadow of 25 s (its top upgrade) outlasts the pits from 600 m on that end the other runs.
         string output = Run(5, Pits, "\"ShadowMode\":6", "\"ShadowModeValue\":25", "wait 28", "show", "wait 20", "tap noThanksButton", "wait 3", "show");
-        string[] shows = Shows(output);
+        string[] shows = GameRun.Shows(output);
         Assert.Contains("ShadowGrab", shows[0]);
         Assert.Contains("LOG: event Death {Cause=Pit}", output);
         Assert.InRange(Number(shows[1], "distanceText"), 700, 1000);
@@ -141,7 +136,7 @@ public class PowerupTests
         // The tricycle stands to the left of the lane: the runner leans over to it.
         string output = Run(4, "*Straight*[100]", "", "", "wait 20", "tilt -0.5", "wait 9.5", "tilt 0", "show", "wait 2", "show",
             "swipe left", "show", "wait 2", "show", "pref Tricycle");
-        string[] shows = Shows(output);
+        string[] shows = GameRun.Shows(output);
         Assert.Contains("tricycleLoopSound", shows[0] + shows[1]);
         Assert.Contains("Damage/damage1", shows[2]);
         Assert.DoesNotContain("tricycleLoopSound", shows[3]);
@@ -154,7 +149,7 @@ public class PowerupTests
     {
         string output = Run(5, "*Straight*[100]", "\"Tricycle\":2,\"Pogo\":1", "", "wait 1", "show", "tap Tricycle", "wait 2", "pref Tricycle",
             "pref Pogo", "wait 6", "show", "wait 2", "show", "swipe left", "show", "wait 2", "show");
-        string[] shows = Shows(output);
+        string[] shows = GameRun.Shows(output);
         Assert.Contains("panel chooseMountPanel", shows[0]);
         Assert.Contains("  button Tricycle\n", shows[0]);
         Assert.Contains("  button Pogo\n", shows[0]);
@@ -176,7 +171,7 @@ public class PowerupTests
     {
         string output = Returning("\"Pogo\":1").Start("wait 1.5", "tap mainMenuPlayButton", "wait 1", "tap chooseMountBackButton", "wait 1", "show",
             "tap mainMenuPlayButton", "wait 1", "tap noMountButton", "wait 3", "show", "pref Pogo", "quit");
-        string[] shows = Shows(output);
+        string[] shows = GameRun.Shows(output);
         Assert.Contains("panel mainMenuPanel", shows[0]);
         Assert.DoesNotContain("chooseMountPanel", shows[0]);
         Assert.DoesNotContain("chooseMountPanel", shows[1]);
@@ -194,7 +189,7 @@ public class PowerupTests
     public void ResurrectSpendsAStoredOneFirstThenBucksOtherwiseOpensTheStore(string ints, string resurrects, string bucks, string paidWith)
     {
         string output = Run(19, Pits, ints, "", "wait 40", "show", "tap resurrectButton", "wait 1", "show", "pref Resurrects", "pref Bucks");
-        string[] shows = Shows(output);
+        string[] shows = GameRun.Shows(output);
         string prompt = shows[0];
         Assert.Contains("panel resurrectPanel\n  button resurrectButton\n  button noThanksButton\n", prompt);
         Assert.DoesNotContain("resurrectVideoButton", prompt);
@@ -239,7 +234,7 @@ public class PowerupTests
         File.WriteAllText(file, prefs.ToJsonString());
         string output = game.Start("frames 3", "show", "tap gemCounterButton", "wait 1", "show", "tap inAppBackButton", "tap mainMenuPlayButton",
             "wait 10", "show", "pref Coins", "quit");
-        string[] shows = Shows(output);
+        string[] shows = GameRun.Shows(output);
         Assert.Contains("gemCounterText: 10", shows[0]);
         Assert.Contains("gemRegenCountdownText: 4:58", shows[0]);
         Assert.Contains("panel inAppPanel", shows[1]);
@@ -258,7 +253,7 @@ public class PowerupTests
         long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
         var game = Returning("\"Coins\":5", "\"bombRegenLastTimePlayed\":" + (now - 900) + ",\"bombRegenSecondsTillNext\":8");
         string output = game.Start("frames 3", "show", "tap mainMenuPlayButton", "wait 4", "show", "wait 5", "show", "pref Coins", "quit");
-        string[] shows = Shows(output);
+        string[] shows = GameRun.Shows(output);
         Assert.Contains("gemCounterText: 6", shows[0]);
         Assert.Contains("gemRegenCountdownText: 0:08", shows[0]);
         Assert.Contains("gemCounterText: 6", shows[1]);

@@ -32,11 +32,6 @@ public class RunTests
         }
     }
 
-    static string[] Shows(string output)
-    {
-        return Regex.Split(output, "-- showing at ").Skip(1).ToArray();
-    }
-
     static int Number(string show, string text)
     {
         return int.Parse(Regex.Match(show, "\n" + text + ": \\D*(\\d+)").Groups[1].Value);
@@ -46,7 +41,7 @@ public class RunTests
     public void PlayRunsTheIntroThenTheRunWhoseScoreGrows()
     {
         string output = Returning().Start("wait 1.5", "show", "tap mainMenuPlayButton", "wait 3", "show", "wait 4", "show", "wait 3", "show", "quit");
-        string[] shows = Shows(output);
+        string[] shows = GameRun.Shows(output);
         Assert.Contains("panel mainMenuPanel", shows[0]);
         Assert.DoesNotContain("panel mainMenuPanel", shows[1]);
         Assert.Contains("windowOpen", shows[1]);
@@ -61,7 +56,7 @@ public class RunTests
     {
         string output = new GameRun().Start("frames 3", "wait 16.1", "show", "swipe up", "wait 0.9", "show", "swipe down", "wait 0.8", "show",
             "swipe left", "wait 0.6", "show", "tilt -0.5", "wait 1", "show", "tilt 0", "swipe right", "wait 1", "show", "wait 1.5", "quit");
-        string[] shows = Shows(output);
+        string[] shows = GameRun.Shows(output);
         Assert.Contains("tutorialText: Swipe up to jump!", shows[0]);
         Assert.Contains("tutorialText: Swipe down to slide!", shows[1]);
         Assert.Contains("Male/Jump/jump1", output);
@@ -85,7 +80,7 @@ public class RunTests
         string first = game.Start("frames 3", "wait 16.1", "show", "wait 1", "show", "wait 1.5", "show", "wait 0.5", "show",
             "swipe up", "wait 0.9", "swipe down", "wait 0.8", "swipe left", "wait 0.6", "tilt -0.5", "wait 1", "tilt 0", "swipe right", "wait 1", "show",
             "wait 1.5", "pref StartupCount", "pref ShowTutorial", "quit");
-        string[] shows = Shows(first);
+        string[] shows = GameRun.Shows(first);
         Assert.Contains("tutorialText: Swipe up to jump!", shows[0]);
         Assert.Contains("gameOverSound", shows[1]);
         Assert.Contains("tutorialText: Run! Don't let him catch you!", shows[2]);
@@ -96,7 +91,7 @@ public class RunTests
         Assert.Contains("ShowTutorial = 0", first);
 
         string next = game.Start("wait 2", "show", "quit");
-        Assert.Contains("panel mainMenuPanel", Shows(next)[0]);
+        Assert.Contains("panel mainMenuPanel", GameRun.Shows(next)[0]);
         Assert.DoesNotContain("Tutorial Started", next);
         Assert.DoesNotContain("EXCEPTION", first + next);
     }
@@ -115,7 +110,7 @@ public class RunTests
             "tilt 0.5", "wait 1.5", "show", "wait 1", "show", "tilt 0",
             "swipe left", "show", "wait 1.5", "swipe right", "wait 1.5", "swipe left", "wait 4", "show", "tap noThanksButton", "wait 1", "show",
             "pref Coins", "pref totalCollected");
-        string[] shows = Shows(output);
+        string[] shows = GameRun.Shows(output);
         Assert.InRange(Number(shows[0], "gemText"), 10, 40);
         Assert.True(Number(shows[1], "gemText") > Number(shows[0], "gemText") + 30);
         // Past a hundred gems the bonus step adds 600 times the multiplier to the score.
@@ -157,7 +152,7 @@ public class RunTests
         string output = OnTrackOf(tileType, timing.Concat(new[] { "wait 8", "show" }).ToArray());
         Assert.Single(Regex.Matches(output, "LOG: event Death"));
         Assert.Contains("LOG: event Death {Cause=" + death + "}", output);
-        string over = Shows(output).Last();
+        string over = GameRun.Shows(output).Last();
         Assert.Contains("panel gameOverPanel", over);
         Assert.InRange(Number(over, "distanceText"), 140, 160);
         Assert.DoesNotContain("EXCEPTION", output);
@@ -171,7 +166,7 @@ public class RunTests
             "pref bestDistance", "pref bestScore", "pref totalDistance", "pref totalCollected",
             "tap gameOverRetryButton", "wait 8", "show", "wait 8", "show", "pref bestDistance",
             "tap gameOverHomeButton", "wait 1", "tap fbLeaderboardCloseButton", "wait 1", "show");
-        string[] shows = Shows(output);
+        string[] shows = GameRun.Shows(output);
         string first = shows[0];
         Assert.Contains("panel gameOverPanel", first);
         int metres = Number(first, "distanceText"), score = Number(first, "scoreText"), gems = Number(first, "ringText");
@@ -199,7 +194,7 @@ public class RunTests
         string output = OnTrackOf("Straight", "wait 13", "tap pauseButton", "show", "wait 2", "show", "tap pauseResumeButton", "wait 2", "show",
             "wait 1.5", "show", "pause", "show", "tap pauseRetryButton", "show", "tap dialogYes", "wait 8", "show",
             "pause", "tap pauseMainMenuButton", "show", "tap dialogYes", "wait 1", "show");
-        string[] shows = Shows(output);
+        string[] shows = GameRun.Shows(output);
         string paused = shows[0];
         Assert.Contains("panel pausePanel\n  button pauseMainMenuButton\n  button pauseResumeButton\n  button pauseRetryButton", paused);
         Assert.DoesNotContain("panel HudFull", paused);

@@ -27,11 +27,6 @@ public class SocialTests
         return output;
     }
 
-    static string[] Shows(string output)
-    {
-        return Regex.Split(output, "-- showing at ").Skip(1).ToArray();
-    }
-
     [Fact]
     public void FacebookPromptsToConnectGameCenterFailsAtStartAndResumeAndTheNotificationChoiceIsSaved()
     {
@@ -39,7 +34,7 @@ public class SocialTests
             "tap mainMenuStatsButton", "wait 1", "tap statsFbLeaderboardButton", "frames 2", "show", "tap fbConnectButton", "frames 2", "show",
             "tap statsMainMenuButton", "wait 1", "tap mainMenuOptionsButton", "wait 1", "tap optionsFbButton", "tap notificationsButton",
             "frames 2", "show", "pref LocalNotificationsEnabled", "pause", "resume", "quit"));
-        string[] shows = Shows(output);
+        string[] shows = GameRun.Shows(output);
         Assert.Contains("Social authentication FAILED in load scene", output);
         Assert.Contains("[LeaderboardManager] Game Center / GameCircle sign-in failed", output);
         // On Google the offerwall is not Tapjoy's, and with no offers its button stays hidden.
@@ -87,7 +82,7 @@ public class SocialTests
             "tap achievementsBackButton", "frames 2", "show", "tap gameOverShareButton", "show", "tap gameOverTwitterButton", "tap gameOverFbButton",
             "show", "tap fbConnectCloseButton", "tap gameOverHomeButton", "wait 1", "show", "tap fbLeaderboardConnectButton", "show",
             "tap fbConnectButton", "tap fbLeaderboardCloseButton", "wait 1", "show", "quit"));
-        string[] shows = Shows(output);
+        string[] shows = GameRun.Shows(output);
         string score = Regex.Match(shows[0], @"scoreText: (\d+)").Groups[1].Value;
         Assert.Contains("panel gameOverPanel", shows[0]);
         Assert.DoesNotContain("gameOverTwitterButtonText", shows[0]);
@@ -145,7 +140,7 @@ public class SocialTests
         GameRun game = Settled(",\"TruckAdsTrucksPassed_launch_promo\":1", "{\"TruckAdsCurrentCampaign\":\"launch_promo\"}");
         game.Settings["GAME_CONTENT_URL"] = server.Url;
         string output = Checked(game.Start(ThreeRuns.Concat(new[] { "quit" }).ToArray()));
-        string[] shows = Shows(output);
+        string[] shows = GameRun.Shows(output);
         // The first run passes a truck: the saved count of the priority campaign goes up by one.
         Assert.Contains("TruckAdsTrucksPassed_launch_promo = 2", output);
         // Ads are due by the settings but for the ad network, which has no interstitial: no ad is run.

@@ -4,11 +4,6 @@ using Xunit;
 
 public class StartTests
 {
-    static string[] Shows(string output)
-    {
-        return Regex.Split(output, "-- showing at ").Skip(1).ToArray();
-    }
-
     [Fact]
     public void FirstStartHidesTheLoadingScreenOnceTheGameIsLoaded()
     {
@@ -17,7 +12,7 @@ public class StartTests
         Assert.Contains("LOG: InitialLoad.Load - load main scene", output);
         Assert.Contains("LOG: InitialLoad.Load - update visibility after 0.02", output);
         Assert.Contains("LOG: InitialLoad.UpdateVisibility, active == False", output);
-        string[] shows = Shows(output);
+        string[] shows = GameRun.Shows(output);
         Assert.Contains("loadingText: Loading.", shows[0]);
         Assert.DoesNotContain("loadingText", shows[1]);
         Assert.DoesNotContain("EXCEPTION", output);
@@ -32,7 +27,7 @@ public class StartTests
         game.SavePrefs("{\"StartupCount\":1}");
         string output = game.Start("frames 2", "show", "frames 6", "show", "wait 2", "show", "pref StartupCount", "quit");
         Assert.Contains("LOG: InitialLoad.Load - update visibility after 1.4", output);
-        string[] shows = Shows(output);
+        string[] shows = GameRun.Shows(output);
         Assert.Contains("loadingText: Loading.\n", shows[0]);
         Assert.Contains("loadingText: Loading..\n", shows[1]);
         Assert.DoesNotContain("loadingText", shows[2]);

@@ -38,17 +38,12 @@ public class StoreTests
         return f.ToString("R", System.Globalization.CultureInfo.InvariantCulture);
     }
 
-    static string[] Shows(string output)
-    {
-        return Regex.Split(output, "-- showing at ").Skip(1).ToArray();
-    }
-
     [Fact]
     public void TheMenuOpensTheStoreWhoseCategoriesListTheirItemsAndClosingReturns()
     {
         string output = InStore("\"Coins\":20000,\"SkateboardUpgrade\":3,\"SkateboardUpgradeValue\":100",
             "show", "tap storeRidesButton", "wait 1", "show", "tap storeModesButton", "wait 1", "show", "tap storeBackButton", "frames 2", "show");
-        string[] shows = Shows(output);
+        string[] shows = GameRun.Shows(output);
         Assert.Contains("storeTitle: Store", shows[0]);
         Assert.Contains("panel storePanel\n  button SkinnyGuy\n  button OktoberStreaker\n", shows[0]);
         Assert.Contains("  button storeRidesButton\n", shows[0]);
@@ -81,7 +76,7 @@ public class StoreTests
         Assert.Contains("Coins = 15000", output);
         Assert.Contains("Bucks = 5", output);
         Assert.Contains("EQUIPPED.Streaker = OktoberStreaker", output);
-        string show = Shows(output)[0];
+        string show = GameRun.Shows(output)[0];
         Assert.Contains("storeGemCount: 15000", show);
         Assert.Contains("storeBucksCount: 5", show);
         Assert.Contains("bigHead.state: Equipped", show);
@@ -96,7 +91,7 @@ public class StoreTests
             "tap storeRidesButton", "wait 1", "tap PogoUpgrade", "wait 0.6", "tap PogoUpgrade", "tap Pogo", "show",
             "tap storePowerupsButton", "wait 1", "tap Resurrects", "wait 0.6", "tap Resurrects", "show",
             "pref Coins", "pref Bucks", "pref PogoUpgrade", "pref PogoUpgradeValue", "pref Pogo", "pref Resurrects");
-        string[] shows = Shows(output);
+        string[] shows = GameRun.Shows(output);
         Assert.Matches(@"PogoUpgrade\.price: +9000\n", shows[0]);
         Assert.Contains("Pogo.count: Own: 1", shows[0]);
         Assert.Contains("Resurrects.count: Own: 2", shows[1]);
@@ -114,7 +109,7 @@ public class StoreTests
         string output = InStore("\"Coins\":100,\"Bucks\":10",
             "tap OktoberStreaker", "wait 1", "show", "tap inAppBackButton", "wait 1", "tap storeFunButton", "wait 1", "tap bigHead", "wait 1",
             "show", "pref Coins", "pref Bucks", "pref OktoberStreaker", "pref bigHead");
-        string[] shows = Shows(output);
+        string[] shows = GameRun.Shows(output);
         Assert.Contains("inAppGemsCount: 100", shows[0]);
         Assert.Contains("GemPack.price: $0.99", shows[0]);
         Assert.Contains("inAppBucksCount: 10", shows[1]);
@@ -132,7 +127,7 @@ public class StoreTests
             "tap storeBuyGemsButton", "wait 1", "tap GemPack", "frames 2", "show", "pref Coins", "tap dialogOk", "tap NoAds", "frames 2", "show",
             "pref NoAdsPurcashed");
         Assert.Contains("GoogleIAB: purchase of com.brinerex.streaker.gems10000 failed: unpaid", output);
-        string[] shows = Shows(output);
+        string[] shows = GameRun.Shows(output);
         Assert.Contains("dialogTitle: Purchase Failed", shows[0]);
         Assert.Contains("dialogTitle: Purchase Failed", shows[1]);
         Assert.Contains("Coins = 100", output);
@@ -170,10 +165,10 @@ public class StoreTests
     {
         var game = new GameRun();
         game.SavePrefs("{" + Player + ",\"Coins\":20000,\"Bucks\":30}");
-        Assert.Contains("storeBadgeCount: 20", Shows(game.Start("frames 3", "wait 2", "show", "quit"))[0]);
+        Assert.Contains("storeBadgeCount: 20", GameRun.Shows(game.Start("frames 3", "wait 2", "show", "quit"))[0]);
         game = new GameRun();
         game.SavePrefs("{" + Player + ",\"Coins\":100}");
-        Assert.DoesNotContain("storeBadgeCount", Shows(game.Start("frames 3", "wait 2", "show", "quit"))[0]);
+        Assert.DoesNotContain("storeBadgeCount", GameRun.Shows(game.Start("frames 3", "wait 2", "show", "quit"))[0]);
     }
 
     [Fact]
@@ -185,7 +180,7 @@ public class StoreTests
             var game = new GameRun();
             game.Settings["GAME_CONTENT_URL"] = server.Url;
             game.SavePrefs("{" + Player + "}");
-            string[] shows = Shows(Checked(game.Start(Opened("tap storeModesButton", "wait 1", "show", "tap storeStreakersButton", "wait 1", "show"))));
+            string[] shows = GameRun.Shows(Checked(game.Start(Opened("tap storeModesButton", "wait 1", "show", "tap storeStreakersButton", "wait 1", "show"))));
             Assert.Matches(@"HardMode\.price: +3000\n", shows[0]);
             Assert.Contains("HardMode.sale: Sale!", shows[0]);
             Assert.Matches(@"OktoberStreaker\.price: +10000\n", shows[1]);
