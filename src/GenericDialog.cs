@@ -3,8 +3,8 @@ using UnityEngine;
 /// <summary>
 /// The game's message box: a title, a message and Yes/No buttons, one Ok button, or none (while something loads).
 /// Texts may carry EZ GUI colour tags such as [#FFFFFF], which the SpriteText shows as they are. A button closes the
-/// dialog first and then calls its delegate, so the delegate may open the next dialog. One dialog shows at a time: a
-/// new Show replaces what is showing.
+/// dialog first and then calls its delegate, so the delegate may open the next dialog. A new Show replaces what the
+/// dialog is showing.
 /// </summary>
 public class GenericDialog : MonoBehaviour
 {
@@ -22,8 +22,6 @@ public class GenericDialog : MonoBehaviour
 	public SpriteText yesButtonText;
 	public SpriteText noButtonText;
 	public SpriteText okButtonText;
-
-	private static GenericDialog showingDialog;
 
 	private DialogDelegate onYes;
 	private DialogDelegate onNo;
@@ -70,9 +68,6 @@ public class GenericDialog : MonoBehaviour
 	{
 		showing = false;
 		onYes = onNo = onOk = null;
-		if (showingDialog == this) {
-			showingDialog = null;
-		}
 		UIPanelBase panel = GetComponent<UIPanelBase>();
 		if (panel != null) {
 			panel.Dismiss();
@@ -84,10 +79,6 @@ public class GenericDialog : MonoBehaviour
 	private void Show(string title, string message, bool yesNo, bool ok)
 	{
 		HookButtons();
-		if (showingDialog != null && showingDialog != this) {
-			showingDialog.Hide();
-		}
-		showingDialog = this;
 		onYes = onNo = onOk = null;
 
 		SetText(titleText, title);

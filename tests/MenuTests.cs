@@ -64,6 +64,7 @@ public class MenuTests
         string[] shows = GameRun.Shows(output);
         Assert.Contains("dialogMessage: Are you sure you want to leave the game?", shows[0]);
         Assert.DoesNotContain("panel dialog\n", shows[1]);
+        Assert.Contains("timeBombDialogTitle: Beta Expired!", shows[1]);
         Assert.Equal(2, shows.Length);
     }
 
