@@ -7,14 +7,15 @@ public static partial class Scenes
 {
     static void Track()
     {
-        // The track: the pool's prefabs per tile set (Resources/Tiles, Resources/Accessories; the tutorial's tiles are road tiles),
-        // the gem row, the tutorial's tiles in the order they are laid, and the distance marker.
+        // The track: the pool's prefabs per tile set (Resources/Tiles, Resources/Accessories; the tutorial's tiles are in the road
+        // terrain's set, from which random picks take only terrain, so they are laid by name alone), the gem row, the tutorial's
+        // tiles in the order they are laid, and the distance marker.
         var pool = managers.GetComponentInChildren<TilePoolManager>();
         pool.roadPaths = Loaded<Tile>("Tiles/Road");
-        pool.roadPaths.AddRange(Loaded<Tile>("Tiles/Tutorial"));
         pool.roofPaths = Loaded<Tile>("Tiles/Roof");
         pool.yardPaths = Loaded<Tile>("Tiles/Yard");
         pool.roadTerrain = Loaded<Tile>("Tiles/RoadTerrain");
+        pool.roadTerrain.AddRange(Loaded<Tile>("Tiles/Tutorial"));
         pool.roofTerrain = Loaded<Tile>("Tiles/RoofTerrain");
         pool.yardTerrain = Loaded<Tile>("Tiles/YardTerrain");
         pool.roadAccessories = Loaded<TileAccessory>("Accessories/Road");

@@ -1923,6 +1923,7 @@ public class GameHud : MonoBehaviour
 		player.RunDistance = gameMode.GetStartDistance(); 
 
 		menuGameViewCamera.gameObject.active = false;
+		optionsPanelScript.SetTutorialFlags();
 		openingAnimation.StartGame();
 		openingAnimation.Restart(true, true);
 

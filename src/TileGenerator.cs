@@ -15,7 +15,7 @@ public class TileGenerator : MonoBehaviour
 {
 	public enum Direction { F, L, R }
 
-	public enum TileSet { Normal, Road, RoadTerrain, Roof, RoofTerrain, Yard, YardTerrain }
+	public enum TileSet { Road, Normal = Road, RoadTerrain, Roof, RoofTerrain, Yard, YardTerrain }
 
 	public float tileLength = 20f;
 	public Vector3 trackOrigin = new Vector3(0f, -1.5f, 0f);

@@ -72,7 +72,11 @@ public class MenuTests
     public void OptionsAreSavedAndHoldAtTheNextStart()
     {
         GameRun game = Returning();
-        game.Start("wait 2", "tap mainMenuOptionsButton", "tap soundToggleButton", "slide musicSlider 0.5", "tap subtitleOffButton", "tap tutorialOffButton", "quit");
+        string run = game.Start("wait 2", "tap mainMenuOptionsButton", "tap soundToggleButton", "slide musicSlider 0.5", "tap subtitleOffButton", "tap tutorialOffButton",
+            "tap optionsMainMenuButton", "wait 1", "tap mainMenuPlayButton", "wait 20", "show", "quit");
+        // The switch holds for a run in the same session.
+        Assert.Contains("[GameHud] Regular game started", run);
+        Assert.DoesNotContain("tutorialText", GameRun.Shows(run)[0]);
         string output = game.Start("wait 2", "pref SoundVolume", "pref MusicVolume", "pref ShowSubtitles", "pref ShowTutorial", "quit");
         Assert.Contains("SoundVolume = 0\n", output);
         Assert.Contains("MusicVolume = 0.5\n", output);

@@ -145,16 +145,17 @@ public class RunTests
     [InlineData("JumpAvoidDeath", "Pit", "swipe up")]
     [InlineData("SlideAvoidDeath", "TreeBranch", "swipe down")]
     [InlineData("CarRow", "Car", "tilt 0.5")]
+    [InlineData("Turn", "Fence", "swipe right")]
     public void AnObstacleIsPassedWithItsMoveAndOtherwiseEndsTheRunWithItsDeathType(string tileType, string death, string move)
     {
-        // The first obstacle lies on the tile at 120 m: the move passes it; the next one, 40 m on, ends the run.
+        // The first obstacle lies on the tile at 120 m: the move passes it; the next one, 40 m on (a turn 60 m on), ends the run.
         string[] timing = move.StartsWith("tilt") ? new[] { "wait 11.1", move, "wait 1.4", "tilt 0" } : new[] { "wait 11.85", move };
         string output = OnTrackOf(tileType, timing.Concat(new[] { "wait 8", "show" }).ToArray());
         Assert.Single(Regex.Matches(output, "LOG: event Death"));
         Assert.Contains("LOG: event Death {Cause=" + death + "}", output);
         string over = GameRun.Shows(output).Last();
         Assert.Contains("panel gameOverPanel", over);
-        Assert.InRange(Number(over, "distanceText"), 140, 160);
+        Assert.InRange(Number(over, "distanceText"), 140, tileType == "Turn" ? 180 : 160);
         Assert.DoesNotContain("EXCEPTION", output);
     }
 
