@@ -21,19 +21,13 @@ public static partial class Scenes
     }
 
     /// <summary>The gem counter (ConsumableDisplay), on screen in the menus and in a run, so the regeneration countdown goes on
-    /// while playing: the gem count, the time to the next regenerated gem, and a button that opens the gems store from the
-    /// menu (the tap uses no gem).</summary>
+    /// while playing: the gem count and the time to the next regenerated gem. No button: nothing in the game handles its tap
+    /// (tapDelegate).</summary>
     static void GemCounter()
     {
         var display = Add<ConsumableDisplay>("gemCounter", gui);
-        display.bombButton = Add<UIStateToggleBtn>("gemCounterButton", display.gameObject);
         display.bombCountText = Add<SpriteText>("gemCounterText", display.gameObject);
         display.bombRegenCountdownText = Add<SpriteText>("gemRegenCountdownText", display.gameObject);
-        display.tapDelegate = delegate
-        {
-            if (hud.inMainMenu) hud.ShowGemsStore();
-            return false;
-        };
     }
 
     /// <summary>The mount chooser shown by Play when mounts are owned: its row of mount buttons (made by ChooseMountsPanel),

@@ -385,8 +385,6 @@ public class InAppPurchaseManager : MonoBehaviour {
 			purchaseCanceledDelegate();
 		
 		UtilScript.Log("purchaseFailedEvent: " + reason);
-		if(dialog != null)
-			dialog.ShowOk("Purchase Failed", reason, "Ok", null);
 	}
 	
 	private void purchaseSuccessfulEvent(AmazonReceipt receipt) {

@@ -27,8 +27,6 @@ public class InitGameCenter : MonoBehaviour{
 	void ProcessAuthentication (bool success){
 		if (success) {
 			LeaderboardManager.instance.InitLeaderboard();
-		} else {
-			UtilScript.Log("[InitGameCenter] Game Center sign-in failed on resume");
 		}
 	}
 }

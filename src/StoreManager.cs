@@ -202,9 +202,6 @@ public abstract class StoreManager : MonoBehaviour
     // Real-money bundles live beside the products, in their own folder.
     private const string BUNDLES_PATH = "ProductBundles";
 
-    // The item PreviewItem last showed; a store with a preview area (InitializePreview) displays it.
-    protected StoreItem previewedItem;
-
     /// <summary>
     /// The catalogue by productKey: every StoreItem prefab under STORE_ROOT_PATH() and the bundles,
     /// loaded on first use.
@@ -301,11 +298,10 @@ public abstract class StoreManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Keeps the item the player is looking at for the store's preview.
+    /// Logs the item the player is looking at.
     /// </summary>
     public void PreviewItem(StoreItem storeItem)
     {
-        previewedItem = storeItem;
         UtilScript.Log("StoreManager: previewing " + storeItem.productName);
     }
 

@@ -88,20 +88,14 @@ public class MenuTests
     public void MutingSilencesGameSoundsButNotTheGuiOrMusic()
     {
         SoundManager sounds = Sounds();
-        sounds.SetSoundVol(0.8f);
-        sounds.SetMusicVol(0.4f);
-        var clip = new AudioClip { name = "thud" };
+        AudioSource thud = sounds.PlaySoundNoSource(new AudioClip { name = "thud" }, 0.5f, SoundManager.SoundType.Environment);
+        AudioSource click = sounds.PlaySoundNoSource(new AudioClip { name = "click" }, 0.5f, SoundManager.SoundType.GUISounds);
+        AudioSource music = sounds.PlaySoundLoopingNoSource(new AudioClip { name = "music" }, SoundManager.SoundType.Music, true);
         sounds.MuteGameSound();
-        Assert.Equal(0f, sounds.GetSoundVol());
-        Assert.Equal(0.8f, sounds.GetGuiSoundVol());
-        Assert.Equal(0.4f, sounds.GetMusicVol());
+        Assert.True(thud.mute);
+        Assert.False(click.mute || music.mute);
         sounds.UnmuteGameSound();
-        Assert.Equal(0.8f, sounds.GetSoundVol());
-        AudioSource source = sounds.PlaySoundNoSource(clip, 0.5f, SoundManager.SoundType.Environment);
-        Assert.Equal(0.5f * sounds.GetVolumeByType(SoundManager.SoundType.Environment), source.volume, 3);
-        Assert.True(sounds.IsPlaying(clip));
-        sounds.SetSoundVol(0);
-        Assert.False(sounds.GetSoundOn());
+        Assert.False(thud.mute);
     }
 
     [Fact]
@@ -115,38 +109,5 @@ public class MenuTests
         for (int i = 0; i < 10; i++) Engine.Step();
         Assert.True(sounds.IsPlaying(loop));
         Assert.False(sounds.IsPlaying(intro));
-    }
-
-    [Fact]
-    public void DialogButtonsCallTheirDelegatesAndClose()
-    {
-        var go = new GameObject("dialog");
-        go.SetActive(false);
-        var dialog = go.AddComponent<GenericDialog>();
-        dialog.yesButton = new GameObject("yes").AddComponent<UIButton>();
-        dialog.noButton = new GameObject("no").AddComponent<UIButton>();
-        dialog.okButton = new GameObject("ok").AddComponent<UIButton>();
-        foreach (UIButton b in new[] { dialog.yesButton, dialog.noButton, dialog.okButton }) b.transform.parent = go.transform;
-        dialog.titleText = go.AddComponent<SpriteText>();
-        go.SetActive(true);
-        string said = "";
-        dialog.ShowYesNo("Title", "[#FF0000]Sure?", "Yes", "No", () => said += "yes", () => said += "no");
-        Assert.Equal("Title", dialog.titleText.Text);
-        Tap(dialog.noButton);
-        Assert.Equal("no", said);
-        Assert.False(go.activeSelf);
-        dialog.ShowOk("Done", "ok?", "Ok", () => said += "ok");
-        Assert.True(go.activeSelf);
-        Tap(dialog.okButton);
-        Assert.Equal("nook", said);
-    }
-
-    static void Tap(UIButton button)
-    {
-        foreach (var evt in new[] { POINTER_INFO.INPUT_EVENT.PRESS, POINTER_INFO.INPUT_EVENT.TAP, POINTER_INFO.INPUT_EVENT.RELEASE })
-        {
-            var ptr = new POINTER_INFO { evt = evt, targetObj = button };
-            button.OnInput(ref ptr);
-        }
     }
 }

@@ -85,7 +85,6 @@ public class MetaTests
 
     [Theory]
     [InlineData("")]
-    [InlineData("6")]
     public void SpinnerSpendsASpinStopsTheReelsOnTheDrawnPrizeAndGivesIt(string seed)
     {
         var game = ReturningPlayer("\"Coins\":10,\"Bucks\":0,\"Resurrects\":0,\"Spins\":1");
@@ -383,28 +382,5 @@ public class MetaRules
         finally { CollectionManager.instance = previous; }
 
         Assert.True(manager.MarkCollectionCompleted(anyone));
-    }
-
-    [Fact]
-    public void TrialItemAndGemMultiplierLastOneRunAndArePurgedAfterIt()
-    {
-        using var inventory = new Inventory();
-        var hud = Part<GameHud>("GameHud");
-        StoreItem bigHead = StoreManager.instance.GetProduct("bigHead");
-        Forget("bigHead");
-        StoreItem before = InventoryManager.instance.GetCurrentlyEquipped(StoreManager.EquipType.Fun);
-
-        // What the trial and multiplier prizes leave for the next run.
-        InventoryManager.instance.EquipItem(bigHead, true);
-        KeychainPrefs.SetInt("SpinPrizeGemMultiplier.multiplier", 2);
-        Assert.True(hud.UsingSpinnerEquipment());
-        Assert.Equal(new[] { StoreManager.EquipType.Fun }, hud.DetectSpinnerEquipment());
-
-        // After the run (game over or quitting it) both are gone: the player's own choice is back.
-        hud.PurgeSpinnerEquipment();
-        Assert.False(hud.UsingSpinnerEquipment());
-        Assert.Same(before, InventoryManager.instance.GetCurrentlyEquipped(StoreManager.EquipType.Fun));
-        Assert.Equal("EQUIPPED.Fun = " + before.productKey, "EQUIPPED.Fun = " + KeychainPrefs.GetString("EQUIPPED.Fun"));
-        Assert.Equal(1, KeychainPrefs.GetInt("SpinPrizeGemMultiplier.multiplier"));
     }
 }

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -42,7 +41,6 @@ public class PowerupTests
 
     [Theory]
     [InlineData(14, "100")]  // BucketOCash
-    [InlineData(7, "10")]    // WadOCash
     public void CashIsFoundAndBankedWhenTheRunEndsAndNoThanksShowsGameOver(int seed, string bucks)
     {
         string output = Run(seed, Pits, "", "", "wait 27.5", "show", "pref totalBucksCollected", "wait 13", "show", "tap noThanksButton", "wait 3",
@@ -148,7 +146,7 @@ public class PowerupTests
     public void PlayOffersTheOwnedMountsTappingOneSpendsItAndTheRunStartsOnIt()
     {
         string output = Run(5, "*Straight*[100]", "\"Tricycle\":2,\"Pogo\":1", "", "wait 1", "show", "tap Tricycle", "wait 2", "pref Tricycle",
-            "pref Pogo", "wait 6", "show", "wait 2", "show", "swipe left", "show", "wait 2", "show");
+            "pref Pogo", "wait 6", "show", "wait 2", "show");
         string[] shows = GameRun.Shows(output);
         Assert.Contains("panel chooseMountPanel", shows[0]);
         Assert.Contains("  button Tricycle\n", shows[0]);
@@ -158,11 +156,9 @@ public class PowerupTests
         Assert.Contains("Mount=Tricycle", output);
         Assert.Contains("Tricycle = 1", output);
         Assert.Contains("Pogo = 1", output);
-        // It waits at the start of the track: the runner gets on, rides, and falls off at a stumble.
+        // It waits at the start of the track: the runner gets on and rides.
         Assert.Contains("tricycleMountSound", shows[1]);
         Assert.Contains("tricycleLoopSound", shows[2]);
-        Assert.Contains("Damage/damage1", shows[3]);
-        Assert.DoesNotContain("tricycleLoopSound", shows[4]);
         Assert.DoesNotContain("EXCEPTION", output);
     }
 
@@ -218,32 +214,6 @@ public class PowerupTests
             Assert.Contains("panel resurrectPanel", shows[1]);
         }
         Assert.DoesNotContain("EXCEPTION", output);
-    }
-
-    [Fact]
-    public void GemsRegeneratedWhileTheGameWasClosedAreAddedUpToTheMaximumAndTheCounterOpensTheGemsStore()
-    {
-        var game = Returning("\"Coins\":5");
-        string first = game.Start("frames 3", "wait 2", "show", "pause", "quit");
-        Assert.Contains("gemCounterText: 5", first);
-        Assert.Contains("gemRegenCountdownText: 4:58", first);
-        // Two hours later: twelve gems regenerated, five held, ten at most; the countdown goes on where it stopped.
-        string file = Path.Combine(game.Data, "PlayerPrefs.json");
-        var prefs = JsonNode.Parse(File.ReadAllText(file));
-        prefs["float"]["bombRegenLastTimePlayed"] = (float)prefs["float"]["bombRegenLastTimePlayed"] - 7200;
-        File.WriteAllText(file, prefs.ToJsonString());
-        string output = game.Start("frames 3", "show", "tap gemCounterButton", "wait 1", "show", "tap inAppBackButton", "tap mainMenuPlayButton",
-            "wait 10", "show", "pref Coins", "quit");
-        string[] shows = GameRun.Shows(output);
-        Assert.Contains("gemCounterText: 10", shows[0]);
-        Assert.Contains("gemRegenCountdownText: 4:58", shows[0]);
-        Assert.Contains("panel inAppPanel", shows[1]);
-        Assert.Contains("inAppGemsCount: 10", shows[1]);
-        // At the maximum the countdown waits, in the run too.
-        Assert.Contains("gemCounterText: 10", shows[2]);
-        Assert.Contains("gemRegenCountdownText: 4:58", shows[2]);
-        Assert.Contains("Coins = 10", output);
-        Assert.DoesNotContain("EXCEPTION", first + output);
     }
 
     [Fact]

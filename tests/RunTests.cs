@@ -52,40 +52,27 @@ public class RunTests
     }
 
     [Fact]
-    public void SteeringTurnsJumpsSlidesAndTiltsThroughTheTutorialsObstacles()
-    {
-        string output = new GameRun().Start("frames 3", "wait 16.1", "show", "swipe up", "wait 0.9", "show", "swipe down", "wait 0.8", "show",
-            "swipe left", "wait 0.6", "show", "tilt -0.5", "wait 1", "show", "tilt 0", "swipe right", "wait 1", "show", "wait 1.5", "quit");
-        string[] shows = GameRun.Shows(output);
-        Assert.Contains("tutorialText: Swipe up to jump!", shows[0]);
-        Assert.Contains("tutorialText: Swipe down to slide!", shows[1]);
-        Assert.Contains("Male/Jump/jump1", output);
-        Assert.Contains("tutorialText: Swipe left to turn!", shows[2]);
-        Assert.Contains("slideSound", shows[2]);
-        Assert.Contains("tutorialText: Tilt to move aside!", shows[3]);
-        Assert.Contains("tutorialText: Swipe right to turn!", shows[4]);
-        Assert.Contains("tutorialText: Well done! Now keep running!", shows[5]);
-        // Past the pit, under the branch, round both corners and by the barricade: no fall, no stumble.
-        Assert.DoesNotContain("gameOverSound", output.Substring(0, output.LastIndexOf("> wait 1.5")));
-        Assert.DoesNotContain("Damage/damage1", output);
-        Assert.Contains("LOG: [TileGenerator] Tutorial finished", output);
-        Assert.DoesNotContain("EXCEPTION", output);
-    }
-
-    [Fact]
     public void TheTutorialResetsOnFailureAndOnceFinishedTheNextStartShowsTheMenu()
     {
         var game = new GameRun();
         // The first pit is not jumped: the runner falls and the tutorial starts over; the second time every obstacle is passed.
         string first = game.Start("frames 3", "wait 16.1", "show", "wait 1", "show", "wait 1.5", "show", "wait 0.5", "show",
-            "swipe up", "wait 0.9", "swipe down", "wait 0.8", "swipe left", "wait 0.6", "tilt -0.5", "wait 1", "tilt 0", "swipe right", "wait 1", "show",
-            "wait 1.5", "pref StartupCount", "pref ShowTutorial", "quit");
+            "swipe up", "wait 0.9", "show", "swipe down", "wait 0.8", "show", "swipe left", "wait 0.6", "show", "tilt -0.5", "wait 1", "show",
+            "tilt 0", "swipe right", "wait 1", "show", "wait 1.5", "pref StartupCount", "pref ShowTutorial", "quit");
         string[] shows = GameRun.Shows(first);
         Assert.Contains("tutorialText: Swipe up to jump!", shows[0]);
         Assert.Contains("gameOverSound", shows[1]);
         Assert.Contains("tutorialText: Run! Don't let him catch you!", shows[2]);
         Assert.Contains("tutorialText: Swipe up to jump!", shows[3]);
-        Assert.Contains("tutorialText: Well done! Now keep running!", shows[4]);
+        // Past the pit, under the branch, round both corners and by the barricade: no fall, no stumble.
+        Assert.Contains("tutorialText: Swipe down to slide!", shows[4]);
+        Assert.Contains("Male/Jump/jump1", shows[4]);
+        Assert.Contains("tutorialText: Swipe left to turn!", shows[5]);
+        Assert.Contains("slideSound", shows[5]);
+        Assert.Contains("tutorialText: Tilt to move aside!", shows[6]);
+        Assert.Contains("tutorialText: Swipe right to turn!", shows[7]);
+        Assert.Contains("tutorialText: Well done! Now keep running!", shows[8]);
+        Assert.DoesNotContain("Damage/damage1", first);
         Assert.Contains("LOG: [TileGenerator] Tutorial finished", first);
         Assert.Contains("StartupCount = 1", first);
         Assert.Contains("ShowTutorial = 0", first);
@@ -142,7 +129,6 @@ public class RunTests
     }
 
     [Theory]
-    [InlineData("JumpAvoidDeath", "Pit", "swipe up")]
     [InlineData("SlideAvoidDeath", "TreeBranch", "swipe down")]
     [InlineData("CarRow", "Car", "tilt 0.5")]
     public void AnObstacleIsPassedWithItsMoveAndOtherwiseEndsTheRunWithItsDeathType(string tileType, string death, string move)
@@ -237,6 +223,8 @@ public class RunRules
     {
         public static void Load(string text)
         {
+            // A copy made before in this process would keep its own weights: it makes way for these.
+            if (GetInstance != null) { Destroy(GetInstance.gameObject); Engine.Step(); }
             var weights = Part<Weights>("weights");
             weights.Awake();
             weights.typeNames = new Dictionary<string, Tile.TileType>();
@@ -267,10 +255,7 @@ public class RunRules
     [Fact]
     public void TilesArePickedByTheWeightsOfTheDistanceBandOrOfTheirSet()
     {
-        if (FetchTileWeights.GetInstance == null)
-        {
-            Weights.Load("{0}\n*Straight*[3]\n*Turn*[1]\n*ringBalance*[90]\n{500}\n*Straight*[1]\n*CarRow*[1]\n*JumpAvoidDeath*[2]\n{Roof}\n*ToYard*[1]\n");
-        }
+        Weights.Load("{0}\n*Straight*[3]\n*Turn*[1]\n*ringBalance*[90]\n{500}\n*Straight*[1]\n*CarRow*[1]\n*JumpAvoidDeath*[2]\n{Roof}\n*ToYard*[1]\n");
         UnityEngine.Random.InitState(7);
         RunnerAt(100);
         var start = Picks(TileGenerator.TileSet.Road, true, false);

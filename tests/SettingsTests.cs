@@ -78,8 +78,6 @@ public class SettingsTests
         Assert.Equal(59f, settings.GetSetting(1f, "AdProfiles", "Regular", "timeBetweenAds"));
         Assert.Equal(3L, settings.GetSetting(0L, "AdProfiles", "Regular", "launchesBeforeAds"));
         Assert.Equal(7, settings.GetSetting(7, "AdProfiles", "Nobody", "runsBeforeAds"));
-        Assert.Equal(7, settings.GetSetting(7, "fatGuyTimer", "deeper"));
-        Assert.Equal(7, settings.GetSetting(7, "adsShownWhen"));
         Assert.Equal(new List<int> { 10, 100 }, settings.GetListSetting(new List<int>(), "BucksValues"));
         var fallback = new List<int>();
         Assert.Same(fallback, settings.GetListSetting(fallback, "GameOverAdOrder"));

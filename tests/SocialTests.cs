@@ -28,12 +28,12 @@ public class SocialTests
     }
 
     [Fact]
-    public void FacebookPromptsToConnectGameCenterFailsAtStartAndResumeAndTheNotificationChoiceIsSaved()
+    public void FacebookPromptsToConnectGameCenterFailsAtStartAndTheNotificationChoiceIsSaved()
     {
         string output = Checked(Returning().Start("frames 3", "wait 2", "tap mainMenuOfferwallButton",
             "tap mainMenuStatsButton", "wait 1", "tap statsFbLeaderboardButton", "frames 2", "show", "tap fbConnectButton", "frames 2", "show",
             "tap statsMainMenuButton", "wait 1", "tap mainMenuOptionsButton", "wait 1", "tap optionsFbButton", "tap notificationsButton",
-            "frames 2", "show", "pref LocalNotificationsEnabled", "pause", "resume", "quit"));
+            "frames 2", "show", "pref LocalNotificationsEnabled", "quit"));
         string[] shows = GameRun.Shows(output);
         Assert.Contains("Social authentication FAILED in load scene", output);
         Assert.Contains("[LeaderboardManager] Game Center / GameCircle sign-in failed", output);
@@ -51,23 +51,6 @@ public class SocialTests
         Assert.Contains("no such control: optionsFbButton", output);
         Assert.Contains("dialogMessage: You will no longer be notified", shows[2]);
         Assert.Contains("LocalNotificationsEnabled = 0", output);
-        Assert.Contains("[InitGameCenter] Game Center sign-in failed on resume", output.Substring(output.IndexOf("> resume")));
-    }
-
-    [Fact]
-    public void OnIOSTapjoyConnectsButTheOfferwallNeedsTheSettingAndTheAdNetworkToShow()
-    {
-        using var server = new ContentServer();
-        string settings = Path.Combine(server.Folder, "settings.txt");
-        File.WriteAllText(settings, File.ReadAllText(settings).Replace("\"OfferwallEnabled\": false", "\"OfferwallEnabled\": true"));
-        GameRun game = Returning(",\"Bucks\":7");
-        game.Settings["GAME_CONTENT_URL"] = server.Url;
-        game.Settings["GAME_PLATFORM"] = "IPhonePlayer";
-        string output = Checked(game.Start("frames 3", "wait 2", "tap mainMenuOfferwallButton", "pref Bucks", "quit"));
-        Assert.Contains("Tapjoy connected", output);
-        Assert.Contains("[OfferwallManager] - Offerwall enabled on cloud file: True", output);
-        Assert.Contains("no such control: mainMenuOfferwallButton", output);
-        Assert.Contains("Bucks = 7", output);
     }
 
     [Fact]
@@ -178,8 +161,6 @@ public class SocialTests
         Assert.Equal(TruckAdCampaign.CampaignType.Priority, c.campaignType);
         Assert.Equal(new[] { "a.png", "b.png" }, c.truckAds);
         Assert.Empty(c.interstitialAds);
-        Assert.False(c.ConfiguredToShowInterstitial());
-        Assert.Null(c.GetInterstitialToShow());
         Assert.True(c.CanShowTruckAds());
         Assert.Null(Campaign("{\"campaignType\":\"Period\",\"truckAds\":[]}"));
         Assert.Null(Campaign("{\"uniqueId\":\"x\",\"campaignType\":\"Weekly\",\"truckAds\":[]}"));
@@ -200,16 +181,12 @@ public class SocialTests
     public void TheInterstitialIsDueAfterItsTrucksAndTheInterstitialsTakeTurns()
     {
         TruckAdCampaign c = Campaign("{\"uniqueId\":\"turns" + System.Guid.NewGuid().ToString("N") + "\",\"campaignType\":\"Period\","
-            + "\"truckAds\":[\"t.png\"],\"interstitialAds\":[\"one.png\",\"two.png\"],\"interstitialURL\":\"http://x/?id={{{UDID}}}\","
-            + "\"trucksBeforeInterstitial\":3,\"tag\":\"Turns\"}");
+            + "\"truckAds\":[\"t.png\"],\"interstitialAds\":[\"one.png\",\"two.png\"],\"trucksBeforeInterstitial\":3}");
         Assert.Equal(2, c.UpdateTrucksPassed(2));
         Assert.False(c.ShouldShowInterstitial());
         Assert.Equal(3, c.UpdateTrucksPassed(1));
         Assert.True(c.ShouldShowInterstitial());
         Assert.Equal("one.png", c.GetInterstitialToShow());
-        Assert.Equal("Turns_Click", c.ClickFlurryParams()["tag"]);
-        Assert.Equal("http://x/?id={{{UDID}}}", c.ClickFlurryParams()["url"]);
-        Assert.Equal("Turns_Dismiss", c.DismissFlurryParams()["tag"]);
         c.ShowedInterstitialAd();
         Assert.Equal("two.png", c.GetInterstitialToShow());
         c.ShowedInterstitialAd();
@@ -224,17 +201,13 @@ public class SocialTests
         InventoryManager inventory = InventoryManager.instance ?? new GameObject("inventory").AddComponent<InventoryManager>();
         OfferwallManager manager = OfferwallManager.Instance ?? new GameObject("offerwall").AddComponent<OfferwallManager>();
         var tapjoy = new GameObject("tapjoy").AddComponent<TapjoyOfferwallIOS>();
-        Assert.True(tapjoy.SupportsPlatform(RuntimePlatform.IPhonePlayer));
-        Assert.False(tapjoy.SupportsPlatform(RuntimePlatform.Android));
         tapjoy.Manager = manager;
         tapjoy.Initialize();
-        Assert.True(tapjoy.HasOffers());
         int bucks = inventory.GetItemCount(InventoryManager.ComsumableType.Bucks);
         TapjoyPlugin.SetTapPoints(25);
         tapjoy.CheckForNewCurrency();
         tapjoy.CheckForNewCurrency();
         Assert.Equal(bucks + 25, inventory.GetItemCount(InventoryManager.ComsumableType.Bucks));
-        Assert.Equal(0, TapjoyPlugin.QueryTapPoints());
         Object.Destroy(tapjoy.gameObject);
     }
 

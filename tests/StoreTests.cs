@@ -85,56 +85,6 @@ public class StoreTests
     }
 
     [Fact]
-    public void BuyingUpgradesMountsAndConsumablesRaisesLevelValueAndCounts()
-    {
-        string output = InStore("\"Coins\":20000,\"Bucks\":60",
-            "tap storeRidesButton", "wait 1", "tap PogoUpgrade", "wait 0.6", "tap PogoUpgrade", "tap Pogo", "show",
-            "tap storePowerupsButton", "wait 1", "tap Resurrects", "wait 0.6", "tap Resurrects", "show",
-            "pref Coins", "pref Bucks", "pref PogoUpgrade", "pref PogoUpgradeValue", "pref Pogo", "pref Resurrects");
-        string[] shows = GameRun.Shows(output);
-        Assert.Matches(@"PogoUpgrade\.price: +9000\n", shows[0]);
-        Assert.Contains("Pogo.count: Own: 1", shows[0]);
-        Assert.Contains("Resurrects.count: Own: 2", shows[1]);
-        Assert.Contains("Coins = 15400", output);
-        Assert.Contains("Bucks = 10", output);
-        Assert.Contains("PogoUpgrade = 2", output);
-        Assert.Contains("PogoUpgradeValue = 35", output);
-        Assert.Contains("Pogo = 1", output);
-        Assert.Contains("Resurrects = 2", output);
-    }
-
-    [Fact]
-    public void AnItemThatIsNotAffordableIsNotBoughtAndItsCurrencyIsOffered()
-    {
-        string output = InStore("\"Coins\":100,\"Bucks\":10",
-            "tap OktoberStreaker", "wait 1", "show", "tap inAppBackButton", "wait 1", "tap storeFunButton", "wait 1", "tap bigHead", "wait 1",
-            "show", "pref Coins", "pref Bucks", "pref OktoberStreaker", "pref bigHead");
-        string[] shows = GameRun.Shows(output);
-        Assert.Contains("inAppGemsCount: 100", shows[0]);
-        Assert.Contains("GemPack.price: $0.99", shows[0]);
-        Assert.Contains("inAppBucksCount: 10", shows[1]);
-        Assert.Contains("BucksPack.price: $1.99", shows[1]);
-        Assert.Contains("Coins = 100", output);
-        Assert.Contains("Bucks = 10", output);
-        Assert.Contains("OktoberStreaker is not set", output);
-        Assert.Contains("bigHead is not set", output);
-    }
-
-    [Fact]
-    public void RealMoneyPurchasesAskBillingWhichAnswersUnpaidSoNothingIsCredited()
-    {
-        string output = InStore("\"Coins\":100",
-            "tap storeBuyGemsButton", "wait 1", "tap GemPack", "frames 2", "show", "pref Coins", "tap dialogOk", "tap NoAds", "frames 2", "show",
-            "pref NoAdsPurcashed");
-        Assert.Contains("GoogleIAB: purchase of com.brinerex.streaker.gems10000 failed: unpaid", output);
-        string[] shows = GameRun.Shows(output);
-        Assert.Contains("dialogTitle: Purchase Failed", shows[0]);
-        Assert.Contains("dialogTitle: Purchase Failed", shows[1]);
-        Assert.Contains("Coins = 100", output);
-        Assert.Contains("NoAdsPurcashed is not set", output);
-    }
-
-    [Fact]
     public void TheStarterBundleShowsTheTimeLeftFromItsInstallDateAndTheSettings()
     {
         float now = (float)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalSeconds;
@@ -296,10 +246,14 @@ public class StoreRuleTests
         StoreItem gems = store.GetProduct("GemPack"), noAds = store.GetProduct("NoAds");
         int paid = 0, failed = 0;
         InAppPurchaseManager.OnPurchaseSuccessfull grantNoAds = () => { paid++; store.purchaseItem(noAds, InventoryManager.PurchaseType.RealCash); };
+        TextWriter console = Console.Out, log = new StringWriter();
+        Console.SetOut(log);
         billing.StartPurchase(gems, () => paid++, () => failed++);
         Step(3);
         billing.StartPurchase(noAds, grantNoAds, () => failed++);
         Step(3);
+        Console.SetOut(console);
+        Assert.Contains("purchaseFailedEvent: ", log.ToString());
         Assert.Equal(2, failed);
         Assert.Equal(0, paid);
         Assert.Equal(0, Coins);

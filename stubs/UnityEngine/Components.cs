@@ -199,12 +199,11 @@ namespace UnityEngine
         public float duration = 1, startDelay, startSize = 1;
         public Color startColor = Color.white;
         public bool loop = true;
-        public int particleCount { get; private set; }
         public bool isPlaying { get { return playStart >= 0 && (loop || Time.time - playStart < startDelay + duration); } }
         public void Play() { playStart = Time.time; }
         public void Stop() { playStart = -1; }
-        public void Clear() { particleCount = 0; }
-        public void Emit(int count) { particleCount += count; }
+        public void Clear() { }
+        public void Emit(int count) { }
     }
     public class ParticleEmitter : Component
     {
