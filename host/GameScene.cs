@@ -159,9 +159,9 @@ public static partial class Scenes
         Store();
         Meta();
         Social();
-        // The fields the scene left empty: what the code sets while it runs.
+        // The fields the scene left empty: what the code sets while it runs, and the gem counter's button (nothing handles its tap).
         Placeholders.Fill("GameHud.startArea", "GameHud.mountSelected", "PlayerController.currMount", "PlayerController.currPowerup",
-            "PlayerController.lastTripTile", "TileGenerator.currentTile", "TileGenerator.nextTile");
+            "PlayerController.lastTripTile", "TileGenerator.currentTile", "TileGenerator.nextTile", "ConsumableDisplay.bombButton");
     }
 
     /// <summary>A count badge on a button, its number in a text named after it.</summary>
