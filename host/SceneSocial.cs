@@ -17,6 +17,8 @@ public static partial class Scenes
         Add<InitGameCenter>("InitGameCenter", managers);
         // The Flurry rewards: the handler removes itself when it wakes, so they stay off.
         Add<FlurryRewardsHandler>("FlurryRewardsHandler", managers);
+        // SessionM's rewards for in-game actions: the handler logs each action the game reports.
+        Add<SessionMHandler>("SessionMHandler", managers);
 
         // The truck ad interstitial: a slide-up panel with the campaign's image, its link and its done button.
         var adPanel = Add<SlideUpPanelScript>("adPanel", gui);

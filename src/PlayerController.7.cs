@@ -422,10 +422,9 @@ public partial class PlayerController : MonoBehaviour
                 if (ntpTime.CompareTo(DateTime.Parse(@string).Add(new TimeSpan(24, 0, 0))) > 0)
                 {
                     KeychainPrefs.SetString("bucksTimer", ntpTime.ToString());
-                    // The total key is not reset here, but the in-memory total is zeroed. The next
-                    // SetDistance writes that zero back.
                     KeychainPrefs.SetFloat("dailyRuns", 0f);
                     KeychainPrefs.SetFloat("dailyRunsSpins", 0f);
+                    KeychainPrefs.SetFloat("dailyRunsTotal", 0f);
                     DailyDistanceBux = 0f;
                     DailyDistanceSpins = 0f;
                     DailyDistanceTotal = 0f;

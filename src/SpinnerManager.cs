@@ -487,11 +487,32 @@ public class SpinnerManager : MonoBehaviour
 	}
 
 	/// <summary>
-	/// The time from the time server. No time server can be reached from this build, so this answers
-	/// as when the server is unreachable: DateTime.MinValue, on which the daily totals are left alone.
+	/// The time from the time server (setting GAME_TIME_SERVER, host:port): one NTP request over UDP, and
+	/// the answer's transmit time as UTC. With no server set, or no answer within 2 s, this is
+	/// DateTime.MinValue, on which the daily totals are left alone.
 	/// </summary>
 	public DateTime GetNtpTime()
 	{
-		return DateTime.MinValue;
+		string server = Environment.GetEnvironmentVariable("GAME_TIME_SERVER");
+		if (string.IsNullOrEmpty(server)) {
+			return DateTime.MinValue;
+		}
+		try {
+			using (var udp = new System.Net.Sockets.UdpClient()) {
+				udp.Client.ReceiveTimeout = 2000;
+				byte[] request = new byte[48];
+				request[0] = 0x1B; // no leap warning, NTP version 3, client mode
+				string[] hostPort = server.Split(':');
+				udp.Send(request, request.Length, hostPort[0], int.Parse(hostPort[1]));
+				var from = new System.Net.IPEndPoint(System.Net.IPAddress.Any, 0);
+				byte[] answer = udp.Receive(ref from);
+				// The transmit timestamp: seconds since 1900 and a binary fraction, both big-endian.
+				uint seconds = System.Buffers.Binary.BinaryPrimitives.ReadUInt32BigEndian(answer.AsSpan(40));
+				uint fraction = System.Buffers.Binary.BinaryPrimitives.ReadUInt32BigEndian(answer.AsSpan(44));
+				return new DateTime(1900, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddSeconds(seconds + fraction / 4294967296.0);
+			}
+		} catch (System.Net.Sockets.SocketException) {
+			return DateTime.MinValue;
+		}
 	}
 }
