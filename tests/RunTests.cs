@@ -209,6 +209,33 @@ public class RunTests
         Assert.Contains("panel mainMenuPanel", shows[8]);
         Assert.DoesNotContain("EXCEPTION", output);
     }
+
+    [Fact]
+    public void ADayAfterTheSavedTimerTheDailyTotalsStartAgainFromZeroAtTheTimeServersTime()
+    {
+        // A time server on this machine: each NTP request gets the clock as its transmit time (seconds from 1900).
+        using var ntp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+        System.Threading.Tasks.Task.Run(() =>
+        {
+            for (var client = new IPEndPoint(IPAddress.Any, 0); ntp.Receive(ref client) != null;)
+            {
+                var answer = new byte[48];
+                System.Buffers.Binary.BinaryPrimitives.WriteUInt32BigEndian(answer.AsSpan(40), (uint)(DateTime.UtcNow - new DateTime(1900, 1, 1)).TotalSeconds);
+                ntp.Send(answer, 48, client);
+            }
+        });
+        var game = new GameRun();
+        game.Settings["GAME_TIME_SERVER"] = "127.0.0.1:" + ((IPEndPoint)ntp.Client.LocalEndPoint).Port;
+        game.SavePrefs("{\"StartupCount\":1}", "{\"dailyRuns\":900,\"dailyRunsSpins\":900,\"dailyRunsTotal\":900}",
+            "{\"bucksTimer\":\"" + DateTime.UtcNow.AddHours(-25).ToString(CultureInfo.InvariantCulture) + "\"}");
+        string output = game.Start("wait 1.5", "tap mainMenuPlayButton", "wait 3", "pref bucksTimer", "pref dailyRuns", "pref dailyRunsSpins",
+            "pref dailyRunsTotal", "quit");
+        DateTime timer = DateTime.Parse(Regex.Match(output, "bucksTimer = (.*)").Groups[1].Value.Trim(), CultureInfo.InvariantCulture);
+        Assert.InRange(timer, DateTime.UtcNow.AddMinutes(-1), DateTime.UtcNow);
+        Assert.Contains("dailyRuns = 0\n", output);
+        Assert.Contains("dailyRunsSpins = 0\n", output);
+        Assert.Contains("dailyRunsTotal = 0\n", output);
+    }
 }
 
 /// <summary>The rules a run rests on, on parts made in this process: tile choice by weights and distance, turn tiles and their
@@ -336,32 +363,5 @@ public class RunRules
             foreach (RingGroup g in pool.ringGroups) UnityEngine.Object.Destroy(g.gameObject);
             Engine.Step();
         }
-    }
-
-    [Fact]
-    public void ADayAfterTheSavedTimerTheDailyTotalsStartAgainFromZeroAtTheTimeServersTime()
-    {
-        // A time server on this machine: each NTP request gets the clock as its transmit time (seconds from 1900).
-        using var ntp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
-        System.Threading.Tasks.Task.Run(() =>
-        {
-            for (var client = new IPEndPoint(IPAddress.Any, 0); ntp.Receive(ref client) != null;)
-            {
-                var answer = new byte[48];
-                System.Buffers.Binary.BinaryPrimitives.WriteUInt32BigEndian(answer.AsSpan(40), (uint)(DateTime.UtcNow - new DateTime(1900, 1, 1)).TotalSeconds);
-                ntp.Send(answer, 48, client);
-            }
-        });
-        var game = new GameRun();
-        game.Settings["GAME_TIME_SERVER"] = "127.0.0.1:" + ((IPEndPoint)ntp.Client.LocalEndPoint).Port;
-        game.SavePrefs("{\"StartupCount\":1}", "{\"dailyRuns\":900,\"dailyRunsSpins\":900,\"dailyRunsTotal\":900}",
-            "{\"bucksTimer\":\"" + DateTime.UtcNow.AddHours(-25).ToString(CultureInfo.InvariantCulture) + "\"}");
-        string output = game.Start("wait 1.5", "tap mainMenuPlayButton", "wait 3", "pref bucksTimer", "pref dailyRuns", "pref dailyRunsSpins",
-            "pref dailyRunsTotal", "quit");
-        DateTime timer = DateTime.Parse(Regex.Match(output, "bucksTimer = (.*)").Groups[1].Value.Trim(), CultureInfo.InvariantCulture);
-        Assert.InRange(timer, DateTime.UtcNow.AddMinutes(-1), DateTime.UtcNow);
-        Assert.Contains("dailyRuns = 0\n", output);
-        Assert.Contains("dailyRunsSpins = 0\n", output);
-        Assert.Contains("dailyRunsTotal = 0\n", output);
     }
 }
