@@ -87,7 +87,7 @@ public class PowerupTests
     {
         // Past 500 m half the tiles turn: a runner who does not steer runs into the first turn's wall.
         string[] commands = new[] { "wait 24", "show" }.Concat(Enumerable.Repeat(new[] { "wait 1", "show" }, 6).SelectMany(c => c))
-            .Concat(new[] { "wait 15", "tap noThanksButton", "wait 3", "show" }).ToArray();
+            .Concat(new[] { "wait 17", "tap noThanksButton", "wait 3", "show" }).ToArray();
         string output = Run(16, "*Straight*[50]\n*Turn*[50]", "", "", commands);
         string[] shows = GameRun.Shows(output);
         int[] scores = shows.Take(7).Select(s => Number(s, "scoreText")).ToArray();
