@@ -88,7 +88,7 @@ public static class Program
             string plain = Regex.Replace(text, @"\[#[0-9A-Fa-f]{6,8}\]|RGBA\([^)]*\)", "");
             if (!plain.TrimEnd().EndsWith(":")) Console.WriteLine(plain);
         }
-        var sounds = UnityEngine.Object.FindObjectsOfType(typeof(AudioSource)).Cast<AudioSource>().Where(a => a.isPlaying).Select(a => a.clip.name).Distinct();
+        var sounds = UnityEngine.Object.FindObjectsOfType(typeof(AudioSource)).Cast<AudioSource>().Where(a => a.isPlaying && !a.mute && a.volume > 0).Select(a => a.clip.name).Distinct();
         if (sounds.Any()) Console.WriteLine("playing: " + string.Join(", ", sounds));
     }
 

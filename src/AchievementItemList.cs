@@ -75,11 +75,12 @@ public class AchievementItemList : AbstractItemsList{
 				// The filter matches on displayOrder values, not on list positions.
 				if(predefinedList.Contains(currAchievement.displayOrder))
 				{
-					UIListItemContainer temp = (UIListItemContainer)UnityEngine.Object.Instantiate(listItemObj);
-					
 					// Short waits spread creation across frames instead of building every row in
-					// one frame.
+					// one frame; they come before a row is made, so a list closed meanwhile leaves
+					// no row outside it.
 					yield return new WaitForSeconds(.02f);
+					
+					UIListItemContainer temp = (UIListItemContainer)UnityEngine.Object.Instantiate(listItemObj);
 					
 					AchievementListItem listItem = temp.GetComponent<AchievementListItem>();
 					listItem.gameObject.name  = currAchievement.achievementName;
@@ -87,9 +88,9 @@ public class AchievementItemList : AbstractItemsList{
 					if(currAchievement.rewardItem!=null)
 					{
 						
-						ItemButton itemButton = UnityEngine.Object.Instantiate(this.itemButtonPrefab) as ItemButton;
-						
 						yield return new WaitForSeconds(.025f);
+						
+						ItemButton itemButton = UnityEngine.Object.Instantiate(this.itemButtonPrefab) as ItemButton;
 						
 						itemButton.gameObject.name = currAchievement.rewardItem.productName.ToString();
 						itemButton.InitWith(currAchievement.rewardItem, this, null);
@@ -125,16 +126,17 @@ public class AchievementItemList : AbstractItemsList{
 		foreach(Achievement currAchievement in achievementList)
 		{
 			{
+				yield return new WaitForSeconds(.02f);
 				// Rows are created below view so they are not seen before the list places them.
 				UIListItemContainer temp = (UIListItemContainer)UnityEngine.Object.Instantiate(listItemObj, new Vector3(0,-100,0), Quaternion.identity);
 				
 				AchievementListItem listItem = temp.GetComponent<AchievementListItem>();
 				listItem.gameObject.name  = currAchievement.achievementName;
 				listItem.SetAchievement(currAchievement);			
-				yield return new WaitForSeconds(.02f);
 				
 				if(currAchievement.rewardItem!=null)
 				{
+					yield return new WaitForSeconds( 0.05f );
 					ItemButton itemButton = UnityEngine.Object.Instantiate(this.itemButtonPrefab, new Vector3(0,-100,0), Quaternion.identity) as ItemButton;
 					
 					itemButton.gameObject.name = currAchievement.rewardItem.productName.ToString();
@@ -143,8 +145,6 @@ public class AchievementItemList : AbstractItemsList{
 					itemButton.transform.localPosition = new Vector3(-37, -14, .05f);
 			
 					storeItemButtons.Add(itemButton);
-					
-					yield return new WaitForSeconds( 0.05f );
 				}
 				UtilScript.SetLayerRecursively(temp.gameObject, clippingLayer);
 				UtilScript.SetLayerRecursively(listItem.gameObject, clippingLayer);

@@ -567,12 +567,12 @@ public class AchievementsManager : MonoBehaviour
 	}
 	
 	/// <summary>
-	/// Rounds to whole percent and stores the result capped at 100. Examples: 7 of 9 gives 78, and
+	/// Takes the whole percent below and stores the result capped at 100. Examples: 7 of 9 gives 77, and
 	/// 12 of 10 gives 120, stored and sent as 100.
 	/// </summary>
 	private void ReportToGameCenter(Achievement achievement, float prct)
 	{	
-		int achPct = Mathf.RoundToInt(prct*100.0f);
+		int achPct = Mathf.FloorToInt(prct*100.0f);
 		
 		float oldAchPct = 0;
 		

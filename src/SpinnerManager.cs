@@ -51,6 +51,7 @@ public class SpinnerManager : MonoBehaviour
 	private int spinCount;
 	private bool isActive;
 	private bool spinning;
+	private AndroidBackButtonSupport.BackButtonDelegate previousBackHandler;
 
 	void Awake()
 	{
@@ -139,10 +140,14 @@ public class SpinnerManager : MonoBehaviour
 	// ----- Showing the spinner
 
 	/// <summary>
-	/// Shows the spinner; with spinNow a spin starts at once.
+	/// Shows the spinner, which has the back button until it closes; with spinNow a spin starts at once.
 	/// </summary>
 	public void Activate(bool spinNow)
 	{
+		if (!isActive) {
+			previousBackHandler = AndroidBackButtonSupport.BackButtonPressed;
+		}
+		AndroidBackButtonSupport.BackButtonPressed = Back;
 		isActive = true;
 		if (spinnerPanel) {
 			ShowPanel(spinnerPanel, true);
@@ -166,6 +171,9 @@ public class SpinnerManager : MonoBehaviour
 	{
 		StopCoroutine("SpinRoutine");
 		spinning = false;
+		if (isActive) {
+			AndroidBackButtonSupport.BackButtonPressed = previousBackHandler;
+		}
 		isActive = false;
 
 		if (lights) {

@@ -90,7 +90,7 @@ public class MetaTests
         var game = ReturningPlayer("\"Coins\":10,\"Bucks\":0,\"Resurrects\":0,\"Spins\":1");
         if (seed != "") game.Settings["GAME_SEED"] = seed;
         string output = game.Start("frames 3", "wait 2", "show", "tap mainMenuSpinnerButton", "wait 1", "show", "tap spinButton", "frames 5", "show",
-            "wait 6", "show", "tap spinnerBackButton", "tap spinnerBackButton", "show", "pref Coins", "pref Bucks", "pref Spins",
+            "wait 6", "show", "tap spinnerBackButton", "key Escape", "show", "key Escape", "show", "pref Coins", "pref Bucks", "pref Spins",
             "pref Resurrects", "pref Tricycle", "pref EQUIPPED.Fun", "pref SpinPrizeGemMultiplier.multiplier", "pref SpinnerManager.totalSpins", "quit");
         string[] shows = GameRun.Shows(output);
         Assert.Equal(new[] { "1" }, Values(shows[0], "spinnerBadgeCount"));
@@ -110,7 +110,10 @@ public class MetaTests
         Assert.Contains(expected[2], output);
         Assert.Contains("SpinnerManager.totalSpins = 1", output);
 
+        // Back (the button, then the back key) leaves the prize, then the spinner; on the menu the back key asks to quit.
         Assert.DoesNotContain("spinnerPanel", shows[4]);
+        Assert.DoesNotContain("panel dialog\n", shows[4]);
+        Assert.Contains("dialogTitle: Quit Streaker?", shows[5]);
         Assert.DoesNotContain("EXCEPTION", output);
 
         // Spent and won spins are saved: the menu badge shows them on the next start.
@@ -285,7 +288,7 @@ public class MetaRules
         var reward = Part<FunItem>("metaRuleReward");
         reward.productKey = reward.productName = "metaRuleReward";
         var manager = Part<AchievementsManager>("AchievementsManager");
-        Achievement counting = NewAchievement("meta.rule.count", 25, reward);
+        Achievement counting = NewAchievement("meta.rule.count", 250, reward);
         Achievement once = NewAchievement("meta.rule.once", 1, reward);
         manager.codeToAchievement[counting.code] = counting;
         manager.codeToAchievement[once.code] = once;
@@ -294,19 +297,19 @@ public class MetaRules
         var row = Part<AchievementListItem>("row");
         row.progressText = Part<SpriteText>("progress");
 
-        // Partly met: the count and the percent are kept, the list shows the progress, nothing is given.
-        Assert.False(manager.IncrementAchievementCount(counting.code, 10));
-        Assert.Equal(10, KeychainPrefs.GetInt(counting.code + ".c"));
-        Assert.Equal(40f, KeychainPrefs.GetFloat(counting.code));
+        // Partly met, even at 99.6 %: the count and the whole percent below are kept, the list shows the progress, nothing is given.
+        Assert.False(manager.IncrementAchievementCount(counting.code, 249));
+        Assert.Equal(249, KeychainPrefs.GetInt(counting.code + ".c"));
+        Assert.Equal(99f, KeychainPrefs.GetFloat(counting.code));
         row.SetAchievement(counting);
-        Assert.Equal("10 / 25", row.progressText.Text);
+        Assert.Equal("249 / 250", row.progressText.Text);
         Assert.Equal(0, manager.GetCompletedAchievementCount());
         Assert.False(InventoryManager.instance.OwnsItem(reward.productKey));
         Assert.Equal(0, BadgeUtility.GetNewItemCount(BadgeUtility.BadgeableItem.Achievement));
 
         // Reaching the target completes it: the reward is owned and offered at game over, it is new, and the multiplier
         // (10 + completed) rises by one.
-        Assert.True(manager.IncrementAchievementCount(counting.code, 15));
+        Assert.True(manager.IncrementAchievementCount(counting.code, 1));
         Assert.True(counting.IsCompleted());
         Assert.True(InventoryManager.instance.OwnsItem(reward.productKey));
         Assert.Same(reward, manager.GetLastUnlockedItem());
@@ -318,7 +321,7 @@ public class MetaRules
 
         // Completed once: later events neither count nor complete it again.
         Assert.False(manager.IncrementAchievementCount(counting.code, 5));
-        Assert.Equal(25, KeychainPrefs.GetInt(counting.code + ".c"));
+        Assert.Equal(250, KeychainPrefs.GetInt(counting.code + ".c"));
         Assert.True(manager.ReportAchievementComplete(once.code));
         Assert.False(manager.ReportAchievementComplete(once.code));
         Assert.Equal(1, KeychainPrefs.GetInt(once.code + ".c"));
