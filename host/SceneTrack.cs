@@ -31,7 +31,7 @@ public static partial class Scenes
         Add<MeshRenderer>("headstone", track.tombstone.gameObject);
 
         // The runner: the model is what deaths and stumbles move; its joints, blob shadow and fig leaf; the sounds it picks
-        // from; and the HUD's "new high score" banner (its text stands in for the missing translation).
+        // from; the beehive it may wear; and the HUD's "new high score" banner (its text stands in for the missing translation).
         var runner = player.GetComponent<PlayerController>();
         Transform model = runner.playerModel;
         runner.modelOffset = model;
@@ -46,6 +46,7 @@ public static partial class Scenes
         runner.fenceImpact = Clips("Sounds/Impacts/fence1", "Sounds/Impacts/fence2");
         runner.pitImpact = Clips("Sounds/Impacts/pit1");
         runner.carBounceSounds = Clips("Sounds/Impacts/carBounce1");
+        runner.beehivePrefab = Resources.Load<Transform>("Prefabs/Beehive");
         runner.highScoreText = Add<SpriteText>("highScoreText", gui);
         runner.highScoreText.Text = "New High Score!";
         runner.highScoreText.gameObject.AddComponent<SpriteTextLocalizer>();
@@ -66,6 +67,9 @@ public static partial class Scenes
         chaser.gameoverScript = hud.gameOverScript;
         chaser.chaseMeter = Add<ChaseMeter>("chaseMeter", gui);
         chaser.chaseMeter.chaser = chaser;
+        // The gnome herd that runs in his place when the Fun item says so.
+        chaser.gnomeHerdMaster = Add<Animation>("gnomeHerd", chaser.gameObject).transform;
+        chaser.gnomeHerdRenderers = new List<Renderer> { Add<SkinnedMeshRenderer>("gnomeHerdMesh", chaser.gnomeHerdMaster.gameObject) };
 
         // The opening: the chaser's parts it moves, and the camera's pose behind the runner where it hands over to the arm.
         var opening = managers.GetComponentInChildren<OpeningAnimation>();
@@ -76,6 +80,11 @@ public static partial class Scenes
         opening.chaserMasterJoint = chaser.masterJoint;
         opening.chaserShadow = chaser.blobShadowProjector;
         opening.thudSounds = Clips("Sounds/Intro/thud1");
+        // The zombie's way from the yard to the door, and his cry there.
+        opening.zombieWaypoints = Array.ConvertAll(
+            new[] { new Vector3(-3f, -1.5f, -4f), new Vector3(-3f, -1.5f, -10f), new Vector3(0f, -1.5f, -10f) },
+            p => { Transform t = Obj("zombieWaypoint", opening.gameObject).transform; t.position = p; return t; });
+        opening.zombieBrainsSounds = Clips("Sounds/Intro/brains1");
         opening.cameraArm = GameObject.Find("CameraArm").GetComponent<CameraArm>();
         opening.mainCam = opening.cameraArm.myCamera;
         opening.mainCamPos = Obj("mainCamPos", opening.cameraArm.gameObject).transform;

@@ -42,7 +42,7 @@ public class StoreTests
     public void TheMenuOpensTheStoreWhoseCategoriesListTheirItemsAndClosingReturns()
     {
         string output = InStore("\"Coins\":20000,\"SkateboardUpgrade\":3,\"SkateboardUpgradeValue\":100",
-            "show", "tap storeRidesButton", "wait 1", "show", "tap storeModesButton", "wait 1", "show", "tap storeBackButton", "frames 2", "show");
+            "show", "tap storeRidesButton", "wait 1", "show", "tap storeModesButton", "wait 1", "show", "tap storePowerupsButton", "wait 1", "show", "tap storeBackButton", "frames 2", "show");
         string[] shows = GameRun.Shows(output);
         Assert.Contains("storeTitle: Store", shows[0]);
         Assert.Contains("panel storePanel\n  button SkinnyGuy\n  button OktoberStreaker\n", shows[0]);
@@ -53,7 +53,6 @@ public class StoreTests
         Assert.Contains("bigHead.price: 25", shows[0]);
         Assert.Contains("SkateboardUpgrade.state: Maxed Out", shows[0]);
         Assert.Contains("Skateboard.count: Owned", shows[0]);
-        Assert.Contains("Resurrects.count: Own: 0", shows[0]);
         Assert.DoesNotContain("GemPack", shows[0]);
         Assert.Matches(@"Pogo\.price: +600\n", shows[1]);
         Assert.Contains("PogoUpgrade.state: Upgrade", shows[1]);
@@ -61,10 +60,11 @@ public class StoreTests
         Assert.Contains("NormalMode.state: Equipped", shows[2]);
         Assert.Matches(@"HardMode\.price: +7500\n", shows[2]);
         Assert.DoesNotContain("Skateboard", shows[2]);
-        Assert.DoesNotContain("storeTitle", shows[3]);
-        Assert.DoesNotContain("storePanel", shows[3]);
+        Assert.Contains("Resurrects.count: Own: 0", shows[3]);
+        Assert.DoesNotContain("storeTitle", shows[4]);
+        Assert.DoesNotContain("storePanel", shows[4]);
         Assert.Contains("LOG: Go to main menu", output);
-        Assert.Contains("panel mainMenuPanel", shows[3]);
+        Assert.Contains("panel mainMenuPanel", shows[4]);
     }
 
     [Fact]
@@ -115,7 +115,7 @@ public class StoreTests
     {
         var game = new GameRun();
         game.SavePrefs("{" + Player + ",\"Coins\":20000,\"Bucks\":30}");
-        Assert.Contains("storeBadgeCount: 20", GameRun.Shows(game.Start("frames 3", "wait 2", "show", "quit"))[0]);
+        Assert.Contains("storeBadgeCount: 21", GameRun.Shows(game.Start("frames 3", "wait 2", "show", "quit"))[0]);
         game = new GameRun();
         game.SavePrefs("{" + Player + ",\"Coins\":100}");
         Assert.DoesNotContain("storeBadgeCount", GameRun.Shows(game.Start("frames 3", "wait 2", "show", "quit"))[0]);
