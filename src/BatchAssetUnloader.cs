@@ -4,33 +4,9 @@ using UnityEngine;
 /// Gathers requests to free unused assets into one Resources.UnloadUnusedAssets: a request made while another waits
 /// moves the single unload to the later of the two times.
 /// </summary>
-public class BatchAssetUnloader : MonoBehaviour
+public class BatchAssetUnloader : SelfMadeSingleton<BatchAssetUnloader>
 {
-	private static BatchAssetUnloader instance;
-
 	private float unloadAt = -1f;
-
-	public static BatchAssetUnloader Instance
-	{
-		get
-		{
-			if (instance == null) {
-				GameObject go = new GameObject("BatchAssetUnloader");
-				DontDestroyOnLoad(go);
-				instance = go.AddComponent<BatchAssetUnloader>();
-			}
-			return instance;
-		}
-	}
-
-	void Awake()
-	{
-		if (instance != null && instance != this) {
-			Destroy(this);
-			return;
-		}
-		instance = this;
-	}
 
 	public void UnloadUnusedAssets(float delay)
 	{

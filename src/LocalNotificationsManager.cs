@@ -3,33 +3,9 @@ using UnityEngine;
 /// <summary>
 /// The player's choice to get local notifications (free goodies waiting), kept in KeychainPrefs; on until turned off.
 /// </summary>
-public class LocalNotificationsManager : MonoBehaviour
+public class LocalNotificationsManager : SelfMadeSingleton<LocalNotificationsManager>
 {
 	private const string ENABLED_KEY = "LocalNotificationsEnabled";
-
-	private static LocalNotificationsManager instance;
-
-	public static LocalNotificationsManager Instance
-	{
-		get
-		{
-			if (instance == null) {
-				GameObject go = new GameObject("LocalNotificationsManager");
-				DontDestroyOnLoad(go);
-				instance = go.AddComponent<LocalNotificationsManager>();
-			}
-			return instance;
-		}
-	}
-
-	void Awake()
-	{
-		if (instance != null && instance != this) {
-			Destroy(this);
-			return;
-		}
-		instance = this;
-	}
 
 	public bool IsLocalNotificationsEnabled()
 	{

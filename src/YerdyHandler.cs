@@ -5,7 +5,7 @@ using System.Collections;
 /// The game's side of Yerdy: it logs the features the player uses and the progress milestones they reach, and shows
 /// Yerdy's pull message (a message the game asks for at a quiet moment) when Yerdy has one.
 /// </summary>
-public class YerdyHandler : MonoBehaviour
+public class YerdyHandler : SelfMadeSingleton<YerdyHandler>
 {
 	// How a progress value is cut into milestones: SimpleProg every step to 10, every 10 to 100, then every 100;
 	// Exponential2 at each power of two.
@@ -17,30 +17,6 @@ public class YerdyHandler : MonoBehaviour
 
 	private const string PULL_MESSAGE_PLACEMENT = "pull";
 	private const string PROGRESSION_KEY_PREFIX = "YerdyProgression_";
-
-	private static YerdyHandler instance;
-
-	public static YerdyHandler Instance
-	{
-		get
-		{
-			if (instance == null) {
-				GameObject go = new GameObject("YerdyHandler");
-				DontDestroyOnLoad(go);
-				instance = go.AddComponent<YerdyHandler>();
-			}
-			return instance;
-		}
-	}
-
-	void Awake()
-	{
-		if (instance != null && instance != this) {
-			Destroy(this);
-			return;
-		}
-		instance = this;
-	}
 
 	public void LogFeature(string feature)
 	{
