@@ -83,7 +83,12 @@ public class MenuTests
         Assert.Contains("ShowSubtitles = 0\n", output);
         Assert.Contains("ShowTutorial = 0\n", output);
     }
+}
 
+/// <summary>The sound rules, on a SoundManager made in this process.</summary>
+[Collection("In-process game objects")]
+public class MenuRules
+{
     static SoundManager Sounds()
     {
         return new GameObject("sounds").AddComponent<SoundManager>();

@@ -69,7 +69,11 @@ public class SettingsTests
             Assert.Contains("Cached has been tampered with", tampered);
         }
     }
+}
 
+[Collection("In-process game objects")]
+public class SettingsRules
+{
     [Fact]
     public void SettingsAreReadAlongKeyPathsWithDefaultsAndNumbersConverted()
     {

@@ -7,7 +7,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>Facebook, Twitter, Game Center, the friends' leaderboard and the distance markers; truck ads, game-over ads and
-/// the offerwall: as a returning player meets them, then the rules they rest on.</summary>
+/// the offerwall: as a returning player meets them.</summary>
 public class SocialTests
 {
     const string Player = "\"StartupCount\":1,\"ShowTutorial\":0";
@@ -146,9 +146,12 @@ public class SocialTests
         Assert.Contains("TruckAdsTrucksPassed_launch_promo is not set", output);
         Assert.Contains("Campaign over, no truck ads reported", output);
     }
+}
 
-    // The rules.
-
+/// <summary>The rules the campaigns, the offerwall and the friends' scores rest on, in this process.</summary>
+[Collection("In-process game objects")]
+public class SocialRules
+{
     static TruckAdCampaign Campaign(string json)
     {
         return TruckAdCampaign.FromJSONDictionary((Dictionary<string, object>)Json.Deserialize(json));

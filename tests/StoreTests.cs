@@ -139,13 +139,15 @@ public class StoreTests
     }
 }
 
-[CollectionDefinition("Store rules", DisableParallelization = true)]
-public class StoreRulesCollection
+/// <summary>Tests that make game objects or use prefs in this process share the engine's and the prefs' statics: they run one at
+/// a time, and not beside the tests that start the game as its own process.</summary>
+[CollectionDefinition("In-process game objects", DisableParallelization = true)]
+public class InProcessGameObjects
 {
 }
 
 /// <summary>The rules the store rests on, in-process: a fresh store and inventory over empty prefs, with the bundled prices.</summary>
-[Collection("Store rules")]
+[Collection("In-process game objects")]
 public class StoreRuleTests
 {
     class PriceTable : FetchPrices
