@@ -1209,6 +1209,7 @@ public class GameHud : MonoBehaviour
 		spinnerManager.Activate(false);
 
 		HideLoadScreen();
+		HideLoadIcon();
 
 		ResetSpinnerCheckCount();
 
@@ -1736,14 +1737,13 @@ public class GameHud : MonoBehaviour
 
 	void SpinnerButtonDelegate(ref POINTER_INFO pointer)
 	{
-		// The spinner only launches while spinnerEnabled is set. The load icon is hidden again
-		// before the delayed launch coroutine has done its work.
+		// The spinner only launches while spinnerEnabled is set. The load icon shows until the
+		// delayed launch coroutine has brought the spinner in.
 		if( pointer.evt == POINTER_INFO.INPUT_EVENT.TAP && spinnerEnabled ) {
 			ShowLoadIcon();
 			PlayButtonSound();
 			soundManager.MuteGameSound();
 			StartCoroutine( LaunchSpinner() );
-			HideLoadIcon();
 		}
 	}
 
@@ -2132,9 +2132,8 @@ public class GameHud : MonoBehaviour
 	{
 		string sourceType =  Yerdy.IsPremiumUser() ? "Paying" : "Regular"; 
 		int runsBeforeAds = FetchSettings.GetInstance.GetSetting(1, new string[]{"AdProfiles",sourceType,"runsBeforeAds"});
-		// A session-run count above 1 is required. The fetched runsBeforeAds value does not affect
-		// the result.
-		return runsThisSession > 1;
+		// A session-run count above the fetched runsBeforeAds value, 1 by default, is required.
+		return runsThisSession > runsBeforeAds;
 	}
 
 	bool HasPlayedRecently()

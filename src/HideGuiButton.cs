@@ -14,9 +14,7 @@ public class HideGuiButton : MonoBehaviour {
     }
 
     private void HideGui(ref POINTER_INFO pointer) {
-        // Both PRESS and RELEASE flip the state, so one full tap toggles twice and the menu ends
-        // up where it started.
-        if (pointer.evt == POINTER_INFO.INPUT_EVENT.RELEASE || pointer.evt == POINTER_INFO.INPUT_EVENT.PRESS) {
+        if (pointer.evt == POINTER_INFO.INPUT_EVENT.RELEASE) {
             if (!hidden) {
                 pauseMenu.Dismiss();
                 hidden = true;

@@ -53,6 +53,7 @@ public class InGameHUD : MonoBehaviour
 		
     public void ResetGemWidgets()
     {
+        StopAllCoroutines();
         x1.enabled = false;
         x2.enabled = false;
         x3.enabled = false;

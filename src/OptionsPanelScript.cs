@@ -292,7 +292,7 @@ public class OptionsPanelScript : MonoBehaviour
                 }
                 else
                 {
-                    KeychainPrefs.SetFloat(SoundManager.SOUND_PARAM, soundManager.volumeScalingFactor);
+                    KeychainPrefs.SetFloat(SoundManager.SOUND_PARAM, 1);
                 }
             }
             
@@ -329,7 +329,7 @@ public class OptionsPanelScript : MonoBehaviour
                 }
                 else
                 {
-                    KeychainPrefs.SetFloat(SoundManager.MUSIC_PARAM, soundManager.volumeScalingFactor);
+                    KeychainPrefs.SetFloat(SoundManager.MUSIC_PARAM, 1);
                 }
             }
 

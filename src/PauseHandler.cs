@@ -78,10 +78,10 @@ public class PauseHandler : MonoBehaviour {
 	    countdownText.material = countdownMaterial3;
         SoundManager.GetInstance.PlaySoundNoSource(countdownSound, SoundManager.GetInstance.GetSoundVol(), SoundManager.SoundType.GUISounds, 1, 0);
         yield return new WaitForEndOfFrame();
-	    // i runs 2, 1, 0; the i == 3 branch never runs, and material 3 is shown before the loop.
-	    for (int i = 2; i >= 0; i--)
+	    // i runs 3, 2, 1, 0; the sound for 3 is played before the loop.
+	    for (int i = 3; i >= 0; i--)
         {
-            if(i != 2)
+            if(i != 3)
             {
                 SoundManager.GetInstance.PlaySoundNoSource(countdownSound, SoundManager.GetInstance.GetSoundVol(), SoundManager.SoundType.GUISounds, 1, 0);
             } 

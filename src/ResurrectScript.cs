@@ -69,9 +69,14 @@ public class ResurrectScript : MonoBehaviour
 			moreGemsButton.AddInputDelegate(MoreGemsButtonDelegate);
 		}
 
-		// Subscribed once and never removed, so VideoCompleted can fire while the prompt is
+		// Subscribed once and removed at destroy, so VideoCompleted can fire while the prompt is
 		// hidden; the showing flag guards against that.
 		BrinerexVideoManager.videoCompleted += VideoCompleted;
+	}
+
+	void OnDestroy()
+	{
+		BrinerexVideoManager.videoCompleted -= VideoCompleted;
 	}
 	
 	void Start()

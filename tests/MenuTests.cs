@@ -85,7 +85,7 @@ public class MenuTests
     }
 }
 
-/// <summary>The sound rules, on a SoundManager made in this process.</summary>
+/// <summary>The sound rules, on a SoundManager made in this process, and the pause menu's show/hide button.</summary>
 [Collection("In-process game objects")]
 public class MenuRules
 {
@@ -119,5 +119,18 @@ public class MenuRules
         for (int i = 0; i < 10; i++) Engine.Step();
         Assert.True(sounds.IsPlaying(loop));
         Assert.False(sounds.IsPlaying(intro));
+    }
+
+    [Fact]
+    public void OneTapOnThePauseResumeButtonHidesThePauseMenu()
+    {
+        var menu = new GameObject("hideGuiRuleMenu").AddComponent<UIBistateInteractivePanel>();
+        var hide = new GameObject("hideGuiRuleButton").AddComponent<HideGuiButton>();
+        hide.pauseResumeButton = hide.gameObject.AddComponent<UIButton>();
+        hide.pauseMenu = menu;
+        menu.BringIn();
+        Engine.Step();
+        EZGUIHost.Tap("hideGuiRuleButton");
+        Assert.False(menu.IsShowing);
     }
 }
