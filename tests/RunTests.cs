@@ -96,7 +96,7 @@ public class RunTests
     public void OnAStraightTrackGemsGiveABonusEveryHundredSpeedRisesPast500mAndStumblesGetTheRunnerCaught()
     {
         string output = OnTrackOf("Straight", "pref Coins", "wait 16", "show", "wait 8", "show", "wait 12", "show",
-            "tap pauseButton", "show", "tap pauseResumeButton", "wait 3.5", "show", "wait 8", "show",
+            "tap pauseButton", "show", "tap pauseResumeButton", "wait 4.25", "show", "wait 8", "show",
             "tilt 0.5", "wait 1.5", "show", "wait 1", "show", "tilt 0",
             "swipe left", "show", "wait 1.5", "swipe right", "wait 1.5", "swipe left", "wait 4", "show", "tap noThanksButton", "wait 1", "show",
             "pref Coins", "pref totalCollected");
