@@ -47,11 +47,12 @@ public class AudioManager : MonoBehaviour {
 		}
 		
 		/// <summary>
-		/// Takes the oldest idle object; an entry lacking an AudioSource stays in the pool and null
-		/// is returned.
+		/// Takes the oldest idle object, after dropping those destroyed meanwhile; an entry lacking an
+		/// AudioSource stays in the pool and null is returned.
 		/// </summary>
 		public AudioSource pop()
 		{
+			while(sounds.Count > 0 && sounds[0] == null) sounds.RemoveAt(0);
 			GameObject l_obj = (sounds.Count > 0) ? sounds[0] :null;
 			
 			if(l_obj != null)
@@ -86,13 +87,13 @@ public class AudioManager : MonoBehaviour {
 			return children;
 		}
 		
-		public void dispose(string name)
+		public void dispose(GameObject obj)
 		{
 			// Removing at i without stepping back skips the next entry, so only non-adjacent
-			// duplicates of a name are all removed.
+			// duplicates of an object are all removed.
 			for(int i = 0; i < sounds.Count; i++)
 			{
-				if(sounds[i].name == name)
+				if(sounds[i] == obj)
 				{
 					if(supportsLayering)
 					{
@@ -243,8 +244,9 @@ public class AudioManager : MonoBehaviour {
 	
 	public int createHandle()
 	{
-		// Example: 16 seconds in gives 4 plus 1 to 999. Keys can repeat, and Add then throws.
+		// Example: 16 seconds in gives 4 plus 1 to 999; a key in use is stepped past.
 		int l_handle = (int)Mathf.Sqrt(Time.timeSinceLevelLoad) + Random.Range(1,1000);
+		while(handles.ContainsKey(l_handle)) l_handle++;
 		handles.Add( l_handle, new List<float>());
 		
 		return l_handle;
@@ -299,14 +301,14 @@ public class AudioManager : MonoBehaviour {
 			AudioClip l_aclip = l_asrc.clip;
 			
 			l_asrc.clip = null;
-			if(l_aclip)
+			if(l_aclip && !activePool.sounds.Exists(s => s && s.GetComponent<AudioSource>().clip == l_aclip))
 			{
-				// The clip is unloaded after each playback, so the next play loads it again from
-				// Resources.
+				// The clip is unloaded once no tracked source holds it, so the next play loads it
+				// again from Resources.
 				Resources.UnloadAsset(l_aclip);
 			}		
 			
-			activePool.dispose(p_object.name);
+			activePool.dispose(p_object);
 
 			// Sources attached to a caller's object stay there; only pool-owned objects are pooled
 			// or destroyed.

@@ -46,12 +46,12 @@ public abstract class FetchService : MonoBehaviour
 	}
 	
 	/// <summary>
-	/// The t query value changes with the clock, so each request URL differs. DownloadLatest builds
+	/// The t query value counts milliseconds, so each request URL differs. DownloadLatest builds
 	/// the URL twice, and the logged one can differ in t from the one requested.
 	/// </summary>
 	protected string GetURL()
 	{
-		return "https://content.assets.example/" + GameConstants.bucketFolder + "/" + GameConstants.app_platform + "/" + GameConstants.versionNumber + "/" + GameConstants.AB_TAG + "/" + RemoteFile() + "?t=" + CurrentUnixTime();
+		return "https://content.assets.example/" + GameConstants.bucketFolder + "/" + GameConstants.app_platform + "/" + GameConstants.versionNumber + "/" + GameConstants.AB_TAG + "/" + RemoteFile() + "?t=" + (long)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalMilliseconds;
 	}
 	
 	protected virtual string ResourcesPath() {

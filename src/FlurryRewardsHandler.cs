@@ -14,6 +14,8 @@ public class FlurryRewardsHandler : MonoBehaviour {
 	
 	
 	void Awake () {
+		service = new FlurryRewardsService();
+		service.gotCrackBucksDelegate += ServiceGotBucks;
 		Destroy(gameObject);
 	}
 
@@ -42,13 +44,13 @@ public class FlurryRewardsHandler : MonoBehaviour {
 		}
 	}
 
-	private void ServiceGotBucks(int amount, float lastInstallTimestamp) {
+	private void ServiceGotBucks(int amount, double lastInstallTimestamp) {
 		if(amount > 0) {
 			StartCoroutine(WhenInventoryManagerLoaded(() => {
 				UtilScript.Log ("**\n**\n** FLURRY GOT BUCKS: "+amount+"\n**\n**");
 				InventoryManager.instance.AddItemCount(InventoryManager.ComsumableType.Bucks, amount, InventoryManager.TransactionType.Earned);
 				// we keep track of the latest timestamp we've recorded buck gifts for
-				KeychainPrefs.SetFloat(LATEST_INSTALL_TIMESTAMP_KEY, lastInstallTimestamp);
+				KeychainPrefs.SetString(LATEST_INSTALL_TIMESTAMP_KEY, lastInstallTimestamp.ToString("R"));
 				KeychainPrefs.Save();
 			}));
 		}
@@ -67,8 +69,9 @@ public class FlurryRewardsHandler : MonoBehaviour {
 		if (lastServiceAttempt == 0f || (Time.realtimeSinceStartup - lastServiceAttempt) > 60f) {
 			lastServiceAttempt = Time.realtimeSinceStartup;
 			// With no stored timestamp, zero is sent, so every completed install is requested.
-			float latestTimestamp = 0f; // first run nonsense
-			if(KeychainPrefs.HasKey(LATEST_INSTALL_TIMESTAMP_KEY)) {
+			double latestTimestamp = 0f; // first run nonsense
+			if(KeychainPrefs.HasKey(LATEST_INSTALL_TIMESTAMP_KEY) && !double.TryParse(KeychainPrefs.GetString(LATEST_INSTALL_TIMESTAMP_KEY), out latestTimestamp)) {
+				// a timestamp kept by an earlier version, as a float
 				latestTimestamp = KeychainPrefs.GetFloat(LATEST_INSTALL_TIMESTAMP_KEY);
 			}
 			service.FetchInstallsAfterTimestamp(latestTimestamp);

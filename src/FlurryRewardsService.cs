@@ -15,9 +15,9 @@ public class FlurryRewardsService : FLU.Service
 		requestFactory.useSSL = true;
 	}
 	
-	float currentTimestamp;
+	double currentTimestamp;
 	
-	public void FetchInstallsAfterTimestamp(float timestamp)
+	public void FetchInstallsAfterTimestamp(double timestamp)
 	{
 		// Only one request may be in flight; a call made while one is running is dropped, so
 		// currentTimestamp stays tied to the pending response.
@@ -43,7 +43,7 @@ public class FlurryRewardsService : FLU.Service
 		int remainder = 0;
 		// Starts at the caller's timestamp so an empty or unparsable response reports the same
 		// time back with a count of zero.
-		float ltimestamp = currentTimestamp;
+		double ltimestamp = currentTimestamp;
 			
 		string s = System.Text.Encoding.UTF8.GetString(data);
 			
@@ -105,7 +105,7 @@ public class FlurryRewardsService : FLU.Service
 	{
 		public bool isValid;
 		public string udid;
-		public float installTimestamp;
+		public double installTimestamp;
 		public float referralTimestamp;
 		public Dictionary<string,string> cookies;
 		
@@ -115,8 +115,8 @@ public class FlurryRewardsService : FLU.Service
 			{
 				udid = (string)jsonObject["udid"];
 				// Converts milliseconds to seconds; for example 1348963200000 becomes 1348963200,
-				// which a float holds only to about 128 seconds.
-				installTimestamp = float.Parse((string)jsonObject["installTimestamp"]) / 1000F;
+				// which a double holds to the millisecond.
+				installTimestamp = double.Parse((string)jsonObject["installTimestamp"]) / 1000;
 				referralTimestamp = float.Parse((string)jsonObject["referralTimestamp"]) / 1000F;
 				cookies = new Dictionary<string, string>();
 				// A missing cookie leaves cookies empty but the reward valid; OnData then ignores
@@ -141,5 +141,5 @@ public class FlurryRewardsService : FLU.Service
 	}
 	
 	
-	public delegate void GotCrackBucksDelegate(int count, float latestTimestamp);
+	public delegate void GotCrackBucksDelegate(int count, double latestTimestamp);
 }

@@ -98,8 +98,10 @@ public class GameOverAdRunner : MonoBehaviour
 	/// </summary>
 	public void Run()
 	{
-		// Restarting by name stops any previous run first, so only one loop polls the ads manager.
+		// Restarting by name stops any previous run first (clearing its running flag, which that run
+		// can no longer clear), so only one loop polls the ads manager.
 		StopCoroutine("RunLoop");
+		running = false;
 		StartCoroutine("RunLoop");
 	}
 	

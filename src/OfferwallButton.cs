@@ -11,6 +11,8 @@ public class OfferwallButton : MonoBehaviour
 		
 		button = GetComponent<UIButton>();
 		button.AddInputDelegate(ButtonDelegate);
+		// Subscribed here, since Start does not run while the button is hidden.
+		OfferwallManager.AvailabilityChanged += OfferwallAvailabilityChanged;
 		
 		// Rechecks after 1.5 s, for availability that arrives after Start.
 		Invoke("RefreshVisibility", 1.5f);
@@ -18,7 +20,6 @@ public class OfferwallButton : MonoBehaviour
 		
 	private void Start()
 	{
-		OfferwallManager.AvailabilityChanged += OfferwallAvailabilityChanged;
 		RefreshVisibility();
 	}
 	
@@ -45,10 +46,6 @@ public class OfferwallButton : MonoBehaviour
 	
 	private void RefreshVisibility()
 	{
-		if (this.gameObject.active == false) {
-			return;
-		}
-		
 		bool show = false;
 		
 		// Shown only on the Google platform, and only when an offerwall or a video is available.

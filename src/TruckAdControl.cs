@@ -125,6 +125,7 @@ public class TruckAdControl : MonoBehaviour
                     {
                         // No usable JSON and no cache, so nothing is parsed and the campaigns stay
                         // as they were.
+                        www.Dispose();
                         yield break;
                     }
                 }
@@ -144,6 +145,7 @@ public class TruckAdControl : MonoBehaviour
                 }
                 else 
                 {
+                    www.Dispose();
                     yield break;
                 }
                 
@@ -159,6 +161,7 @@ public class TruckAdControl : MonoBehaviour
 		
 		if (www.error != null)
 		    print(www.error);
+		www.Dispose();
 	}
 	
 	private void ParseJSON(string jsonString)
@@ -215,7 +218,7 @@ public class TruckAdControl : MonoBehaviour
                         	
 		if (currentCampaign.campaignType == TruckAdCampaign.CampaignType.Priority
 			&& !currentCampaign.ConfiguredToShowInterstitial()) {
-			return true;		// priority campaign without interstitials should never be done
+			return false;		// priority campaign without interstitials should never be done
 		}
 		
 		if (currentCampaign.campaignType == TruckAdCampaign.CampaignType.Period) {
@@ -316,8 +319,8 @@ public class TruckAdControl : MonoBehaviour
 	
 	private IEnumerator CreateAdList()
 	{
-		// Only the null check uses this copy. The loops read currentCampaign, which GameOver can
-		// replace while a download is pending.
+		// The loops read this copy, since GameOver can replace currentCampaign while a download is
+		// pending.
 		TruckAdCampaign myCampaign = this.currentCampaign;
 		if (myCampaign == null) {
 			yield break;
@@ -326,9 +329,9 @@ public class TruckAdControl : MonoBehaviour
 		// empty the old cache
 		this.adCache = new Dictionary<string, Texture2D>();
 		
-		foreach (string adName in currentCampaign.truckAds) {
+		foreach (string adName in myCampaign.truckAds) {
 			// Start a download of the given URL
-			string url = GetRemoteUrl(currentCampaign.uniqueId + "/truck_ads/" + adName);
+			string url = GetRemoteUrl(myCampaign.uniqueId + "/truck_ads/" + adName);
             // The version number is part of the cache key, so changing it forces a fresh download
             // of every truck ad.
             WWW adWWW = WWW.LoadFromCacheOrDownload(url, 2);
@@ -343,7 +346,7 @@ public class TruckAdControl : MonoBehaviour
                     // adCache.
                     adWWW.assetBundle.Unload(false);
                 } else {
-                    UtilScript.LogError("[TA] There is some error with the ad asset bundle " + currentCampaign.uniqueId + "/truck_ads/" + adName);
+                    UtilScript.LogError("[TA] There is some error with the ad asset bundle " + myCampaign.uniqueId + "/truck_ads/" + adName);
                 }
             }
             else {
@@ -354,10 +357,10 @@ public class TruckAdControl : MonoBehaviour
 		}
 
         // for gameover ads
-        if (currentCampaign.interstitialAds != null) {
-            foreach (string adName in currentCampaign.interstitialAds) {
+        if (myCampaign.interstitialAds != null) {
+            foreach (string adName in myCampaign.interstitialAds) {
                 // Start a download of the given URL
-                string url = GetRemoteUrl(currentCampaign.uniqueId + "/gameover_ads/" + adName);
+                string url = GetRemoteUrl(myCampaign.uniqueId + "/gameover_ads/" + adName);
                 // Interstitials are cached under version 1, separately from truck ads, which use
                 // version 2.
                 WWW adWWW = WWW.LoadFromCacheOrDownload(url, 1);

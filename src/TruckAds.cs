@@ -40,6 +40,7 @@ public class TruckAds : MonoBehaviour {
         		if (nextAd != null) {
         			foreach (Renderer ad in ads) {
         				ad.material.mainTexture = nextAd;
+        				ad.enabled = true;
         			}
         			// start fading them 
         			countedThisTruck = false;
@@ -50,8 +51,7 @@ public class TruckAds : MonoBehaviour {
         			// no ads available, hide this truck
 				
         			foreach (Renderer ad in ads) {
-        				// The renderers stay disabled, and the enable path never turns them on
-        				// again.
+        				// The renderers stay disabled until a later enable finds an ad.
         				ad.enabled = false;
 					}
 				}

@@ -46,7 +46,10 @@ public class SettingsTests
             game.Settings.Remove("GAME_CONTENT_URL");
             string late = game.Start("frames 5", "pause", "resume", "quit");
             Assert.DoesNotContain("Not refreshing: FetchPrices", late);
-            Assert.Equal(2, Regex.Matches(late, "Fetching from: \\S+/prices.txt").Count);
+            MatchCollection prices = Regex.Matches(late, "Fetching from: (\\S+/prices.txt\\S*)");
+            Assert.Equal(2, prices.Count);
+            // Each fetch asks for a URL of its own, so no cache can answer it with an older copy.
+            Assert.NotEqual(prices[0].Groups[1].Value, prices[1].Groups[1].Value);
         }
     }
 

@@ -146,6 +146,30 @@ public class SocialTests
         Assert.Contains("TruckAdsTrucksPassed_launch_promo is not set", output);
         Assert.Contains("Campaign over, no truck ads reported", output);
     }
+
+    static string Install(string seconds, int bucks)
+    {
+        return "{\"udid\":\"d\",\"installTimestamp\":\"17000000" + seconds + "000\",\"referralTimestamp\":\"0\",\"cookie\":{\"@name\":\"currency\",\"@value\":\"" + bucks + "\"}}";
+    }
+
+    [Fact]
+    public void WithInstallRewardsOnEachRewardedInstallIsCreditedOnceEvenAMinuteAfterTheLast()
+    {
+        using var server = new ContentServer();
+        string settings = Path.Combine(server.Folder, "settings.txt");
+        File.WriteAllText(settings, File.ReadAllText(settings).Replace("\"DisableFlurryRewardsService\": true", "\"DisableFlurryRewardsService\": false"));
+        string installs = Path.Combine(server.Root, "rewards", "Installs");
+        Directory.CreateDirectory(Path.GetDirectoryName(installs));
+        GameRun game = Returning();
+        game.Settings["GAME_CONTENT_URL"] = server.Url;
+        game.Start("frames 5", "quit");
+        File.WriteAllText(installs, "{\"incentivizedInstall\":[" + Install("00", 5) + "]}");
+        string first = game.Start("frames 5", "quit");
+        File.WriteAllText(installs, "{\"incentivizedInstall\":[" + Install("00", 5) + "," + Install("60", 7) + "]}");
+        string second = game.Start("frames 5", "quit");
+        Assert.Contains("FLURRY GOT BUCKS: 5\n", first);
+        Assert.Contains("FLURRY GOT BUCKS: 7\n", second);
+    }
 }
 
 /// <summary>The rules the campaigns, the offerwall and the friends' scores rest on, in this process.</summary>
@@ -198,6 +222,61 @@ public class SocialRules
         Assert.False(c.ShouldShowInterstitial());
     }
 
+    /// <summary>A truck ad control that starts on these campaigns, cached from an earlier download, with the one named saved as
+    /// current.</summary>
+    static TruckAdControl TruckAdsFrom(string campaigns, string current)
+    {
+        FetchSettings settings = FetchSettings.GetInstance ?? new GameObject("settings").AddComponent<FetchSettings>();
+        PlayerPrefs.SetInt("TruckAdsCachedJSONVersion", settings.GetSetting(-1, "FileVersions", "TruckAdsControl"));
+        PlayerPrefs.SetString("TruckAdsCachedJSON", campaigns);
+        PlayerPrefs.SetString("TruckAdsCurrentCampaign", current);
+        var control = new GameObject("truckAdControl").AddComponent<TruckAdControl>();
+        Engine.Step();
+        return control;
+    }
+
+    [Fact]
+    public void APriorityCampaignWithoutInterstitialsStaysCurrent()
+    {
+        TruckAdControl previous = TruckAdControl.instance;
+        TruckAdControl control = TruckAdsFrom("[{\"uniqueId\":\"other\",\"campaignType\":\"Priority\",\"truckAds\":[\"a.png\"],"
+            + "\"interstitialAds\":[\"i.png\"]},{\"uniqueId\":\"stays\",\"campaignType\":\"Priority\",\"truckAds\":[\"b.png\"]}]", "stays");
+        try { Assert.Equal("stays", PlayerPrefs.GetString("TruckAdsCurrentCampaign")); }
+        finally { Object.Destroy(control.gameObject); TruckAdControl.instance = previous; }
+    }
+
+    [Fact]
+    public void ATruckHiddenForWantOfAnAdShowsItOnceItHasDownloaded()
+    {
+        TruckAdControl previous = TruckAdControl.instance;
+        string id = "c" + System.Guid.NewGuid().ToString("N");
+        TruckAdControl control = TruckAdsFrom("[{\"uniqueId\":\"" + id + "\",\"campaignType\":\"Priority\",\"truckAds\":[\"t.png\"]}]", id);
+        var truck = new GameObject("truck").AddComponent<TruckAds>();
+        truck.ads = new Renderer[] { new GameObject("billboard").AddComponent<MeshRenderer>() };
+        using var server = new ContentServer();
+        try
+        {
+            // Offline the ad cannot download: the billboard hides.
+            truck.HandleTruckAds(true);
+            Assert.False(truck.ads[0].enabled);
+            Directory.CreateDirectory(Path.Combine(server.Folder, "ads", id, "truck_ads"));
+            File.WriteAllText(Path.Combine(server.Folder, "ads", id, "truck_ads", "t.png"), "png");
+            System.Environment.SetEnvironmentVariable("GAME_CONTENT_URL", server.Url);
+            control.LoadAds();
+            for (int i = 0; i < 3; i++) Engine.Step();
+            truck.HandleTruckAds(false);
+            truck.HandleTruckAds(true);
+            Assert.True(truck.ads[0].enabled);
+        }
+        finally
+        {
+            System.Environment.SetEnvironmentVariable("GAME_CONTENT_URL", null);
+            Object.Destroy(truck.gameObject);
+            Object.Destroy(control.gameObject);
+            TruckAdControl.instance = previous;
+        }
+    }
+
     [Fact]
     public void TapjoyPointsAreCreditedAsBucksOnce()
     {
@@ -231,5 +310,42 @@ public class SocialRules
         Assert.True(tracker.CheckTombstone(350, out name));
         Assert.Equal("Ann", name);
         Assert.False(tracker.CheckTombstone(5000, out name));
+    }
+}
+
+/// <summary>The older sound manager's pool of idle sources and its handles, in this process.</summary>
+[Collection("In-process game objects")]
+public class AudioManagerRules
+{
+    static AudioManager Audio()
+    {
+        var audio = new GameObject("audio").AddComponent<AudioManager>();
+        audio.Sounds = new[] { "Sounds/blank" };
+        return audio;
+    }
+
+    [Fact]
+    public void EachHandleGetsItsOwnKey()
+    {
+        AudioManager audio = Audio();
+        UnityEngine.Random.InitState(1);
+        for (int i = 0; i < 100; i++) audio.createHandle();
+        Assert.Equal(100, audio.handles.Count);
+        Object.Destroy(audio.gameObject);
+    }
+
+    [Fact]
+    public void AnIdleSourceDestroyedWithItsParentLeavesThePoolForTheNext()
+    {
+        AudioManager audio = Audio();
+        var parent = new GameObject("parent");
+        audio.play(0, new AudioParam(1f, false, false, parent.transform));
+        for (int i = 0; i < 40; i++) Engine.Step();
+        Object.Destroy(parent);
+        Engine.Step();
+        AudioSource next = audio.play(0, new AudioParam(Vector3.zero));
+        for (int i = 0; i < 40; i++) Engine.Step();
+        Assert.Same(next, audio.play(0, new AudioParam(Vector3.zero)));
+        Object.Destroy(audio.gameObject);
     }
 }
