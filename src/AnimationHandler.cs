@@ -119,13 +119,13 @@ public class AnimationHandler : MonoBehaviour {
 	}
 	
 	/// <summary>
-	/// Removes clips by key name, so clips added under other names stay on the Animation component.
+	/// Removes the current set's clips by the full names they were added under, then adds the new set's.
 	/// </summary>
 	public void update( Animation p_anim, int layer)
 	{
-		foreach(string str in AnimationData[currentAnim].keys)
+		foreach(AnimationClip l_clip in AnimationData[currentAnim].m_clips)
 		{
-			p_anim.RemoveClip(str);
+			p_anim.RemoveClip(l_clip.name);
 		}
 		
 		AnimationData[layer].load();
@@ -156,13 +156,12 @@ public class AnimationHandler : MonoBehaviour {
 	}
 	
 	/// <summary>
-	/// Loads the new set before disposing the old one; when layer equals currentAnim the set is
-	/// left empty.
+	/// Loads the new set before disposing the old one; the current layer is only reloaded.
 	/// </summary>
 	public void switchLayer(int layer)
 	{
 		AnimationData[layer].load();
-		AnimationData[currentAnim].dispose();
+		if(layer != currentAnim) AnimationData[currentAnim].dispose();
 		
 		
 		currentAnim = layer;

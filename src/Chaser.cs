@@ -250,6 +250,7 @@ public class Chaser : MonoBehaviour
         {
             _animation["chaserzombieintro"].speed = 0.7f;
             _animation.Play("chaserzombieintro");
+            return _animation["chaserzombieintro"].length / _animation["chaserzombieintro"].speed;
         }
         else
         {
@@ -331,6 +332,7 @@ public class Chaser : MonoBehaviour
         // can cancel them. Without this, they would keep moving Y and overwrite the tackle
         // animation.
         StopCoroutine("JumpRoutine");
+        jumping = false;
         StopCoroutine("SlideRoutine");
         myTransform.position = new Vector3(myTransform.position.x, player.lastFloorTouched - 1.5f, myTransform.position.z);
         

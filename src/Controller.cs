@@ -293,10 +293,11 @@ public class Controller : MonoBehaviour {
 		{
 			isSlideing = true;
 
-			// Every fourth slide, counted from 0, plays the special animation and sound.
+			// Every fourth slide, counted from 0, plays the special animation and sound; -1 here
+			// brings the count back to 0 with the increment below.
 			if( slideCount == minSlideForBurn)
 			{
-				slideCount = 0;
+				slideCount = -1;
 				StartCoroutine(playAnim("slideEnter","slideStay","buttFire",2,2));
 				a_manager.play(25,new AudioParam(g_volume,false,false,transform));
 				StartCoroutine( setSlide( false,2.5f));

@@ -65,6 +65,7 @@ public class MobileInput : MonoBehaviour {
 				if (Time.time - lastMove > maxStationaryError  && Time.time - this.startTime > 0.5f) {
 					couldBeSwipe = false;
 				}
+				lastMove = Time.time;
 				break;			
 				
 			case TouchPhase.Ended:

@@ -515,7 +515,8 @@ public partial class PlayerController : MonoBehaviour
 
         if (!gameHud.inMainMenu) {
             // The small head holds only while a beehive object exists. Once it is gone the flag is
-            // dropped and the later branches take over.
+            // dropped and the later branches take over: the restore below runs while the beehive
+            // falls off, or once if it was destroyed while the head was still shrunk.
             if (smallHead && !dead) {
                 if (!beehiveLoop)
                 {
@@ -536,7 +537,7 @@ public partial class PlayerController : MonoBehaviour
 
                 headJoint.localScale = new Vector3(1, 0.1f, 1);
             }
-            else if (beehiveInstantiated) {
+            else if (beehiveInstantiated || headJoint.localScale == new Vector3(.1f, .1f, .1f)) {
 
                 if (beehiveLoop)
                 {
@@ -767,7 +768,7 @@ public partial class PlayerController : MonoBehaviour
 
         if (ramp)
         {
-            movement += new Vector3(0,Mathf.Tan(32.2f) * runSpeed, 0);
+            movement += new Vector3(0,Mathf.Tan(32.2f * (float)Math.PI / 180f) * runSpeed, 0);
         }
         
         movement *= Time.deltaTime;

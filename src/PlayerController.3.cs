@@ -559,7 +559,7 @@ public partial class PlayerController : MonoBehaviour
         Tile currTile = tileGenerator.currentTile;
 		// Each turn tile is auto-turned once. turnTileTracker stores its position so the repeat
 		// calls every 0.1s do not turn again.
-		if ((nextTile && nextTile.turn && turnTileTracker != currTile.transform.position) || (currTile.turn && turnTileTracker != currTile.transform.position))
+		if ((nextTile && nextTile.turn && turnTileTracker != nextTile.transform.position) || (currTile.turn && turnTileTracker != currTile.transform.position))
 		{
             if (tileGenerator.nextTile.turn){ turnTileTracker = tileGenerator.nextTile.transform.position;}
             else{ turnTileTracker = tileGenerator.currentTile.transform.position; }

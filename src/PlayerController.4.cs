@@ -312,7 +312,7 @@ public partial class PlayerController : MonoBehaviour
 		// Waits the stumble clip length even when a dismount is playing instead.
 		yield return new WaitForSeconds(_animation[GetCurrentStumbleAnim(largeStumble)].length);
 		
-		if(!buttFire.emit && !isPlayingDeath && sliding == 0 && !jumping && currMount)
+		if(!buttFire.emit && !isPlayingDeath && sliding == 0 && !jumping && !currMount)
 		{
 			Running(true);
 		}

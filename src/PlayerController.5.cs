@@ -38,10 +38,9 @@ public partial class PlayerController : MonoBehaviour
 				verticalSpeed = 0f;
 				
 			} else {
-				// Mathf.Tan takes radians, so 32.2 here is read as radians rather than degrees;
-				// the launch speed is that tangent times 45% of runSpeed, and a boost scales the
-				// base down to 75% first.
-				verticalSpeed = Mathf.Tan(32.2f) * ( boosting ? (runSpeed * 0.75f * 0.45f) : (runSpeed * 0.45f) );
+				// The launch speed is the tangent of the ramp's 32.2 degrees times 45% of runSpeed,
+				// and a boost scales the base down to 75% first.
+				verticalSpeed = Mathf.Tan(32.2f * (float)System.Math.PI / 180f) * ( boosting ? (runSpeed * 0.75f * 0.45f) : (runSpeed * 0.45f) );
 			}
 			//ignore pool guys while sliding
 			if( sliding > 0 && tile.myTileSet != TileGenerator.TileSet.Yard && go.CompareTag("PoolGuy") ){
@@ -918,7 +917,8 @@ public partial class PlayerController : MonoBehaviour
 				// plays a stumble.
 				if(!isPlayingDeath){
 					//This guy is to return for alternate deaths
-					if( go.CompareTag("Moveable") ||  go.CompareTag("Barricade")){
+					// A barricade has had its stumble and sound in the chain above.
+					if( go.CompareTag("Moveable")){
 		
 						lastHit = hit.transform;
 				

@@ -737,8 +737,8 @@ public partial class PlayerController : MonoBehaviour
         Vector3 posBeforePull = modelOffset.position;
 
         float shift = 0;
-        // The lateral axis depends on which way the player is heading. The offset from the tile
-        // centre plus 1 is doubled, and that distance is applied over 10 steps along local z.
+        // The axis is the one the player is heading along. The offset from the tile centre plus 1
+        // is doubled, and that distance is applied over 10 steps back along local z.
         if (Mathf.Abs(moveDirection.x) == 1)
             shift = Mathf.Abs(modelOffset.position.x - tileGenerator.currentTileCenter.x) + 1f;
         else

@@ -50,7 +50,7 @@ public partial class PlayerController : MonoBehaviour {
 	
 	public IEnumerator PlayParticleAndDie(ParticleSystem pSystem, int emitCount) {
 		pSystem.gameObject.SetActiveRecursively(true);
-		pSystem.Emit(10);
+		pSystem.Emit(emitCount);
 		// This polls every 0.2 s, so the object can stay active up to 0.2 s after the system
 		// stops.
 		while(pSystem.isPlaying) {

@@ -442,7 +442,7 @@ public partial class PlayerController : MonoBehaviour {
 	#region Properties
 	public float Distance {
 		get { return runDistance - startDistance; }
-		set { runDistance = value; }
+		set { runDistance = value + startDistance; }
 	}
 	
 	public float StartDistance {
@@ -627,7 +627,7 @@ public partial class PlayerController : MonoBehaviour {
 	public void UnoadMountAnimations() {
 		// currentMountType is set on every LoadMountAnimations call, even when no clips were
 		// loaded, so currentMountAnimations can be null here or still hold an older mount's set.
-		if(currentMountType != null) {
+		if(currentMountAnimations != null) {
 			UtilScript.Log("Unloading animations for "+currentMountType);
 			foreach(AnimationState clip in currentMountAnimations) {
 				// A clip is removed only while the runner still has it, so calling this twice

@@ -230,7 +230,7 @@ public class PowerupControl : MonoBehaviour {
     {
         if (r)
         {
-            r.AddForce(streaker.rigidbody.velocity, ForceMode.Force);
+            r.velocity += streaker.rigidbody.velocity;
         }
     }
 

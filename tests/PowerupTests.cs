@@ -281,4 +281,35 @@ public class PowerupRules
             foreach (string key in keys) KeychainPrefs.DeleteKey(key);
         }
     }
+
+    /// <summary>A kind that brings no animations leaves none to take off again.</summary>
+    [Fact]
+    public void UnloadingAMountWhoseLoadBroughtNoAnimationsRemovesNothing()
+    {
+        PlayerController runner = Part<PlayerController>("runner");
+        runner.LoadMountAnimations(PowerupManager.PowerupType.Vacuum);
+        runner.UnoadMountAnimations();
+        UnityEngine.Object.Destroy(runner.gameObject);
+    }
+
+    /// <summary>An animation set whose prefab holds the clips (a prefab of the game's lent for it).</summary>
+    [Fact]
+    public void SwitchingToTheCurrentAnimationSetKeepsItsClips()
+    {
+        var collector = UnityEngine.Resources.Load<UnityEngine.GameObject>("Prefabs/Beehive").AddComponent<AnimationCollector>();
+        collector.clips = new[] { new UnityEngine.AnimationClip { name = "runner_run" } };
+        try
+        {
+            var handler = Part<AnimationHandler>("animations");
+            handler.AnimationData = new[] { new AnimationHandler.Anim { m_hdata = new AnimationHandler.miniAnim { resourcesPath = "Prefabs/Beehive" }, keys = new[] { "run" } } };
+            handler.AnimationData[0].init();
+            handler.switchLayer(0);
+            Assert.Equal("runner_run", handler.pop("run")?.name);
+        }
+        finally
+        {
+            UnityEngine.Object.Destroy(collector);
+            UnityEngine.Engine.Step();
+        }
+    }
 }
