@@ -17,14 +17,18 @@ public class AscToRoof : MonoBehaviour
 				m_controller = other.transform.root.gameObject.GetComponent<Controller> ();
 				// The span is taken before roofEnd is flattened, so it includes the rise between
 				// the two points.
-				maxDiff = roofEnd.position - roofStart.position;			
-				Vector3 yOnly = roofEnd.position;
-				maxHeight = yOnly.y;
-				yOnly.y = 0;				
-				roofEnd.position = yOnly;
-				yOnly = roofStart.position;
-				minHeight = yOnly.y;
-				StartCoroutine (Exec (other));
+				// It stays flattened, so the heights are measured on the first entry only.
+				if (maxDiff == Vector3.zero) {
+						maxDiff = roofEnd.position - roofStart.position;			
+						Vector3 yOnly = roofEnd.position;
+						maxHeight = yOnly.y;
+						yOnly.y = 0;				
+						roofEnd.position = yOnly;
+						yOnly = roofStart.position;
+						minHeight = yOnly.y;
+				}
+				StopCoroutine ("Exec");
+				StartCoroutine ("Exec", other);
 		}
 
 		IEnumerator Exec (Collider other)

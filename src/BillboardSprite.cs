@@ -52,7 +52,7 @@ public class BillboardSprite : MonoBehaviour {
 	
 	void Update() {
 		UtilScript.Log("I am on " + transform.parent.name);
-		if(!myTile.available) {
+		if(myTile != null && !myTile.available) {
 			// LookAt is applied, then only the yaw is kept, so the sprite turns about the vertical
 			// axis without tilting.
 			transform.LookAt(Camera.main.transform);

@@ -99,7 +99,10 @@ public class GnomeExplode : MonoBehaviour {
 		foreach(GnomeExplode gnomeExplode in transform.parent.GetComponentsInChildren<GnomeExplode>())
 		{
 			if(gnomeExplode.hitByPlayer)
+			{
+				StartCoroutine("SoundCheckTimer");
 				return;
+			}
 		}
 		
 		if(!SoundManager.GetInstance.IsPlaying( gnomeCheerSound ))

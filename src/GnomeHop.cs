@@ -38,6 +38,8 @@ public class GnomeHop : MonoBehaviour {
 		myTransform.localPosition = new Vector3( myTransform.localPosition.x, 0, myTransform.localPosition.z );
 		
 		CancelInvoke("Hop");
+		StopAllCoroutines();
+		hopping = false;
 	}
 	
 	void Hop()

@@ -40,7 +40,7 @@ public class KickShitOutOf : MonoBehaviour {
 				else
 					movement.x = -35 * Random.value;
 			}
-			else
+			else if(movement.z == 0)
 			{
 				if(Random.value > 0.5f)
 					movement.z = 35 * Random.value;

@@ -129,7 +129,7 @@ public class Layering
 	}
 	
 	public int getInstanceID(string name){
-		layerData localData = new layerData();
+		layerData localData = layerExist(name);
 		if(localData.exists)
 			return localData.index;
 		

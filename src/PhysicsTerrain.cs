@@ -16,14 +16,18 @@ public class PhysicsTerrain : MonoBehaviour
 				m_controller = other.transform.root.gameObject.GetComponent<Controller> ();
 				// Measured before roofEnd is flattened, so the span includes the height
 				// difference.
-				maxDiff = roofEnd.position - roofStart.position;			
-				Vector3 yOnly = roofEnd.position;
-				maxHeight = yOnly.y;
-				yOnly.y = 0;				
-				roofEnd.position = yOnly;
-				yOnly = roofStart.position;
-				minHeight = yOnly.y;
-				StartCoroutine (Exec (other));
+				// It stays flattened, so the heights are measured on the first entry only.
+				if (maxDiff == Vector3.zero) {
+						maxDiff = roofEnd.position - roofStart.position;			
+						Vector3 yOnly = roofEnd.position;
+						maxHeight = yOnly.y;
+						yOnly.y = 0;				
+						roofEnd.position = yOnly;
+						yOnly = roofStart.position;
+						minHeight = yOnly.y;
+				}
+				StopCoroutine ("Exec");
+				StartCoroutine ("Exec", other);
 		}
 
 		IEnumerator Exec (Collider other)

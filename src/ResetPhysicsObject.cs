@@ -20,12 +20,16 @@ public class ResetPhysicsObject : MonoBehaviour {
 		
 		foreach( Transform obj in objects)
 		{
-			// Null entries are skipped here but not in objects, so after one, indexes in positions
-			// no longer match objects.
+			// A null entry keeps its place with a blank pose, so indexes in positions match objects.
 			if(obj)
 			{
 				positions.Add( obj.localPosition );
 				rotations.Add( obj.localRotation );
+			}
+			else
+			{
+				positions.Add( Vector3.zero );
+				rotations.Add( Quaternion.identity );
 			}
 		}
 		

@@ -18,9 +18,9 @@ public class RingCollect : MonoBehaviour {
 	/// The count is earned minus spent, and setting it writes only the earned value. For example,
 	/// earned 30 and spent 10 give 20, and currRings++ makes earned 31.
 	/// </summary>
-	public float currRings { get { return (EarnedRings - SpentRings); } set { EarnedRings = value; } }
+	public float currRings { get { return (EarnedRings - SpentRings); } set { EarnedRings = value + SpentRings; } }
 	public float EarnedRings { get { return earnedRings; } set { earnedRings = value; } }
-	public float SpentRings { get { return spentRings; } set { earnedRings = value; } }
+	public float SpentRings { get { return spentRings; } set { spentRings = value; } }
 	
 	[HideInInspector]
 	public List<Ring> collecting = new List<Ring>();

@@ -233,10 +233,10 @@ public class RingGroup : MonoBehaviour {
 		    // A row on the previous tile takes priority over a random shift, so coins continue in
 		    // the same lane across tiles.
 		    if (prevTile.ringGroup && prevTile.ringGroup.on) {
-		        // A local z of exactly ±0.5 marks a row that runs along x; it keeps the previous
+		        // A local z of ±0.5 (within 0.01) marks a row that runs along x; it keeps the previous
 		        // row's lateral x. When the tiles face different ways, the side is mirrored unless
 		        // that row was centred.
-		        if(Mathf.Abs(transform.localPosition.z) == 0.5f)
+		        if(Mathf.Abs(Mathf.Abs(transform.localPosition.z) - 0.5f) < 0.01f)
 		        {
 		        	transform.localPosition = new Vector3(prevTile.ringGroup.transform.localPosition.x, 0.0f + ringOffset, myTile.originalRingPos.z);
 					if(Mathf.RoundToInt(prevTile.transform.rotation.eulerAngles.y) != Mathf.RoundToInt(myTile.transform.rotation.eulerAngles.y))
@@ -248,7 +248,7 @@ public class RingGroup : MonoBehaviour {
 					}
 		        }
 		        // Same rule for rows running along z, using the previous row's z.
-		        if(Mathf.Abs(transform.localPosition.x) == 0.5f)
+		        if(Mathf.Abs(Mathf.Abs(transform.localPosition.x) - 0.5f) < 0.01f)
 		        {
 		        	transform.localPosition = new Vector3(myTile.originalRingPos.x, 0.0f + ringOffset, prevTile.ringGroup.transform.localPosition.z);
 		        	if( Mathf.RoundToInt( prevTile.transform.rotation.eulerAngles.y) != Mathf.RoundToInt(myTile.transform.rotation.eulerAngles.y))
@@ -260,7 +260,7 @@ public class RingGroup : MonoBehaviour {
 		        	}
 		        }
 		    } else if (prevTile.jumpRingGroup && prevTile.jumpRingGroup.on) {
-		        if(Mathf.Abs(transform.localPosition.z) == 0.5f)
+		        if(Mathf.Abs(Mathf.Abs(transform.localPosition.z) - 0.5f) < 0.01f)
 		        {
 		        	transform.localPosition = new Vector3(prevTile.jumpRingGroup.transform.localPosition.x, 0.0f + ringOffset, myTile.originalRingPos.z);
 					if(Mathf.RoundToInt(prevTile.transform.rotation.eulerAngles.y) != Mathf.RoundToInt(myTile.transform.rotation.eulerAngles.y))
@@ -271,7 +271,7 @@ public class RingGroup : MonoBehaviour {
 						}
 					}
 		        }
-		        if(Mathf.Abs(transform.localPosition.x) == 0.5f)
+		        if(Mathf.Abs(Mathf.Abs(transform.localPosition.x) - 0.5f) < 0.01f)
 		        {
 		        	transform.localPosition = new Vector3(myTile.originalRingPos.x, 0.0f + ringOffset, prevTile.jumpRingGroup.transform.localPosition.z);
 		        	if( Mathf.RoundToInt( prevTile.transform.rotation.eulerAngles.y) != Mathf.RoundToInt(myTile.transform.rotation.eulerAngles.y))

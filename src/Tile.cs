@@ -164,9 +164,9 @@ public class Tile : MonoBehaviour {
 
     private void OnEnable()
     {
-        Smush();
         if (player == null)
             player = PlayerController.GetInstance;
+        Smush();
     }
 
     /// <summary>

@@ -34,14 +34,21 @@ public class TileBase : MonoBehaviour {
 		data += "#" + minLength;
 	}
 
+	bool started;
+
 	public void Start(){
+		started = true;
 		if(supportObstacles){
 			obstacleRef = o_mgr.generateObstacles(this.gameObject);
 		}
 	}
 
-	public void OnEnabled(){
-		if(supportObstacles){
+	/// <summary>
+	/// A tile reused from the pool gets new obstacles; the first enable comes before Start, which
+	/// places the first ones.
+	/// </summary>
+	public void OnEnable(){
+		if(supportObstacles && started){
 			obstacleRef = o_mgr.generateObstacles(this.gameObject);
 		}
 	}

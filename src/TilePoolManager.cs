@@ -291,7 +291,7 @@ public class TilePoolManager : MonoBehaviour
 
         if (accessory.physicsObjects)
         {
-            accessory.GetComponent<ResetPhysicsObject>().Reset();
+            accessory.GetComponentInChildren<ResetPhysicsObject>().Reset();
         }
 
         foreach (Rigidbody body in accessory.rigidBodies)
@@ -351,7 +351,7 @@ public class TilePoolManager : MonoBehaviour
 
         if (target.physicsObjects)
         {
-            target.GetComponent<ResetPhysicsObject>().Reset();
+            target.GetComponentInChildren<ResetPhysicsObject>().Reset();
         }
 
         foreach (Rigidbody body in target.rigidBodies)
@@ -746,9 +746,9 @@ public class TilePoolManager : MonoBehaviour
         if (newTile == null)
         {
             UtilScript.LogError("Oh oh, couldn't find a tile we needed (" + type + ", name = " + targetName + "), backfilling with anything we can finda");
-            // Retries once with the any format; that call can itself end up here again if any
-            // tiles also run out.
-            Tile backupTile = GetTileFromPool(newLocation, currentTileSet, prevTileWasObstacle, Tile.TileFormat.any, string.Empty);
+            // Retries once with the any format, unless that was the format that just failed; then
+            // there is no tile to give.
+            Tile backupTile = type == Tile.TileFormat.any ? null : GetTileFromPool(newLocation, currentTileSet, prevTileWasObstacle, Tile.TileFormat.any, string.Empty);
             UtilScript.LogError("Got backup tile: " + backupTile);
             if (backupTile)
             {
@@ -776,12 +776,10 @@ public class TilePoolManager : MonoBehaviour
                 {
                     //couldn't find an accessory for our tile, so this will happen when the set is changed - such as what happens in the tutorial, so change back to regular straight tile
 					UtilScript.LogError("Accessory not found for set " + currentTileSet + " and type " + newTile.currentType);
-                    // The pit check below reads currentType after it has just been set to
-                    // Straight, so its condition is never true here.
-                    newTile.currentType = Tile.TileType.Straight;
                     //change the pit row back into what it is, so the pit row doesn't keep going
                     if (newTile.currentType == Tile.TileType.CarRow || newTile.currentType == Tile.TileType.PitRow)
                         newTile.continuePit = false;
+                    newTile.currentType = Tile.TileType.Straight;
                     //bypass this straight tile directly into the ring adding part which was redundant before
                 }
             }

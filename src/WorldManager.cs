@@ -178,18 +178,21 @@ public class WorldManager : MonoBehaviour {
 			bool proper		= true;
 			int probability = 0;
 			int index		= 0;
-			while(proper){
+			int tries		= 0;
+			// After a hundred picks that fail the spacing rule the last one is taken, since a
+			// layer of backtracking objects can have no pick that passes.
+			while(proper && tries++ < 100){
 				//choose at random from 0 to probabilityRange
-				probability	= UnityEngine.Random.Range(0,99);
+				probability	= UnityEngine.Random.Range(0,100);
 				index		= objectRandomizer[currentLayer].randomizer[probability];
 
 				//check for the choosen object's propriety in the pool
 				//if it is a backtrackeable object, evaluate for the last N and append it if not;
 				if(objectPropriety[currentLayer][index].backTracking){
-					// The distance is the number of characters since the pick's last occurrence.
+					// The distance is the number of characters since the pick's last occurrence; each
+					// pick is one character, '0' plus its index, so index 10 is ':'.
 					// With history "3172", pick 7 gives 4-2=2 and passes only if 2 > minLength.
-					// The loop repeats until a pick passes.
-					if(selectionHistory.Length - selectionHistory.LastIndexOf(index.ToString()) > objectPropriety[currentLayer][index].minLength){
+					if(selectionHistory.Length - selectionHistory.LastIndexOf((char)('0' + index)) > objectPropriety[currentLayer][index].minLength){
 						proper = false;
 					}
 				}
@@ -199,7 +202,7 @@ public class WorldManager : MonoBehaviour {
 			}
 
 			//WRTITE SELECTION HISTORY
-			selectionHistory	+= index.ToString();
+			selectionHistory	+= (char)('0' + index);
 
 			//INCREMENT SMALL PATH RULE INDICATOR
 			cSPR++;

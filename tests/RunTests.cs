@@ -239,7 +239,8 @@ public class RunTests
 }
 
 /// <summary>The rules a run rests on, on parts made in this process: tile choice by weights and distance, turn tiles and their
-/// exits, and the track taking tiles from the pool ahead of the runner and giving them back behind.</summary>
+/// exits, the track taking tiles from the pool ahead of the runner and giving them back behind, and the pieces on the track:
+/// pooled props, fat guys, roof ramps, gnomes and the prototype world's tiles.</summary>
 [Collection("In-process game objects")]
 public class RunRules
 {
@@ -361,6 +362,213 @@ public class RunRules
             UnityEngine.Object.Destroy(pool.gameObject);
             foreach (List<Tile> copies in pool.nameToTileDict.Values) foreach (Tile t in copies) UnityEngine.Object.Destroy(t.gameObject);
             foreach (RingGroup g in pool.ringGroups) UnityEngine.Object.Destroy(g.gameObject);
+            Engine.Step();
+        }
+    }
+
+    /// <summary>A pool manager, awake, with the pool places and the settings its Start looks up.</summary>
+    static TilePoolManager PoolManager()
+    {
+        foreach (ObjectFinder.ObjectName n in new[] { ObjectFinder.ObjectName.Pool, ObjectFinder.ObjectName.AccessoryPool })
+            if (!ObjectFinder.mapping.ContainsKey(n) || ObjectFinder.mapping[n] == null) ObjectFinder.mapping[n] = new GameObject(n.ToString());
+        if (FetchSettings.GetInstance == null) new GameObject("FetchSettings").AddComponent<FetchSettings>();
+        return Part<TilePoolManager>("TilePoolManager", true);
+    }
+
+    [Fact]
+    public void PooledTilesAndPropsWithMovablePartsOnAChildGoBackAndACarRowWithoutACarEndsThePit()
+    {
+        RunnerAt(0);
+        // Prefabs lie under an inactive holder, as assets do: their copies wake, they don't.
+        var prefabs = new GameObject("prefabs");
+        prefabs.SetActive(false);
+        Func<string, GameObject> withProps = name =>
+        {
+            var go = new GameObject(name);
+            go.transform.parent = prefabs.transform;
+            var props = new GameObject("props");
+            props.transform.parent = go.transform;
+            props.AddComponent<ResetPhysicsObject>().objects = new List<Transform>();
+            return go;
+        };
+        var tile = withProps("RoadStraight").AddComponent<Tile>();
+        tile.numberToAddToPool = 1;
+        tile.myType = Tile.TileType.Straight;
+        tile.sceneryObjects = new List<Renderer>();
+        tile.rigidBodies = new List<Rigidbody>();
+        tile.colliders = new List<Collider>();
+        var cone = withProps("Cone").AddComponent<TileAccessory>();
+        cone.goesOnTileType = Tile.TileType.StumbleSide;
+        cone.possiblePlacements.Add(Vector3.zero);
+        TilePoolManager pool = PoolManager();
+        pool.roadPaths = new List<Tile> { tile };
+        pool.roadAccessories = new List<TileAccessory> { cone };
+        pool.roofPaths = pool.yardPaths = pool.roadTerrain = pool.roofTerrain = pool.yardTerrain = new List<Tile>();
+        pool.roofAccessories = pool.yardAccessories = new List<TileAccessory>();
+        pool.ringGroupPrefab = Resources.Load<RingGroup>("Prefabs/RingGroup");
+        TileAccessory placed = null;
+        try
+        {
+            pool.InitializePools(null);
+            // No car for the car row: the straight it was to go on comes without the pit; then the pool is dry.
+            Weights.Load("{0}\n*CarRow*[1]\n");
+            Tile straight = pool.GetTileFromPool(Vector3.zero, TileGenerator.TileSet.Road);
+            Assert.Equal(Tile.TileType.Straight, straight.currentType);
+            Assert.False(straight.continuePit);
+            Assert.Null(pool.GetTileFromPool(Vector3.zero, TileGenerator.TileSet.Road));
+
+            // Back in the pool, out with a cone at the side, and back again with it.
+            pool.ResetTile(straight, null);
+            Weights.Load("{0}\n*StumbleSide*[1]\n");
+            Assert.Same(straight, pool.GetTileFromPool(Vector3.zero, TileGenerator.TileSet.Road));
+            placed = straight.accessory;
+            Assert.False(placed.GetIsInPool());
+            pool.ResetTile(straight, null);
+            Assert.True(placed.GetIsInPool());
+        }
+        finally
+        {
+            foreach (List<Tile> copies in pool.nameToTileDict.Values) foreach (Tile t in copies) UnityEngine.Object.Destroy(t.gameObject);
+            foreach (RingGroup g in pool.ringGroups) UnityEngine.Object.Destroy(g.gameObject);
+            foreach (GameObject go in new[] { pool.gameObject, prefabs, placed?.gameObject }) UnityEngine.Object.Destroy(go);
+            Engine.Step();
+        }
+    }
+
+    [Fact]
+    public void ARoofTileFirstEnabledBesideTheRunnerChecksWhichSideAOneAnimationFatGuyIsOn()
+    {
+        PlayerController runner = RunnerAt(0);
+        runner.transform.position = Vector3.zero;
+        runner.moveDirection = Vector3.forward;
+        TilePoolManager pool = PoolManager();
+        pool.fatGuyTimer = 0;
+        var tile = Part<Tile>("RoofStraight");
+        tile.myTileSet = TileGenerator.TileSet.Roof;
+        tile.sceneryObjects = new List<Renderer>();
+        var fatGuy = new GameObject("fat guy");
+        fatGuy.transform.parent = tile.transform;
+        fatGuy.transform.localPosition = new Vector3(-2, 0, 0);
+        fatGuy.AddComponent<Animation>();
+        tile.fatGuy = fatGuy.AddComponent<FatGuyScript>();
+        tile.fatGuy.oneAnimationOnly = true;
+        TextWriter console = Console.Out, log = new StringWriter();
+        Console.SetOut(log);
+        try { tile.gameObject.SetActive(true); }
+        finally
+        {
+            Console.SetOut(console);
+            UnityEngine.Object.Destroy(tile.gameObject);
+            UnityEngine.Object.Destroy(pool.gameObject);
+            Engine.Step();
+        }
+        Assert.DoesNotContain("EXCEPTION", log.ToString());
+    }
+
+    [Fact]
+    public void ARoofRampLiftsTheRunnerOnlyWhileHeIsInItOneLoopAtATimeAndTheSameOnEveryEntry()
+    {
+        foreach (Type rampType in new[] { typeof(AscToRoof), typeof(PhysicsTerrain) })
+        {
+            var runner = Part<Controller>("runner");
+            runner.transform.position = new Vector3(0, 0, 5);
+            Collider body = runner.gameObject.AddComponent<BoxCollider>();
+            var ahead = new GameObject("ahead");
+            ahead.transform.parent = runner.transform;
+            ahead.transform.localPosition = new Vector3(0, 0, 8);
+            Transform start = new GameObject("start").transform, end = new GameObject("end").transform;
+            start.position = new Vector3(0, 1, 0);
+            end.position = new Vector3(0, 5, 10);
+            var ramp = new GameObject("ramp");
+            dynamic fields = ramp.AddComponent(rampType);
+            fields.roofStart = start;
+            fields.roofEnd = end;
+            Func<float> height = () => rampType == typeof(AscToRoof) ? runner.groundPos : runner.offsetY;
+            Action setAside = () => runner.groundPos = runner.offsetY = -7;
+            try
+            {
+                ramp.SendMessage("OnTriggerEnter", body, SendMessageOptions.RequireReceiver);
+                float first = height();
+                Assert.InRange(first, 1.1f, 4.9f);
+                ramp.SendMessage("OnTriggerExit", body, SendMessageOptions.RequireReceiver);
+                setAside();
+                Engine.Step();
+                Assert.Equal(-7f, height());
+
+                ramp.SendMessage("OnTriggerEnter", body, SendMessageOptions.RequireReceiver);
+                Assert.Equal(first, height(), 3);
+                // A collider of the runner further on enters: its loop alone goes on when the body falls more than a span behind.
+                ramp.SendMessage("OnTriggerEnter", ahead.AddComponent<BoxCollider>(), SendMessageOptions.RequireReceiver);
+                runner.transform.position = new Vector3(0, 0, -2);
+                Engine.Step();
+                Assert.InRange(height(), 1.1f, 4.9f);
+            }
+            finally
+            {
+                foreach (GameObject go in new[] { ramp, runner.gameObject, start.gameObject, end.gameObject }) UnityEngine.Object.Destroy(go);
+                Engine.Step();
+            }
+        }
+    }
+
+    [Fact]
+    public void AGnomeStoppedMidHopStaysOnTheGround()
+    {
+        Time.timeScale = 1;
+        var gnome = Part<GnomeHop>("gnome", true);
+        try
+        {
+            gnome.StartHopping();
+            for (int i = 0; i < 60 && gnome.transform.localPosition.y < 0.1f; i++) Engine.Step();
+            Assert.True(gnome.hopping);
+            gnome.StopHopping();
+            for (int i = 0; i < 30; i++) Engine.Step();
+            Assert.Equal(0f, gnome.transform.localPosition.y, 4);
+        }
+        finally
+        {
+            UnityEngine.Object.Destroy(gnome.gameObject);
+            Engine.Step();
+        }
+    }
+
+    [Fact]
+    public void ThePrototypeWorldFindsLayersByNameTakesAPickNoSpacingAllowsAndGivesReusedTilesNewObstacles()
+    {
+        var world = Part<WorldManager>("world");
+        world.LayerData = new[] { new WorldManager.LayeringOrder { pathToData = "none", layerName = "yard", defaultStartObj = "", defaultEndObj = "" } };
+        world.currentState = new WorldManager.cState();
+        world.selectionHistory = "";
+        var obstacles = Part<ObstacleManager>("obstacles");
+        obstacles.mgr = world;
+        var hurdle = new GameObject("hurdle");
+        obstacles.layers = new[] { new ObstacleManager.ObstaclesLayers { obstacles = new[] { new ObstacleManager.ObstaclesLayers.Obstacle { obstacleObj = hurdle, ObjProbability = 1 } } } };
+        obstacles.layers[0].computeInternal();
+        var tile = Part<TileBase>("tile");
+        tile.o_mgr = obstacles;
+        tile.supportObstacles = tile.rq_taskScheduler = true;
+        Func<int> hurdles = () => tile.GetComponentsInChildren<Transform>().Count(t => t.name.StartsWith("hurdle"));
+        try
+        {
+            world.gameObject.SetActive(true);
+            Assert.Equal(world.objectPool.staticPoolIndex, world.objectPool.objectPool.getInstanceID("Static"));
+            // The layer's only tile keeps one pick between its uses, and none is laid yet: the pick is queued all the same.
+            world.objectPropriety[0] = new[] { new WorldManager.ObjectPropriety { backTracking = true, minLength = 1 } };
+            world.exitPoints = tile.gameObject;
+            Assert.False(world.generatePath(1));
+            Assert.Equal("0", world.selectionHistory);
+
+            tile.gameObject.SetActive(true);
+            Engine.Step();
+            Assert.Equal(1, hurdles());
+            tile.collect();
+            Engine.Step();
+            tile.gameObject.SetActiveRecursively(true);
+            Assert.Equal(1, hurdles());
+        }
+        finally
+        {
+            foreach (GameObject go in new[] { world.gameObject, obstacles.gameObject, tile.gameObject, hurdle }) UnityEngine.Object.Destroy(go);
             Engine.Step();
         }
     }
