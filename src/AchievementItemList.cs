@@ -30,6 +30,8 @@ public class AchievementItemList : AbstractItemsList{
 	
 	public override void UnloadListItems()
 	{
+		// A load still running would go on adding rows to the emptied list.
+		StopAllCoroutines();
 		list.ScrollListTo(0);
 		list.ClearList(true);
 	}
@@ -40,6 +42,8 @@ public class AchievementItemList : AbstractItemsList{
 	
 	public override void LoadListItems(List<int> predefinedList = null)
 	{
+		// A load still running is stopped, so its rows are not added beside the new load's.
+		StopAllCoroutines();
 		StartCoroutine( LoadListItemsAsync( predefinedList ) );
 	}
 	
@@ -79,6 +83,8 @@ public class AchievementItemList : AbstractItemsList{
 					// one frame; they come before a row is made, so a list closed meanwhile leaves
 					// no row outside it.
 					yield return new WaitForSeconds(.02f);
+					if(currAchievement.rewardItem!=null)
+						yield return new WaitForSeconds(.025f);
 					
 					UIListItemContainer temp = (UIListItemContainer)UnityEngine.Object.Instantiate(listItemObj);
 					
@@ -87,8 +93,6 @@ public class AchievementItemList : AbstractItemsList{
 					listItem.SetAchievement(currAchievement);
 					if(currAchievement.rewardItem!=null)
 					{
-						
-						yield return new WaitForSeconds(.025f);
 						
 						ItemButton itemButton = UnityEngine.Object.Instantiate(this.itemButtonPrefab) as ItemButton;
 						
@@ -127,6 +131,8 @@ public class AchievementItemList : AbstractItemsList{
 		{
 			{
 				yield return new WaitForSeconds(.02f);
+				if(currAchievement.rewardItem!=null)
+					yield return new WaitForSeconds( 0.05f );
 				// Rows are created below view so they are not seen before the list places them.
 				UIListItemContainer temp = (UIListItemContainer)UnityEngine.Object.Instantiate(listItemObj, new Vector3(0,-100,0), Quaternion.identity);
 				
@@ -136,7 +142,6 @@ public class AchievementItemList : AbstractItemsList{
 				
 				if(currAchievement.rewardItem!=null)
 				{
-					yield return new WaitForSeconds( 0.05f );
 					ItemButton itemButton = UnityEngine.Object.Instantiate(this.itemButtonPrefab, new Vector3(0,-100,0), Quaternion.identity) as ItemButton;
 					
 					itemButton.gameObject.name = currAchievement.rewardItem.productName.ToString();

@@ -241,6 +241,8 @@ public class AchievementsManager : MonoBehaviour
 				
 		if(active)
 		{
+			// A close just before would otherwise turn the reopened panel off.
+			StopCoroutine("FlagAchievementsInactive");
 			panelParent.SetActive(true);
 			clippingCamera.SetActive(true);
 			
@@ -276,7 +278,7 @@ public class AchievementsManager : MonoBehaviour
 			myTransition.DismissLeftUp();
 			// The wait is 1.5 times the transition time, so the dismiss animation finishes before
 			// the panel and camera are turned off.
-			StartCoroutine(FlagAchievementsInactive(myTransition.transitionTime * 1.5f));
+			StartCoroutine("FlagAchievementsInactive", myTransition.transitionTime * 1.5f);
 		}
 	}
 	
@@ -287,7 +289,7 @@ public class AchievementsManager : MonoBehaviour
 		// Cleared before the coroutine starts, so dismissing from game over never calls the back
 		// callback.
 		backClickDelegate = null;
-		StartCoroutine(FlagAchievementsInactive(myTransition.transitionTime * 1.5f));
+		StartCoroutine("FlagAchievementsInactive", myTransition.transitionTime * 1.5f);
 	}
 	
 	IEnumerator FlagAchievementsInactive(float timeToWait)

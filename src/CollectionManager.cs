@@ -191,6 +191,8 @@ public class CollectionManager : MonoBehaviour
 		{
 			panelParent.SetActive(true);
 			clippingCamera.SetActive(true);
+			// Turned off when the gallery last closed.
+			rightButton.enabled = true;
 			
 			AndroidBackButtonSupport.BackButtonPressed = BackButtonClicked;
 
@@ -238,6 +240,11 @@ public class CollectionManager : MonoBehaviour
 	
 	private void BackButtonClicked()
 	{
+		// The back key, like the back button, waits until the list has loaded.
+		if (!enableScrollButtons)
+		{
+			return;
+		}
 		UtilScript.Log("Back clicked!");
 		
 		rightButton.enabled = false;
@@ -268,14 +275,15 @@ public class CollectionManager : MonoBehaviour
 	}
 	
 	/// <summary>
-	/// At the start the left arrow is hidden, and at the end the right arrow is hidden. Anywhere in
-	/// between, both are shown.
+	/// At the start the left arrow is hidden and the right one shown, and at the end the right arrow
+	/// is hidden. Anywhere in between, both are shown.
 	/// </summary>
 	private void FixedUpdate()
 	{
 		if (scrollListObject.list.ScrollPosition <= 0.0f)
 		{
 			leftButton.gameObject.SetActive(false);
+			rightButton.gameObject.SetActive(true);
 		}
 		else if (scrollListObject.list.ScrollPosition >= 1.0f)
 		{

@@ -679,7 +679,6 @@ public class GameOverScript : MonoBehaviour {
 		// starts at 1000, so the first eligible game over always passes the spacing check.
 		gameOverSeen ++;
 		gameOversSinceLastTruck++;
-		TextUpdate();
 		scoreText.Text = KeychainPrefs.GetString(LAST_SCORE_KEY);
 		highscoreText.Text = KeychainPrefs.GetFloat(HIGH_SCORE_KEY).ToString();
 		
@@ -773,9 +772,8 @@ public class GameOverScript : MonoBehaviour {
 		scoreText.Text = roundScore.ToString();
 		multiplierText.Text = KeychainPrefs.GetInt("multiplier") + "*";
 
-		// Lifetime distance is added to each time TextUpdate runs. DoThisRightAsGameOverDisplays
-		// calls TextUpdate again after LoadGameOverTextValues, so one run can be counted more than
-		// once.
+		// Lifetime distance is added to each time TextUpdate runs, which is once per game over (in
+		// LoadGameOverTextValues).
 		int totalDistance = KeychainPrefs.GetInt("Streaker_TotalDistance", 0);
 		totalDistance += (int)distance;
 		YerdyHandler.Instance.LogProgression ("Lifetime Distance", totalDistance, YerdyHandler.ProgressionRangeType.Exponential2);
@@ -799,8 +797,7 @@ public class GameOverScript : MonoBehaviour {
 		highscoreText.Text = KeychainPrefs.GetFloat(HIGH_SCORE_KEY).ToString();
 		
 		bucksText.Text = "["+buckTextColor+player.bucksCollected.ToString();
-		// Bucks are zeroed after display, so a second TextUpdate in the same game over shows 0
-		// bucks and saves that value.
+		// Bucks are zeroed after display.
 		player.bucksCollected = 0;	
 
 		// The finished display strings, including the color prefixes, are saved as-is. This lets

@@ -231,7 +231,7 @@ public class ItemButton : MonoBehaviour
 
     public virtual void UpdateButtonState(StoreItem item, bool onPurchase = false)
     {
-        // Any exception ends the update silently, and overlays changed before the throw keep their
+        // Any exception ends the update, and is logged; overlays changed before the throw keep their
         // new values.
         try
         {
@@ -549,8 +549,9 @@ public class ItemButton : MonoBehaviour
                 }
             }
         }
-        catch
+        catch (System.Exception e)
         {
+            UtilScript.LogError(name + " - button state update failed: " + e);
         }
     }
 
@@ -560,7 +561,9 @@ public class ItemButton : MonoBehaviour
         {
             if (storeItem.allowPriceColoring && !storeItem.isFeatured)
             {
-                priceText.SetColor(storeItem.affordablePriceColor);
+                // A price in gems or bucks above the balance shows as unaffordable.
+                bool affordable = !storeItem.usesInGameCurrency || currentPrice <= InventoryManager.GetConsumableCount(storeItem.GetCurrencyUsed());
+                priceText.SetColor(affordable ? storeItem.affordablePriceColor : storeItem.unaffordablePriceColor);
             }
         }
 

@@ -130,9 +130,8 @@ public class ItemButtonExpandable : ItemButton
 					// The buy button may sit under hideUntilExpandOBj, which was just reactivated,
 					// so the maxed-mount check runs again.
 					CheckMountBuyable();
-				// This call assumes expandToggleButton is set, although Start also allows only
-				// expandRegButton to be assigned.
-				expandToggleButton.SetSize(expandToggleButton.width, fullButtonHeight);
+				// Start also allows only expandRegButton to be assigned.
+				if(expandToggleButton != null) expandToggleButton.SetSize(expandToggleButton.width, fullButtonHeight);
 				if(expandToggleIcon != null)
 				{
 					expandToggleIcon.SetSize(expandToggleIcon.width, fullButtonHeight); 
@@ -174,7 +173,7 @@ public class ItemButtonExpandable : ItemButton
 			MarkAsUnequipped();
 		}
 		hideUntilExpandOBj.SetActiveRecursively(false);
-		expandToggleButton.SetSize(expandToggleButton.width, closedButtonHeight);
+		if(expandToggleButton != null) expandToggleButton.SetSize(expandToggleButton.width, closedButtonHeight);
 		if(expandToggleIcon)
 		{
 			expandToggleIcon.SetSize(expandToggleIcon.width, closedButtonHeight);

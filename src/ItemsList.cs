@@ -310,6 +310,11 @@ public class ItemsList : AbstractItemsList {
 		storeManager.dialog.Hide();
 		downloadingContent = false;
 		
+		if (contentDownloader != null) {
+			contentDownloader.Dispose();
+			contentDownloader = null;
+		}
+		
 		LoadListItems();
 	}
 	

@@ -267,7 +267,7 @@ public class StorePopupManager : SlideUpPanelScript
             {
                 buckTitle.gameObject.SetActive(true);
             }
-            Activate(origin, StoreManager.CategoryType.InAppPremiumCurrency, null, false, null);
+            Activate(origin, StoreManager.CategoryType.InAppPremiumCurrency, null, fromStore, null);
         }
         else
         {
@@ -279,7 +279,7 @@ public class StorePopupManager : SlideUpPanelScript
             {
                 buckTitle.gameObject.SetActive(false);
             }
-            Activate(origin, StoreManager.CategoryType.InAppCurrency, null, false, null);
+            Activate(origin, StoreManager.CategoryType.InAppCurrency, null, fromStore, null);
         }
     }
 

@@ -28,7 +28,8 @@ public class MetaTests
         var game = ReturningPlayer("\"streaker.2500m.c\":1,\"streaker.marathon.c\":1200", "\"streaker.2500m\":100,\"streaker.marathon\":3",
             "\"bdgAchievement\":\"streaker.2500m\"");
         string output = game.Start("frames 3", "wait 2", "show", "tap achievementsButton", "wait 3", "show", "pref bdgAchievement",
-            "tap achievementsBackButton", "wait 1", "show", "quit");
+            "tap achievementsBackButton", "wait 1", "show", "tap achievementsButton", "wait 3", "tap achievementsBackButton", "frames 3",
+            "tap achievementsButton", "wait 3", "show", "quit");
         string[] shows = GameRun.Shows(output);
         Assert.Equal(new[] { "1" }, Values(shows[0], "achievementBadgeCount"));
 
@@ -47,6 +48,8 @@ public class MetaTests
         Assert.Contains("panel mainMenuPanel", shows[2]);
         Assert.DoesNotContain("achievementName", shows[2]);
         Assert.DoesNotContain("achievementBadgeCount", shows[2]);
+        // Reopened right after a close, the screen shows its list.
+        Assert.Equal(40, Values(shows[3], "achievementName").Length);
         Assert.DoesNotContain("EXCEPTION", output);
     }
 
@@ -67,6 +70,19 @@ public class MetaTests
 
         Assert.DoesNotContain("photoCaption", shows[2]);
         Assert.DoesNotContain("trophyBadgeCount", shows[2]);
+        Assert.DoesNotContain("EXCEPTION", output);
+    }
+
+    [Fact]
+    public void GalleryKeepsTheBackKeyUntilLoadedAndReopensAtTheStartWithItsRightArrow()
+    {
+        // The back key while the photos load, then scrolled to the end (the right arrow goes), closed and reopened.
+        string output = ReturningPlayer().Start(new[] { "frames 3", "wait 2", "tap collectionButton", "wait 0.5", "key Escape", "wait 2", "show" }
+            .Concat(Enumerable.Repeat("tap collectionRightButton", 22)).Concat(new[] { "tap collectionBackButton", "wait 1", "tap collectionButton",
+            "wait 2", "tap collectionRightButton", "quit" }).ToArray());
+        Assert.Equal(22, Values(GameRun.Shows(output)[0], "photoCaption").Length);
+        Assert.Single(Regex.Matches(output, "no such control: collectionRightButton"));
+        Assert.DoesNotContain("no such control", output.Substring(output.LastIndexOf("> tap collectionButton")));
         Assert.DoesNotContain("EXCEPTION", output);
     }
 
@@ -205,6 +221,28 @@ public class MetaRunTests
         Assert.DoesNotContain("EXCEPTION", output);
     }
 
+    [Fact]
+    public void GameOverCountsTheRunOnceWhenItsPhotoCloses()
+    {
+        // A first run (seed 14; straights, then pits past 500 m) that finds 100 bucks and falls: a new best, then its photo.
+        using (var server = new ContentServer())
+        {
+            File.WriteAllText(Path.Combine(server.Folder, "weights.txt"), string.Concat("0 250 500 750 1000 1500 2000 2500 3000 4000 5000 Roof Yard"
+                .Split(' ').Select(b => "{" + b + "}\n" + (b == "0" || b == "250" ? "*Straight*" : "*JumpAvoidDeath*") + "[100]\n")));
+            var game = Player("\"SeenLongMaleIntro\":1");
+            game.Settings["GAME_CONTENT_URL"] = server.Url;
+            game.Settings["GAME_SEED"] = "14";
+            string output = game.Start("wait 1.5", "tap mainMenuPlayButton", "wait 41", "tap noThanksButton", "wait 3", "tap collectionWonCloseButton",
+                "wait 2", "show", "pref Streaker_TotalDistance", "quit");
+            string show = GameRun.Shows(output)[0];
+            Assert.Contains("bucksText: [100", show);
+            Assert.Equal("Streaker_TotalDistance = " + int.Parse(Regex.Match(show, @"distanceText: (\d+)<").Groups[1].Value),
+                Regex.Match(output, @"Streaker_TotalDistance = \d+").Value);
+            Assert.Single(Regex.Matches(output, "event New High Score"));
+            Assert.DoesNotContain("EXCEPTION", output);
+        }
+    }
+
     /// <summary>A run from the game over, closing what it shows (photo, achievements), taking the free-spin dialog's offer.</summary>
     static readonly string[] Run = { "wait 30", "tap collectionWonCloseButton", "wait 2", "tap achievementsBackButton", "wait 3", "show", "tap dialogOk",
         "wait 1", "show", "tap spinnerBackButton", "tap gameOverRetryButton" };
@@ -332,6 +370,48 @@ public class MetaRules
         BadgeUtility.ResetNewAchievementCount(BadgeUtility.BadgeableItem.Achievement);
         Assert.Equal(0, BadgeUtility.GetNewItemCount(BadgeUtility.BadgeableItem.Achievement));
         Assert.False(BadgeUtility.IsNewAchievement(BadgeUtility.BadgeableItem.Achievement, counting.code));
+    }
+
+    [Fact]
+    public void AchievementsListLoadedAgainOrUnloadedWhileLoadingKeepsOnlyTheLastLoadsRows()
+    {
+        var manager = Part<AchievementsManager>("AchievementsManager");
+        foreach (string code in new[] { "meta.list.a", "meta.list.b", "meta.list.c" }) manager.codeToAchievement[code] = NewAchievement(code, 1, null);
+        AchievementsManager previous = AchievementsManager.instance;
+        AchievementsManager.instance = manager;
+        AchievementItemList list = null;
+        UnityEngine.Engine.RunBuilding(() =>
+        {
+            list = new UnityEngine.GameObject("achievementList").AddComponent<AchievementItemList>();
+            list.clippingCamera = list.gameObject;
+            list.list = list.gameObject.AddComponent<UIScrollList>();
+            list.listItemObj = Part<UIListItemContainer>("row");
+            list.listItemObj.gameObject.AddComponent<AchievementListItem>();
+        });
+        try
+        {
+            list.LoadListItems();
+            Step(2);
+            list.LoadListItems();
+            Step(10);
+            Assert.Equal(3, list.list.Count);
+            list.LoadListItems();
+            Step(2);
+            list.UnloadListItems();
+            Step(10);
+            Assert.Equal(0, list.list.Count);
+        }
+        finally
+        {
+            AchievementsManager.instance = previous;
+            UnityEngine.Object.Destroy(list.gameObject);
+            Step(1);
+        }
+    }
+
+    static void Step(int frames)
+    {
+        for (int i = 0; i < frames; i++) UnityEngine.Engine.Step();
     }
 
     static Collectable NewPhoto(string runner, GameOverScript.DeathType death, string caption)

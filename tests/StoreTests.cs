@@ -285,6 +285,45 @@ public class StoreRuleTests
         Step(1);
     }
 
+    [Fact]
+    public void AnExpandableButtonWithOnlyItsRegularExpandButtonUpdatesExpandsAndCollapses()
+    {
+        ItemButtonExpandable button = null;
+        AbstractItemsList list = null;
+        Engine.RunBuilding(() =>
+        {
+            button = new GameObject("expandable").AddComponent<ItemButtonExpandable>();
+            Func<string, GameObject> part = name => { var go = new GameObject(name); go.transform.parent = button.transform; return go; };
+            button.expandRegButton = part("expand").AddComponent<UIButton>();
+            button.buyButton = part("buy").AddComponent<UIButton>();
+            button.equipButton = part("equip").AddComponent<UIButton>();
+            button.hideUntilExpandOBj = part("details");
+            button.expandIcon = part("expandIcon");
+            button.equippedCheck = part("equippedCheck");
+            button.objectsToShiftOnExpand = new GameObject[0];
+            GameObject closed = part("closedDialogAndList");
+            closed.SetActive(false);
+            store.dialog = closed.AddComponent<GenericDialog>();
+            list = closed.AddComponent<AchievementItemList>();
+        });
+        Step(1);
+        var tap = new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.TAP };
+        try
+        {
+            button.InitWith(store.GetProduct("bigHead"), list, null);
+            Assert.False(button.hideUntilExpandOBj.activeSelf);
+            button.expandRegButton.OnInput(ref tap);
+            Assert.True(button.hideUntilExpandOBj.activeSelf && !button.expandIcon.activeSelf);
+            button.expandRegButton.OnInput(ref tap);
+            Assert.False(button.hideUntilExpandOBj.activeSelf || !button.expandIcon.activeSelf);
+        }
+        finally
+        {
+            UnityEngine.Object.Destroy(button.gameObject);
+            Step(1);
+        }
+    }
+
     static void Step(int frames)
     {
         for (int i = 0; i < frames; i++) Engine.Step();
