@@ -11,6 +11,9 @@ public class GameOverScript : MonoBehaviour {
 	private int pogoGemBonus;
 	private float roundScore;
 	private float bestScore;
+	// Set by the first TextUpdate of a game over, so a later call in the same game over does not
+	// count the run again.
+	private bool textUpdated;
 
 	public SpriteText distanceText;
 	public SpriteText ringText;
@@ -628,6 +631,7 @@ public class GameOverScript : MonoBehaviour {
 			
 			// TextUpdate writes the high-score flag and the LAST_* prefs. SaveGameQuitData and
 			// ShowCollectable run after it, so they see this run's saved state.
+			textUpdated = false;
 			TextUpdate();
 		
 			GameHud.GetInstance.SaveGameQuitData(true);
@@ -679,6 +683,7 @@ public class GameOverScript : MonoBehaviour {
 		// starts at 1000, so the first eligible game over always passes the spacing check.
 		gameOverSeen ++;
 		gameOversSinceLastTruck++;
+		TextUpdate();
 		scoreText.Text = KeychainPrefs.GetString(LAST_SCORE_KEY);
 		highscoreText.Text = KeychainPrefs.GetFloat(HIGH_SCORE_KEY).ToString();
 		
@@ -753,6 +758,10 @@ public class GameOverScript : MonoBehaviour {
 	}
 
 	void TextUpdate() {
+		if(textUpdated) {
+			return;
+		}
+		textUpdated = true;
 		// Distance is clamped at 0 so the label and the lifetime total never go negative.
 		if(distance < 0) {
 			distance = 0;
@@ -772,8 +781,8 @@ public class GameOverScript : MonoBehaviour {
 		scoreText.Text = roundScore.ToString();
 		multiplierText.Text = KeychainPrefs.GetInt("multiplier") + "*";
 
-		// Lifetime distance is added to each time TextUpdate runs, which is once per game over (in
-		// LoadGameOverTextValues).
+		// Lifetime distance is added once per game over: only the first TextUpdate after
+		// LoadGameOverTextValues clears textUpdated gets this far.
 		int totalDistance = KeychainPrefs.GetInt("Streaker_TotalDistance", 0);
 		totalDistance += (int)distance;
 		YerdyHandler.Instance.LogProgression ("Lifetime Distance", totalDistance, YerdyHandler.ProgressionRangeType.Exponential2);

@@ -231,7 +231,7 @@ public class ItemButton : MonoBehaviour
 
     public virtual void UpdateButtonState(StoreItem item, bool onPurchase = false)
     {
-        // Any exception ends the update, and is logged; overlays changed before the throw keep their
+        // Any exception ends the update silently, and overlays changed before the throw keep their
         // new values.
         try
         {
@@ -549,9 +549,8 @@ public class ItemButton : MonoBehaviour
                 }
             }
         }
-        catch (System.Exception e)
+        catch
         {
-            UtilScript.LogError(name + " - button state update failed: " + e);
         }
     }
 
