@@ -561,7 +561,7 @@ public class ItemButton : MonoBehaviour
             if (storeItem.allowPriceColoring && !storeItem.isFeatured)
             {
                 // A price in gems or bucks above the balance shows as unaffordable.
-                bool affordable = !storeItem.usesInGameCurrency || currentPrice <= InventoryManager.GetConsumableCount(storeItem.GetCurrencyUsed());
+                bool affordable = !storeItem.usesInGameCurrency || storeManager.CanAfford(storeItem);
                 priceText.SetColor(affordable ? storeItem.affordablePriceColor : storeItem.unaffordablePriceColor);
             }
         }

@@ -768,7 +768,7 @@ public partial class PlayerController : MonoBehaviour
 
         if (ramp)
         {
-            movement += new Vector3(0,Mathf.Tan(32.2f * (float)Math.PI / 180f) * runSpeed, 0);
+            movement += new Vector3(0,Mathf.Tan(32.2f * Mathf.Deg2Rad) * runSpeed, 0);
         }
         
         movement *= Time.deltaTime;

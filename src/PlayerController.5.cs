@@ -40,7 +40,7 @@ public partial class PlayerController : MonoBehaviour
 			} else {
 				// The launch speed is the tangent of the ramp's 32.2 degrees times 45% of runSpeed,
 				// and a boost scales the base down to 75% first.
-				verticalSpeed = Mathf.Tan(32.2f * (float)System.Math.PI / 180f) * ( boosting ? (runSpeed * 0.75f * 0.45f) : (runSpeed * 0.45f) );
+				verticalSpeed = Mathf.Tan(32.2f * Mathf.Deg2Rad) * ( boosting ? (runSpeed * 0.75f * 0.45f) : (runSpeed * 0.45f) );
 			}
 			//ignore pool guys while sliding
 			if( sliding > 0 && tile.myTileSet != TileGenerator.TileSet.Yard && go.CompareTag("PoolGuy") ){

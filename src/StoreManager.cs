@@ -345,7 +345,7 @@ public abstract class StoreManager : MonoBehaviour
         UpdateConsumableValues();
     }
 
-    private bool CanAfford(StoreItem storeItem)
+    public bool CanAfford(StoreItem storeItem)
     {
         return InventoryManager.GetConsumableCount(storeItem.GetCurrencyUsed()) >= storeItem.GetCurrentPrice(this);
     }

@@ -310,8 +310,6 @@ public class RunRules
     [Fact]
     public void TheTrackTakesTilesAheadFromThePoolTurnsThemAndGivesThemBackBehind()
     {
-        foreach (ObjectFinder.ObjectName n in new[] { ObjectFinder.ObjectName.Pool, ObjectFinder.ObjectName.AccessoryPool })
-            if (!ObjectFinder.mapping.ContainsKey(n) || ObjectFinder.mapping[n] == null) ObjectFinder.mapping[n] = new GameObject(n.ToString());
         Time.timeScale = 1;
         PlayerController runner = RunnerAt(0);
         runner.transform.position = new Vector3(0, -1.5f, 0);
@@ -319,8 +317,7 @@ public class RunRules
         TileGenerator track = null;
         Engine.RunBuilding(() =>
         {
-            if (FetchSettings.GetInstance == null) new GameObject("FetchSettings").AddComponent<FetchSettings>();
-            pool = new GameObject("TilePoolManager").AddComponent<TilePoolManager>();
+            pool = PoolManager();
             pool.roadPaths = Resources.LoadAll("Tiles/Road", typeof(Tile)).Cast<Tile>().ToList();
             pool.roofPaths = pool.yardPaths = pool.roadTerrain = pool.roofTerrain = pool.yardTerrain = new List<Tile>();
             pool.roadAccessories = pool.roofAccessories = pool.yardAccessories = new List<TileAccessory>();
