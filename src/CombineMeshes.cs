@@ -4,7 +4,6 @@ using UnityEngine;
 [RequireComponent (typeof (MeshRenderer))]
 public class CombineMeshes : MonoBehaviour {
 	void Awake() {
-		Transform transformRef = transform;
 		MeshFilter mf = GetComponent<MeshFilter>();
 		// The object is moved to the origin so the children's world matrices become its local
 		// space for the merged mesh.

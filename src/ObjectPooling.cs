@@ -137,7 +137,7 @@ public class ObjectPooling {
 		int[] returning	= new int[layerInstance.Length];
 
 		for(int i = 0; i<returning.Length; i++){
-			TileBase l_base = (TileBase)layerInstance[i].GetComponent<TileBase>();
+			TileBase l_base = layerInstance[i].GetComponent<TileBase>();
 			returning[i] = l_base.tileProb;
 		}
 

@@ -501,7 +501,7 @@ public class RingGroup : MonoBehaviour {
             // double or half via settings
             ring._value *= ringGemMultiplier;
 	        
-	        (((Component)ring.transform).GetComponentInChildren(typeof(MeshFilter)) as MeshFilter).mesh = newMesh;
+	        (ring.transform.GetComponentInChildren(typeof(MeshFilter)) as MeshFilter).mesh = newMesh;
 	    }
 	}
 
