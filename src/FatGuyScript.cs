@@ -34,9 +34,9 @@ public class FatGuyScript : MonoBehaviour {
 		myRenderers = GetComponentsInChildren<Renderer>();
 		
 		barkSounds = new List<AudioClip>();
-		Object[] array = Resources.LoadAll("Sounds/VO/Environment/FatGuy", typeof(AudioClip));
-		for(int i = 0; i < array.Length; i++) {
-			barkSounds.Add((AudioClip)array[i]);
+		Object[] clips = Resources.LoadAll("Sounds/VO/Environment/FatGuy", typeof(AudioClip));
+		for(int i = 0; i < clips.Length; i++) {
+			barkSounds.Add((AudioClip)clips[i]);
 		}
 		
 		StartCoroutine(ResetAnimation());

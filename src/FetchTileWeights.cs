@@ -190,12 +190,12 @@ public class FetchTileWeights : FetchService
  				Dictionary<Tile.TileType,int> weightDict = new Dictionary<Tile.TileType, int>();
 				Dictionary<string,int> variableDict = new Dictionary<string, int>();
 				
-				string line1 = buckets[i];
+				string label = buckets[i];
 				// If the text ends right after a label, i+1 runs past the array and the exception
 				// is caught below.
-				string line2 = buckets[i+1];
+				string body = buckets[i+1];
 				
-				handleLine(tmpHeader, weightDict, variableDict, line1, line2);
+				handleLine(tmpHeader, weightDict, variableDict, label, body);
 				
 			}
 
@@ -212,7 +212,7 @@ public class FetchTileWeights : FetchService
 		if (failed) UtilScript.LogError("Error while trying to apply weights");
 	}	
 	
-	void handleLine( Dictionary<string,string> tmpHeader, Dictionary<Tile.TileType,int> weightDict, Dictionary<string,int> variableDict, string line1, string line2)
+	void handleLine( Dictionary<string,string> tmpHeader, Dictionary<Tile.TileType,int> weightDict, Dictionary<string,int> variableDict, string label, string body)
 	{
 
 		// word and adding carry across lines, so an unclosed '*' or '[' keeps collecting on the
@@ -221,7 +221,7 @@ public class FetchTileWeights : FetchService
 		
 		bool adding = false;
 		
-		string[] lineList = line2.Split(new char[]{'\n','\r'});
+		string[] lineList = body.Split(new char[]{'\n','\r'});
 		
 		foreach(string line in lineList)
 		{
@@ -268,7 +268,7 @@ public class FetchTileWeights : FetchService
 			}
 			
 			// Only lines with exactly two fields count; other lines are skipped without error.
-			if( delimitedList.Count == 2 && line1 != "Header" )
+			if( delimitedList.Count == 2 && label != "Header" )
 			{
 				
 				// Exclude marks "not a tile name", so a tile literally named Exclude is stored as
@@ -298,7 +298,7 @@ public class FetchTileWeights : FetchService
 				}
 					
 			}
-			else if( line1== "Header" && delimitedList.Count == 2)
+			else if( label== "Header" && delimitedList.Count == 2)
 			{
 				tmpHeader.Add(delimitedList[0], delimitedList[1] );
 			}
@@ -308,67 +308,67 @@ public class FetchTileWeights : FetchService
 		
 		// A label matching none of these is parsed and then dropped; a band missing from the file
 		// keeps its earlier dictionaries.
-		if (line1 == "0")
+		if (label == "0")
 		{
 			weights0 = weightDict;
 			variables0 = variableDict;
 			}
-		else if (line1 == "250")
+		else if (label == "250")
 		{
 		   	weights250 = weightDict;
 			variables250 = variableDict;
 			}
-		else if (line1 == "500")
+		else if (label == "500")
 		{
 			weights500 = weightDict;
 			variables500 = variableDict;
 			}
-		else if (line1 == "750")
+		else if (label == "750")
 		{
 			weights750 = weightDict;
 			variables750 = variableDict;
 			}			
-		else if (line1 == "1000")
+		else if (label == "1000")
 		{
 			weights1000 = weightDict;
 			variables1000 = variableDict;
 			}
-		else if (line1 == "1500")
+		else if (label == "1500")
 		{
 			weights1500 = weightDict;
 			variables1500 = variableDict;
 			}
-		else if (line1 == "2000")
+		else if (label == "2000")
 		{
 			weights2000 = weightDict;
 			variables2000 = variableDict;
 			}
-		else if (line1 == "2500")
+		else if (label == "2500")
 		{
 			weights2500 = weightDict;
 			variables2500 = variableDict;
 			}
-		else if (line1 == "3000")
+		else if (label == "3000")
 		{
 			weights3000 = weightDict;
 			variables3000 = variableDict;
 			}
-		else if (line1 == "4000")
+		else if (label == "4000")
 		{
 			weights4000 = weightDict;
 			variables4000 = variableDict;
 			}
-		else if (line1 == "5000")
+		else if (label == "5000")
 		{
 			weights5000 = weightDict;
 			variables5000 = variableDict;
 			}
-		else if (line1 == "Roof")
+		else if (label == "Roof")
 		{
 			weightsRoof = weightDict;
 			variablesRoof = variableDict;
 			}
-		else if (line1 == "Yard")
+		else if (label == "Yard")
 		{
 			weightsYard = weightDict;
 			variablesYard = variableDict;

@@ -166,9 +166,9 @@ public class Layering
 	/// Returns Count-1 in both cases. That is the new layer's index only when a layer was added.
 	/// </summary>
 	public int newLayer(string name){
-		layerData locaData = new layerData();
-		locaData	= layerExist(name);
-		if(!locaData.exists){
+		layerData localData = new layerData();
+		localData	= layerExist(name);
+		if(!localData.exists){
 			layers.Add(new LayerBase());
 			layers[layers.Count-1].name = name;
 			layers[layers.Count-1].init();
@@ -217,9 +217,9 @@ public class Layering
 	/// Returns -1 when no layer has this name.
 	/// </summary>
 	public int getIndex(string name){
-		layerData locaData = new layerData();
-		locaData	= layerExist(name);
-		return locaData.index;
+		layerData localData = new layerData();
+		localData	= layerExist(name);
+		return localData.index;
 	}
 	
 	public void push(string layerName,GameObject[] obj){

@@ -223,8 +223,8 @@ public class Tile : MonoBehaviour {
         /* handle object barrier materials */
         if (permanentBlockingObject)
         {
-            MeshRenderer[] mesh = blockingObject.GetComponentsInChildren<MeshRenderer>();
-            foreach(MeshRenderer m in mesh)
+            MeshRenderer[] blockingRenderers = blockingObject.GetComponentsInChildren<MeshRenderer>();
+            foreach(MeshRenderer m in blockingRenderers)
             {
                 foreach (Material mat in m.materials)
                 {

@@ -154,14 +154,14 @@ public class TilePoolManager : MonoBehaviour
             }
             else
             {
-                TileAccessory tilePrefab = accessoryPrefabs[i].gameObject.GetComponent<TileAccessory>();
-                for (int j = 0; j < tilePrefab.numberToPool; j++)
+                TileAccessory accessoryPrefab = accessoryPrefabs[i].gameObject.GetComponent<TileAccessory>();
+                for (int j = 0; j < accessoryPrefab.numberToPool; j++)
                 {
                     objCount++;
                     // Every copy starts at poolPosition, below the play area, and keeps the prefab
                     // name so name lookups and the Beehive check work.
-                    GameObject newObj = (GameObject)Object.Instantiate(tilePrefab.gameObject, poolPosition, Quaternion.identity);
-                    newObj.name = tilePrefab.name;
+                    GameObject newObj = (GameObject)Object.Instantiate(accessoryPrefab.gameObject, poolPosition, Quaternion.identity);
+                    newObj.name = accessoryPrefab.name;
                     TileAccessory newTileAccessory = newObj.GetComponent<TileAccessory>();
 
                     newTileAccessory.transform.parent = this.GetAccessoryPoolGameObj();
@@ -486,13 +486,13 @@ public class TilePoolManager : MonoBehaviour
 
             //select a random index for the accessory
             int index = Random.Range(0, tileSetToAccessoryPool[tileSet][tileType].Count);
-            TileAccessory accessory1 = tileSetToAccessoryPool[tileSet][tileType][index];
+            TileAccessory candidate = tileSetToAccessoryPool[tileSet][tileType][index];
             // The random pick can land on an accessory that is flagged as out of the pool, so the
             // flag is checked and the code falls back to the first free one in list order.
-            if (accessory1.GetIsInPool())
+            if (candidate.GetIsInPool())
             {
                 //this has the exception of only allowing 1 beehive at one time
-                if (accessory1.name.Contains("Beehive"))
+                if (candidate.name.Contains("Beehive"))
                 {
                     // Returns null rather than trying another accessory, so this tile gets no
                     // accessory at all while the player has a beehive.
@@ -501,7 +501,7 @@ public class TilePoolManager : MonoBehaviour
                         return null;
                     }
                 }
-                return RemoveFromPool(accessory1, tileSet, tileType);
+                return RemoveFromPool(candidate, tileSet, tileType);
             }
 
             //if our random index was a bust return the first acessory in the list
@@ -511,10 +511,10 @@ public class TilePoolManager : MonoBehaviour
                 {
                     if (tileSetToAccessoryPool[tileSet][tileType][i].GetIsInPool())
                     {
-                        accessory1 = tileSetToAccessoryPool[tileSet][tileType][i];
+                        candidate = tileSetToAccessoryPool[tileSet][tileType][i];
 
                         //this has the exception of only allowing 1 beehive at one time
-                        if (accessory1.name.Contains("Beehive"))
+                        if (candidate.name.Contains("Beehive"))
                         {
                             if (PlayerController.GetInstance.beehiveHead)
                             {
@@ -522,7 +522,7 @@ public class TilePoolManager : MonoBehaviour
                             }
                         }
 
-                        return RemoveFromPool(accessory1, tileSet, tileType);
+                        return RemoveFromPool(candidate, tileSet, tileType);
                     }
                 }
             }
@@ -557,7 +557,7 @@ public class TilePoolManager : MonoBehaviour
 
 
         //define our passed in variables so this won't change anything outside of itself
-        Tile.TileType tempType = tileType;
+        Tile.TileType requestedType = tileType;
 
         //keep the straight tiles for road/yard, convert to stumble center if its a roof though
         //this is dependent on the first 66% of the game, so we cannot have a game with only 1 tile anymore
@@ -619,24 +619,24 @@ public class TilePoolManager : MonoBehaviour
 
             //if the 2 types are different, than we did not pass in a special type such as  Hurdle, FatGuy, Custom etc.., do backfilling
             //but if they are the same, check if we passed in a Regular Tile type or a special type
-            if (tileType != tempType || (tileType != Tile.TileType.Exclude && tileSet == TileGenerator.TileSet.Yard))
+            if (tileType != requestedType || (tileType != Tile.TileType.Exclude && tileSet == TileGenerator.TileSet.Yard))
             {
                 //else we are passing in a special tile to be added, kick off the accessory adding logic
-                if (tempType != Tile.TileType.FastTurn && tempType != Tile.TileType.Turn)
+                if (requestedType != Tile.TileType.FastTurn && requestedType != Tile.TileType.Turn)
                 {
                     finalTile.needsAccessoryAdded = true;
                 }
 
-                if (tempType == Tile.TileType.CarRow)
+                if (requestedType == Tile.TileType.CarRow)
                     finalTile.continuePit = true;
 
-                if (tempType == Tile.TileType.SlideAvoidDeath || tempType == Tile.TileType.JumpSlideAvoidDeath)
+                if (requestedType == Tile.TileType.SlideAvoidDeath || requestedType == Tile.TileType.JumpSlideAvoidDeath)
                     finalTile.slide = true;
 
                 finalTile.obstacle = true;
                 // currentType keeps the type that was asked for while myType stays the pool type;
                 // PutTileInPool and ResetTile use the difference to undo these flags.
-                finalTile.currentType = tempType;
+                finalTile.currentType = requestedType;
             }
             return finalTile;
         }

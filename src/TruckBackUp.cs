@@ -65,14 +65,14 @@ public class TruckBackUp : MonoBehaviour {
 		myTransform.localPosition = startPosition;
 		// wheels keep their rotation
 		foreach (Transform wheel in wheels) {
-			Quaternion quaternion = wheel.rotation;
+			Quaternion wheelRotation = wheel.rotation;
 			// Wheels get a yaw from the tile's yaw, +270 or -270 depending on its quadrant, and
 			// lose any roll from spinning.
 			if (tileTransform.rotation.eulerAngles.y % 180 == 0)
-                quaternion.eulerAngles = new Vector3(0f, this.tileTransform.rotation.eulerAngles.y + 270f, 0);
+                wheelRotation.eulerAngles = new Vector3(0f, this.tileTransform.rotation.eulerAngles.y + 270f, 0);
 			else 
-                quaternion.eulerAngles = new Vector3(0f, this.tileTransform.rotation.eulerAngles.y - 270f, 0);
-			wheel.rotation = quaternion;
+                wheelRotation.eulerAngles = new Vector3(0f, this.tileTransform.rotation.eulerAngles.y - 270f, 0);
+			wheel.rotation = wheelRotation;
 		}
 		
 	}

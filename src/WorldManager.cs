@@ -127,8 +127,8 @@ public class WorldManager : MonoBehaviour {
 		//POPULATE
 		for(int i=0;i < LayerData.Length; i++){
 			//CREATE LAYERS
-			int instanceLocal = objectPool.getIndex(LayerData[i].layerName);
-			objectPool.loadFromMemory(instanceLocal,LayerData[i].pathToData,true);
+			int layerIndex = objectPool.getIndex(LayerData[i].layerName);
+			objectPool.loadFromMemory(layerIndex,LayerData[i].pathToData,true);
 		}
 
 		currentState.layerCount = objectPool.getLayerCount();
@@ -299,14 +299,14 @@ public class WorldManager : MonoBehaviour {
 			
 			for(int q=0;q < objectPropriety[i].Length;q++){
 				//CALL GET FROM POOL;
-				string objecProp = objectPool.getData("setObjectPropriety",i,q,this,o_mgr);
+				string objectProp = objectPool.getData("setObjectPropriety",i,q,this,o_mgr);
 				// Splits on '#'. Expects data such as "0#2" from setObjectPropriety.
-				string[] objectPropriety = objecProp.Split("#"[0]);
+				string[] proprietyFields = objectProp.Split("#"[0]);
 				
 				this.objectPropriety[i][q]	= new ObjectPropriety();
 				//FILL PROPRIETY
-				this.objectPropriety[i][q].backTracking	= (objectPropriety[0] == "1")?true:false;
-				this.objectPropriety[i][q].minLength	= int.Parse(objectPropriety[1]);
+				this.objectPropriety[i][q].backTracking	= (proprietyFields[0] == "1")?true:false;
+				this.objectPropriety[i][q].minLength	= int.Parse(proprietyFields[1]);
 				this.objectPropriety[i][q].objectIndex	=	q;
 			}
 
