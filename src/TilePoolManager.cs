@@ -381,15 +381,15 @@ public class TilePoolManager : MonoBehaviour
         yAngle = (int)eulerAngle.y;
         target.playerAlreadyTurned = false;
         //need to reset the tile back to it's default angle
-        if (yAngle == 270)
+        if (yAngle == GameValues.tileLeft)
         {
             tileGen.RotateTile(target, TileGenerator.Direction.L, 90);
         }
-        else if (yAngle == 180)
+        else if (yAngle == GameValues.tileTop)
         {
             tileGen.RotateTile(target, TileGenerator.Direction.F, 180);
         }
-        else if (yAngle == 90)
+        else if (yAngle == GameValues.tileRight)
         {
             tileGen.RotateTile(target, TileGenerator.Direction.R, 270);
         }
