@@ -148,26 +148,26 @@ public class ObjectPooling {
 	/// Activates the object and gives it the anchor's world rotation and position, so the tile's
 	/// origin sits on the previous exit.
 	/// </summary>
-	public void update(GameObject PoolObject,Transform UpdateData){
+	public void update(GameObject tileObject,Transform anchor){
 		//SET ACTIVE RECURSIVELY
-		PoolObject.SetActiveRecursively(true);
+		tileObject.SetActiveRecursively(true);
 		
 		//CHANGE DIRECTION
-		PoolObject.transform.eulerAngles = UpdateData.transform.eulerAngles;
-		PoolObject.transform.position = UpdateData.transform.position;
+		tileObject.transform.eulerAngles = anchor.transform.eulerAngles;
+		tileObject.transform.position = anchor.transform.position;
 	}
 
-	public void update_ref(GameObject PoolObject,Transform UpdateData){
+	public void update_ref(GameObject tileObject,Transform anchor){
 		//SET ACTIVE RECURSIVELY
-		PoolObject.SetActiveRecursively(true);
+		tileObject.SetActiveRecursively(true);
 		
 		//CHANGE DIRECTION
-		PoolObject.transform.eulerAngles = UpdateData.transform.eulerAngles;
-		PoolObject.transform.position = UpdateData.transform.position;
-		TileBase l_tileBase = PoolObject.GetComponent<TileBase>();
-		// UpdateData must have a parent with a TileBase. That parent becomes the placed tile's
+		tileObject.transform.eulerAngles = anchor.transform.eulerAngles;
+		tileObject.transform.position = anchor.transform.position;
+		TileBase l_tileBase = tileObject.GetComponent<TileBase>();
+		// anchor must have a parent with a TileBase. That parent becomes the placed tile's
 		// childRef.
-		l_tileBase.childRef = UpdateData.transform.parent.GetComponent<TileBase>();
+		l_tileBase.childRef = anchor.transform.parent.GetComponent<TileBase>();
 	}
 
 	/// <summary>
