@@ -146,96 +146,96 @@ public partial class PlayerController : MonoBehaviour
         {
             SessionMHandler.Instance.LogAction("streaker.dailyMarathon");
         }
-        InventoryManager instance = InventoryManager.instance;
-        System.Collections.Generic.List<UpgradeItem> list2 = new System.Collections.Generic.List<UpgradeItem>();
-        System.Collections.Generic.List<StoreItem> list3 = new System.Collections.Generic.List<StoreItem>();
-        System.Collections.Generic.List<StoreItem> list4 = new System.Collections.Generic.List<StoreItem>();
+        InventoryManager inventory = InventoryManager.instance;
+        System.Collections.Generic.List<UpgradeItem> upgrades = new System.Collections.Generic.List<UpgradeItem>();
+        System.Collections.Generic.List<StoreItem> ownedMounts = new System.Collections.Generic.List<StoreItem>();
+        System.Collections.Generic.List<StoreItem> ownedStreakers = new System.Collections.Generic.List<StoreItem>();
         // The product list is walked twice. The first pass collects every UpgradeItem. The second
         // sorts owned items into Mounts and Streakers by subCategory, and an item can land in at
         // most one of these lists.
-        foreach (StoreItem value in StoreManager.instance.GetProductList().Values)
+        foreach (StoreItem product in StoreManager.instance.GetProductList().Values)
         {
-            if (value is UpgradeItem)
+            if (product is UpgradeItem)
             {
-                list2.Add((UpgradeItem)value);
+                upgrades.Add((UpgradeItem)product);
             }
         }
-        foreach (StoreItem value2 in StoreManager.instance.GetProductList().Values)
+        foreach (StoreItem product in StoreManager.instance.GetProductList().Values)
         {
-            if (value2.subCategory == "Mounts" && instance.OwnsItem(value2.productKey))
+            if (product.subCategory == "Mounts" && inventory.OwnsItem(product.productKey))
             {
-                list3.Add(value2);
+                ownedMounts.Add(product);
             }
-            else if (value2.subCategory == "Streakers" && instance.OwnsItem(value2.productKey))
+            else if (product.subCategory == "Streakers" && inventory.OwnsItem(product.productKey))
             {
-                list4.Add(value2);
+                ownedStreakers.Add(product);
             }
         }
         // Rank 1 requires every Powerups upgrade to have a count of at least 1. If there are no
         // Powerups upgrades at all, the flag stays true.
-        bool flag = true;
-        foreach (UpgradeItem item in list2)
+        bool allPowerupsBought = true;
+        foreach (UpgradeItem upgrade in upgrades)
         {
-            if (instance.GetItemCount(item.upgradableType) == 0 && item.subCategory.Contains("Powerups"))
+            if (inventory.GetItemCount(upgrade.upgradableType) == 0 && upgrade.subCategory.Contains("Powerups"))
             {
-                flag = false;
+                allPowerupsBought = false;
             }
         }
-        if (flag && AchievementsManager.instance.ReportAchievementComplete("streaker.storeRank1"))
+        if (allPowerupsBought && AchievementsManager.instance.ReportAchievementComplete("streaker.storeRank1"))
         {
             list.Add(AchievementsManager.instance.AchievementForCode("streaker.storeRank1").displayOrder);
         }
         // Rank 6 works the same way with a minimum count of 6 for each Powerups upgrade.
-        bool flag2 = true;
-        foreach (UpgradeItem item2 in list2)
+        bool allPowerupsAtRank6 = true;
+        foreach (UpgradeItem upgrade in upgrades)
         {
-            if (instance.GetItemCount(item2.upgradableType) < 6 && item2.subCategory.Contains("Powerups"))
+            if (inventory.GetItemCount(upgrade.upgradableType) < 6 && upgrade.subCategory.Contains("Powerups"))
             {
-                flag2 = false;
+                allPowerupsAtRank6 = false;
             }
         }
-        if (flag2 && AchievementsManager.instance.ReportAchievementComplete("streaker.storeRank6"))
+        if (allPowerupsAtRank6 && AchievementsManager.instance.ReportAchievementComplete("streaker.storeRank6"))
         {
             list.Add(AchievementsManager.instance.AchievementForCode("streaker.storeRank6").displayOrder);
         }
         // This flag starts false. A single upgrade outside Powerups with a count of 3 or more is
         // enough to set it.
-        bool flag3 = false;
-        foreach (UpgradeItem item3 in list2)
+        bool anyMountUpgradeAt3 = false;
+        foreach (UpgradeItem upgrade in upgrades)
         {
-            if (instance.GetItemCount(item3.upgradableType) >= 3 && !item3.subCategory.Contains("Powerups"))
+            if (inventory.GetItemCount(upgrade.upgradableType) >= 3 && !upgrade.subCategory.Contains("Powerups"))
             {
-                flag3 = true;
+                anyMountUpgradeAt3 = true;
             }
         }
-        if (flag3 && AchievementsManager.instance.ReportAchievementComplete("streaker.storeBuy2Mounts"))
+        if (anyMountUpgradeAt3 && AchievementsManager.instance.ReportAchievementComplete("streaker.storeBuy2Mounts"))
         {
             list.Add(AchievementsManager.instance.AchievementForCode("streaker.storeBuy2Mounts").displayOrder);
         }
         // This flag starts true. Every upgrade outside Powerups must have a count of at least 3.
-        bool flag4 = true;
-        foreach (UpgradeItem item4 in list2)
+        bool allMountUpgradesAt3 = true;
+        foreach (UpgradeItem upgrade in upgrades)
         {
-            if (instance.GetItemCount(item4.upgradableType) < 3 && !item4.subCategory.Contains("Powerups"))
+            if (inventory.GetItemCount(upgrade.upgradableType) < 3 && !upgrade.subCategory.Contains("Powerups"))
             {
-                flag4 = false;
+                allMountUpgradesAt3 = false;
             }
         }
-        if (flag4 && AchievementsManager.instance.ReportAchievementComplete("streaker.storeBuy4Mounts"))
+        if (allMountUpgradesAt3 && AchievementsManager.instance.ReportAchievementComplete("streaker.storeBuy4Mounts"))
         {
             list.Add(AchievementsManager.instance.AchievementForCode("streaker.storeBuy4Mounts").displayOrder);
         }
-        if (list4.Count >= 2 && AchievementsManager.instance.ReportAchievementComplete("streaker.storeBuy2Streakers"))
+        if (ownedStreakers.Count >= 2 && AchievementsManager.instance.ReportAchievementComplete("streaker.storeBuy2Streakers"))
         {
             list.Add(AchievementsManager.instance.AchievementForCode("streaker.storeBuy2Streakers").displayOrder);
         }
-        if (list4.Count >= 4 && AchievementsManager.instance.ReportAchievementComplete("streaker.storeBuy4Streakers"))
+        if (ownedStreakers.Count >= 4 && AchievementsManager.instance.ReportAchievementComplete("streaker.storeBuy4Streakers"))
         {
             list.Add(AchievementsManager.instance.AchievementForCode("streaker.storeBuy4Streakers").displayOrder);
         }
         // This fires at 7 owned streakers even though the code names 8. The same count of 7 gates
         // the each-streaker check below.
-        if (list4.Count >= 7 && AchievementsManager.instance.ReportAchievementComplete("streaker.storeBuy8Streakers"))
+        if (ownedStreakers.Count >= 7 && AchievementsManager.instance.ReportAchievementComplete("streaker.storeBuy8Streakers"))
         {
             list.Add(AchievementsManager.instance.AchievementForCode("streaker.storeBuy8Streakers").displayOrder);
         }
@@ -249,23 +249,23 @@ public partial class PlayerController : MonoBehaviour
         }
         // Game modes are matched by substring of the equipped productKey, so any key containing
         // the text qualifies.
-        if (Distance >= 8000f && instance.GetCurrentlyEquipped(StoreManager.EquipType.GameMode).productKey.Contains("Experienced") && AchievementsManager.instance.ReportAchievementComplete("streaker.hardcore"))
+        if (Distance >= 8000f && inventory.GetCurrentlyEquipped(StoreManager.EquipType.GameMode).productKey.Contains("Experienced") && AchievementsManager.instance.ReportAchievementComplete("streaker.hardcore"))
         {
             list.Add(AchievementsManager.instance.AchievementForCode("streaker.hardcore").displayOrder);
         }
-        if (Distance >= 8000f && instance.GetCurrentlyEquipped(StoreManager.EquipType.GameMode).productKey.Contains("Hard") && AchievementsManager.instance.ReportAchievementComplete("streaker.insane"))
+        if (Distance >= 8000f && inventory.GetCurrentlyEquipped(StoreManager.EquipType.GameMode).productKey.Contains("Hard") && AchievementsManager.instance.ReportAchievementComplete("streaker.insane"))
         {
             list.Add(AchievementsManager.instance.AchievementForCode("streaker.insane").displayOrder);
         }
-        if (gameHud.GetScore() >= 1000000L && instance.GetCurrentlyEquipped(StoreManager.EquipType.GameMode).productKey.Contains("Hard") && AchievementsManager.instance.ReportAchievementComplete("streaker.hard1000000points"))
+        if (gameHud.GetScore() >= 1000000L && inventory.GetCurrentlyEquipped(StoreManager.EquipType.GameMode).productKey.Contains("Hard") && AchievementsManager.instance.ReportAchievementComplete("streaker.hard1000000points"))
         {
             list.Add(AchievementsManager.instance.AchievementForCode("streaker.hard1000000points").displayOrder);
         }
-        if (gameHud.GetScore() >= 5000000L && instance.GetCurrentlyEquipped(StoreManager.EquipType.GameMode).productKey.Contains("Hard") && AchievementsManager.instance.ReportAchievementComplete("streaker.score5000000Hard"))
+        if (gameHud.GetScore() >= 5000000L && inventory.GetCurrentlyEquipped(StoreManager.EquipType.GameMode).productKey.Contains("Hard") && AchievementsManager.instance.ReportAchievementComplete("streaker.score5000000Hard"))
         {
             list.Add(AchievementsManager.instance.AchievementForCode("streaker.score5000000Hard").displayOrder);
         }
-        if (Distance >= 10000f && instance.GetCurrentlyEquipped(StoreManager.EquipType.GameMode).productKey.Contains("Insane") && AchievementsManager.instance.ReportAchievementComplete("streaker.run10000Insane"))
+        if (Distance >= 10000f && inventory.GetCurrentlyEquipped(StoreManager.EquipType.GameMode).productKey.Contains("Insane") && AchievementsManager.instance.ReportAchievementComplete("streaker.run10000Insane"))
         {
             list.Add(AchievementsManager.instance.AchievementForCode("streaker.run10000Insane").displayOrder);
         }
@@ -273,27 +273,27 @@ public partial class PlayerController : MonoBehaviour
         // each-streaker check below, so this run's 5000 m counts toward it.
         if (Distance >= 5000f)
         {
-            KeychainPrefs.SetInt(instance.GetCurrentlyEquipped(StoreManager.EquipType.Streaker).productKey + "5000m", 1);
+            KeychainPrefs.SetInt(inventory.GetCurrentlyEquipped(StoreManager.EquipType.Streaker).productKey + "5000m", 1);
         }
-        bool flag5 = false;
-        // Every owned streaker needs its 5000m flag. A single zero clears flag5, and the loop
-        // still prints the entries that are set.
-        if (list4.Count >= 7)
+        bool eachStreakerRan5000m = false;
+        // Every owned streaker needs its 5000m flag. A single zero clears eachStreakerRan5000m, and
+        // the loop still prints the entries that are set.
+        if (ownedStreakers.Count >= 7)
         {
-            flag5 = true;
-            foreach (StoreItem item5 in list4)
+            eachStreakerRan5000m = true;
+            foreach (StoreItem streaker in ownedStreakers)
             {
-                if (KeychainPrefs.GetInt(item5.productKey + "5000m") == 0)
+                if (KeychainPrefs.GetInt(streaker.productKey + "5000m") == 0)
                 {
-                    flag5 = false;
+                    eachStreakerRan5000m = false;
                 }
                 else
                 {
-                    print("-----------------" + item5.productKey + " has completed AITF");
+                    print("-----------------" + streaker.productKey + " has completed AITF");
                 }
             }
         }
-        if (flag5 && AchievementsManager.instance.ReportAchievementComplete("streaker.run5000EachStreaker"))
+        if (eachStreakerRan5000m && AchievementsManager.instance.ReportAchievementComplete("streaker.run5000EachStreaker"))
         {
             list.Add(AchievementsManager.instance.AchievementForCode("streaker.run5000EachStreaker").displayOrder);
         }
@@ -322,9 +322,9 @@ public partial class PlayerController : MonoBehaviour
         // Spins are counted by the difference from the total saved at the last game over. For
         // example, totalSpins 40 against a saved 32 adds 8 to the slot achievement. The saved
         // value is then overwritten below, so each spin is counted once. If the saved total is
-        // ever higher, num is zero or negative and nothing is added.
-        int num = SpinnerManager.GetInstance.totalSpins - KeychainPrefs.GetInt("totalSpins");
-        if (num > 0 && AchievementsManager.instance.IncrementAchievementCount("streaker.useSlot25", num))
+        // ever higher, newSpins is zero or negative and nothing is added.
+        int newSpins = SpinnerManager.GetInstance.totalSpins - KeychainPrefs.GetInt("totalSpins");
+        if (newSpins > 0 && AchievementsManager.instance.IncrementAchievementCount("streaker.useSlot25", newSpins))
         {
             list.Add(AchievementsManager.instance.AchievementForCode("streaker.useSlot25").displayOrder);
         }
@@ -341,9 +341,9 @@ public partial class PlayerController : MonoBehaviour
             AchievementsManager.instance.CommitReporting();
         }
         print("------- INDEX LIST -------");
-        foreach (int item6 in list)
+        foreach (int index in list)
         {
-            print("INDEX - " + item6);
+            print("INDEX - " + index);
         }
         // SetDistance persists the daily totals. It has to run before the HUD shows the game-over
         // screen.
@@ -416,10 +416,10 @@ public partial class PlayerController : MonoBehaviour
             connectedToNTP = true;
             if (KeychainPrefs.HasKey("bucksTimer"))
             {
-                string @string = KeychainPrefs.GetString("bucksTimer");
+                string savedTimer = KeychainPrefs.GetString("bucksTimer");
                 // The timer is stored with ToString and read back with DateTime.Parse, so both use
                 // the current culture format.
-                if (ntpTime.CompareTo(DateTime.Parse(@string).Add(new TimeSpan(24, 0, 0))) > 0)
+                if (ntpTime.CompareTo(DateTime.Parse(savedTimer).Add(new TimeSpan(24, 0, 0))) > 0)
                 {
                     KeychainPrefs.SetString("bucksTimer", ntpTime.ToString());
                     KeychainPrefs.SetFloat("dailyRuns", 0f);
