@@ -175,7 +175,7 @@ public partial class PlayerController : MonoBehaviour
 		highScore = (int)KeychainPrefs.GetFloat("bestScore");
 
 		//  player can't stumble at the beginning
-		var myCollider = ((BoxCollider)myTransform.GetComponent<BoxCollider>());
+		var myCollider = myTransform.GetComponent<BoxCollider>();
 		// The box collider is reset to its starting size here.
 		myCollider.size = new Vector3(0.6f, 1.54f, 0.76f);
 

@@ -499,12 +499,12 @@ public partial class PlayerController : MonoBehaviour {
 	
 	private char GetCurrentDirection()
 	{
-		PlayerController instance = PlayerController.GetInstance;
-		if (instance) {
+		PlayerController player = PlayerController.GetInstance;
+		if (player) {
 		// eulerAngles.y already lies in [0, 360), so the modulo only guards the range; each facing
 		// gets a 90 degree band centred on an axis, e.g. 44 is 'F', 45 is 'R', 135 is 'B', 225 is
 		// 'L', 315 is 'F' again.
-		float yAngle = instance.transform.rotation.eulerAngles.y%360;
+		float yAngle = player.transform.rotation.eulerAngles.y%360;
 		if(yAngle < 45f || yAngle >= 315f) {
 			return 'F';
 		}
