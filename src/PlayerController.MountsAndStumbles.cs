@@ -147,7 +147,7 @@ public partial class PlayerController : MonoBehaviour
 		pogoing = false;
 		skateboarding = false;
 		
-		// Ends 0.3 s before the clip does. The wait on line 146 makes up the rest.
+		// Ends 0.3 s before the clip does. The 0.3 s wait below makes up the rest.
 		yield return new WaitForSeconds(_animation["stumbleDismount"].length- 0.3f); 
 		if (currMount != null && currMount.powerUpAccessory1Instance != null && currMount.powerUpAccessory1Instance.transform != null)
 		{
@@ -277,8 +277,8 @@ public partial class PlayerController : MonoBehaviour
 		if(largeStumble)
 		{
 			// A large stumble also runs Trip, which sets alreadySlowed first. Because coroutines
-			// run synchronously until their first yield, the flag is already true when line 252
-			// sets it again.
+			// run synchronously until their first yield, the flag is already true when the
+			// assignment below sets it again.
 			StartCoroutine(Trip(false, false));
 		}
 		
