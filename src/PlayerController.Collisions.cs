@@ -137,7 +137,7 @@ public partial class PlayerController : MonoBehaviour
 					{
 						// Taking the pelican drops any current ride first, since the pelican
 						// carries the player by the hand bone.
-						LoseTricycle("run");
+						LoseMount("run");
 					}
 					
 					pw.Activate1(handBoneForPelican);
@@ -780,7 +780,7 @@ public partial class PlayerController : MonoBehaviour
 						}
 							
 						if(currMount){
-							LoseTricycle(null);
+							LoseMount(null);
 						}
 						
 						
@@ -986,15 +986,15 @@ public partial class PlayerController : MonoBehaviour
 							lastHit = hit.transform;
 
 							if( turnAway ){
-								// The flag picks the shift routine's mode: true turns away from
-								// the car, false speeds past it.
-								targetShiftRoutineBool = true;
+								// The flag picks the shift routine's side: turning away from the
+								// car shifts right, speeding past it shifts left.
+								shiftToRight = true;
 							
 								doingCarStumble = true;
 								StartCoroutine( TargetShiftRoutine(true) );
 								StartCoroutine( StumbleAnimation(true) );
 							} else if( fastAway ) {
-								targetShiftRoutineBool = false;
+								shiftToRight = false;
 								doingCarStumble = true;
 								StartCoroutine( TargetShiftRoutine(true) );
 								StartCoroutine( StumbleAnimation(true) );

@@ -493,7 +493,7 @@ public partial class PlayerController : MonoBehaviour
         censorBar.ActivateBox();
 
 		if (currMount)
-			LoseTricycle(null);
+			LoseMount(null);
 		
         if (beehiveHead)
         {

@@ -107,7 +107,7 @@ public partial class PlayerController : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Stops every ride loop, plays the dismount, and only then clears the mount via LoseTricycle.
+	/// Stops every ride loop, plays the dismount, and only then clears the mount via LoseMount.
 	/// Unparenting the accessory 0.3 s before the end keeps it from following the runner through
 	/// the last frames.
 	/// </summary>
@@ -155,14 +155,14 @@ public partial class PlayerController : MonoBehaviour
 		}
         yield return new WaitForSeconds(0.3f);
 
-		LoseTricycle("run");
+		LoseMount("run");
 		
 	}
     /// <summary>
     /// Clears every ride flag and looping sound, and releases currMount. Passing null skips the
     /// cross-fade, and the cross-fade is also skipped during death.
     /// </summary>
-    private void LoseTricycle(string crossFadeToAnimation)
+    private void LoseMount(string crossFadeToAnimation)
     {
         tricycling = false;
         mowing = false;

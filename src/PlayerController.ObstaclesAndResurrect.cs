@@ -303,7 +303,7 @@ public partial class PlayerController : MonoBehaviour
         soundManager.PlaySoundNoSource(damageVO[Random.Range(0, damageVO.Count)], soundManager.GetSoundVol(), SoundManager.SoundType.VO, 
                                         Random.Range(0.9f, 1.1f), 0);
         
-        targetShiftRoutineBool = left;
+        shiftToRight = left;
         StartCoroutine(TargetShiftRoutine());
 
         if (left)
@@ -326,7 +326,7 @@ public partial class PlayerController : MonoBehaviour
         // Counts overlapping shift routines so that only the last one to finish may clear
         // tripping.
         shiftRoutineCounter++;
-        if (targetShiftRoutineBool) {
+        if (shiftToRight) {
             targetShift = 1.5f;
         } else {
             targetShift = -1.5f;

@@ -427,7 +427,7 @@ public partial class PlayerController : MonoBehaviour {
 	
 	string currentMountType;
 	
-	bool targetShiftRoutineBool = false;
+	bool shiftToRight = false;
 	float distanceUpdateCount = 0;
 
 	float turnDirection = 0f; // 0 is forward, 1 is right, -1 is left
@@ -624,7 +624,7 @@ public partial class PlayerController : MonoBehaviour {
 	/// <summary>
 	/// Remove any animations associated with this mount
 	/// </summary>
-	public void UnoadMountAnimations() {
+	public void UnloadMountAnimations() {
 		// currentMountType is set on every LoadMountAnimations call, even when no clips were
 		// loaded, so currentMountAnimations can be null here or still hold an older mount's set.
 		if(currentMountAnimations != null) {

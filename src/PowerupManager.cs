@@ -208,7 +208,7 @@ public class PowerupManager : MonoBehaviour
 			}
 		}
 		if (mountAnimationsLoaded && player != null) {
-			player.UnoadMountAnimations();
+			player.UnloadMountAnimations();
 		}
 		mountAnimationsLoaded = false;
 	}

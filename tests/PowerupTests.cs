@@ -288,7 +288,7 @@ public class PowerupRules
     {
         PlayerController runner = Part<PlayerController>("runner");
         runner.LoadMountAnimations(PowerupManager.PowerupType.Vacuum);
-        runner.UnoadMountAnimations();
+        runner.UnloadMountAnimations();
         UnityEngine.Object.Destroy(runner.gameObject);
     }
 
