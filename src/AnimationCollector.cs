@@ -8,8 +8,8 @@ public class AnimationCollector : MonoBehaviour {
 	/// <summary>
 	/// Hands out the clip array itself, not a copy, so callers share the prefab's array.
 	/// </summary>
-	public void update(ref AnimationClip[] p_cllips)
+	public void update(ref AnimationClip[] p_clips)
 	{
-		p_cllips = this.clips;
+		p_clips = this.clips;
 	}
 }

@@ -109,13 +109,13 @@ public class Chaser : MonoBehaviour
 
     public void LoadSounds(string currStreaker)
     {
-        string male = "Male";
+        string folder = "Male";
 
         if (zombieChaser)
-            male = "Zombie";
+            folder = "Zombie";
 
         tauntSounds = new List<AudioClip>();
-        UnityEngine.Object[] taunts = Resources.LoadAll("Sounds/VO/Chaser/" + male + "/" + "Taunt", typeof (AudioClip));
+        UnityEngine.Object[] taunts = Resources.LoadAll("Sounds/VO/Chaser/" + folder + "/" + "Taunt", typeof (AudioClip));
         for (int i = 0; i < taunts.Length; i++)
         {
             tauntSounds.Add((AudioClip) taunts[i]);
