@@ -27,7 +27,7 @@ public class PowerUpAccessory : MonoBehaviour {
         if (myRenderers == null || myRenderers.Length == 0)
         {
             // Found once on wake, so renderers added later are not toggled.
-            myRenderers = GetComponentsInChildren<Renderer>();;
+            myRenderers = GetComponentsInChildren<Renderer>();
         }
         Renderers(false);
 
