@@ -427,7 +427,7 @@ public partial class PlayerController : MonoBehaviour {
 	
 	string currentMountType;
 	
-	bool targetShiftRoutineBool = false;
+	bool shiftToRight = false;
 	float distanceUpdateCount = 0;
 
 	float turnDirection = 0f; // 0 is forward, 1 is right, -1 is left
@@ -499,12 +499,12 @@ public partial class PlayerController : MonoBehaviour {
 	
 	private char GetCurrentDirection()
 	{
-		PlayerController instance = PlayerController.GetInstance;
-		if (instance) {
+		PlayerController player = PlayerController.GetInstance;
+		if (player) {
 		// eulerAngles.y already lies in [0, 360), so the modulo only guards the range; each facing
 		// gets a 90 degree band centred on an axis, e.g. 44 is 'F', 45 is 'R', 135 is 'B', 225 is
 		// 'L', 315 is 'F' again.
-		float yAngle = instance.transform.rotation.eulerAngles.y%360;
+		float yAngle = player.transform.rotation.eulerAngles.y%360;
 		if(yAngle < 45f || yAngle >= 315f) {
 			return 'F';
 		}
@@ -624,7 +624,7 @@ public partial class PlayerController : MonoBehaviour {
 	/// <summary>
 	/// Remove any animations associated with this mount
 	/// </summary>
-	public void UnoadMountAnimations() {
+	public void UnloadMountAnimations() {
 		// currentMountType is set on every LoadMountAnimations call, even when no clips were
 		// loaded, so currentMountAnimations can be null here or still hold an older mount's set.
 		if(currentMountAnimations != null) {

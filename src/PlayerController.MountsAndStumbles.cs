@@ -107,7 +107,7 @@ public partial class PlayerController : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Stops every ride loop, plays the dismount, and only then clears the mount via LoseTricycle.
+	/// Stops every ride loop, plays the dismount, and only then clears the mount via LoseMount.
 	/// Unparenting the accessory 0.3 s before the end keeps it from following the runner through
 	/// the last frames.
 	/// </summary>
@@ -147,7 +147,7 @@ public partial class PlayerController : MonoBehaviour
 		pogoing = false;
 		skateboarding = false;
 		
-		// Ends 0.3 s before the clip does. The wait on line 146 makes up the rest.
+		// Ends 0.3 s before the clip does. The 0.3 s wait below makes up the rest.
 		yield return new WaitForSeconds(_animation["stumbleDismount"].length- 0.3f); 
 		if (currMount != null && currMount.powerUpAccessory1Instance != null && currMount.powerUpAccessory1Instance.transform != null)
 		{
@@ -155,14 +155,14 @@ public partial class PlayerController : MonoBehaviour
 		}
         yield return new WaitForSeconds(0.3f);
 
-		LoseTricycle("run");
+		LoseMount("run");
 		
 	}
     /// <summary>
     /// Clears every ride flag and looping sound, and releases currMount. Passing null skips the
     /// cross-fade, and the cross-fade is also skipped during death.
     /// </summary>
-    private void LoseTricycle(string crossFadeToAnimation)
+    private void LoseMount(string crossFadeToAnimation)
     {
         tricycling = false;
         mowing = false;
@@ -277,8 +277,8 @@ public partial class PlayerController : MonoBehaviour
 		if(largeStumble)
 		{
 			// A large stumble also runs Trip, which sets alreadySlowed first. Because coroutines
-			// run synchronously until their first yield, the flag is already true when line 252
-			// sets it again.
+			// run synchronously until their first yield, the flag is already true when the
+			// assignment below sets it again.
 			StartCoroutine(Trip(false, false));
 		}
 		
