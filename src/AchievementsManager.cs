@@ -555,10 +555,10 @@ public class AchievementsManager : MonoBehaviour
 		// Sends only when the platform is exactly "Amazon" and the service is connected. Otherwise
 		// the batch is kept and keeps growing until a later commit succeeds.
 		if("Amazon" == GameConstants.app_platform && IsAGCConnected()) {
-			string j = Json.Serialize(androidAchievementBatch);
+			string batchJson = Json.Serialize(androidAchievementBatch);
 
 			using (var pluginClass = new AndroidJavaClass("com.brinerex.proxyprime31.GameCircleProxy")) {
-				pluginClass.CallStatic("batchGameCircle", j);
+				pluginClass.CallStatic("batchGameCircle", batchJson);
 			}
 			
 			// The batch is replaced only after the native call, so entries queued before it are
@@ -609,12 +609,12 @@ public class AchievementsManager : MonoBehaviour
 			{				
 				// When the achievement has no direct reward item, StoreManager is asked for any
 				// item tied to it.
-				StoreItem cast = StoreManager.instance.CheckForAchievementRewards(achievement);
+				StoreItem tiedReward = StoreManager.instance.CheckForAchievementRewards(achievement);
 				
-				if(cast)
+				if(tiedReward)
 				{
-					lastUnlockedStoreItem = cast;
-					StatsTracking.logEvent("Achievement Unlock - " + cast.productName, "TotalSessionTime",
+					lastUnlockedStoreItem = tiedReward;
+					StatsTracking.logEvent("Achievement Unlock - " + tiedReward.productName, "TotalSessionTime",
 				                       StatsTracking.GetInstance.GetTotalSessionToDate());
 				}
 			}
