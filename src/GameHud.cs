@@ -51,7 +51,7 @@ public class GameHud : MonoBehaviour
 	public GameObject startArea;
 
 	public float currScore;
-	private float tempVal;
+	private float meterFill;
 	private float bonus;
 	public SpriteText bonusText;
 
@@ -606,7 +606,7 @@ public class GameHud : MonoBehaviour
 			inGameHud.scoreProgBar.Value = 0;
 		}
 
-		tempVal = 0f;
+		meterFill = 0f;
 		Bonus(bonusValue);
 
 		if (bonusValue == 600)
@@ -806,15 +806,15 @@ public class GameHud : MonoBehaviour
 	void SetNextAchievementText(bool gameOver) {
 		Achievement minAchievement = null;
 		int minOrder = 1000;
-		foreach( Achievement curCode in AchievementsManager.instance.codeToAchievement.Values) {
+		foreach( Achievement curAchievement in AchievementsManager.instance.codeToAchievement.Values) {
 			float currentValue = 0.0f;
 
-			if( KeychainPrefs.HasKey(curCode.code) ) {
-				currentValue = KeychainPrefs.GetFloat(curCode.code);
+			if( KeychainPrefs.HasKey(curAchievement.code) ) {
+				currentValue = KeychainPrefs.GetFloat(curAchievement.code);
 			}
-			if( currentValue < 100 && curCode.displayOrder < minOrder ) {
-				minOrder = curCode.displayOrder;
-				minAchievement = curCode;
+			if( currentValue < 100 && curAchievement.displayOrder < minOrder ) {
+				minOrder = curAchievement.displayOrder;
+				minAchievement = curAchievement;
 			}
 
 		}
@@ -858,15 +858,15 @@ public class GameHud : MonoBehaviour
 
 			// Meter fill is the gems past the offset, modulo 100, as a 0 to 1 fraction. With an
 			// offset of 37 and 162 gems, (162 - 37) % 100 / 100 = 0.25.
-			tempVal = ((ringCollect.currRings - ringMeterOffset) % 100) / 100;
+			meterFill = ((ringCollect.currRings - ringMeterOffset) % 100) / 100;
 			if ( inGameHud.scoreProgBar != null )
 			{
-				inGameHud.scoreProgBar.Value = tempVal;
+				inGameHud.scoreProgBar.Value = meterFill;
 			}
 			// The fill wraps to exactly 0 each time another 100 gems past the offset are
 			// collected. That triggers one bonus step. Zero gems is excluded so the first frame
 			// does not award a bonus.
-			if (ringCollect.currRings > 0 && tempVal == 0)
+			if (ringCollect.currRings > 0 && meterFill == 0)
 			{
 				ScoreBar();
 			}
