@@ -195,8 +195,7 @@ public class GameHud : MonoBehaviour
 		StarterBundleTimeTracker.Initialize();
 
 		myInstance = this;
-		Object toLoad = null;
-		toLoad = Resources.Load("Prefabs/HudFull", typeof(InGameHUD));
+		Object toLoad = Resources.Load("Prefabs/HudFull", typeof(InGameHUD));
 
 		inGameHud = Instantiate(toLoad) as InGameHUD;
 
@@ -679,7 +678,7 @@ public class GameHud : MonoBehaviour
 	public void PurgeSpinnerEquipment() {
 
 		
-		KeychainPrefs.SetInt("SpinPrizeGemMultiplier.multiplier", 1);
+		KeychainPrefs.SetInt(SpinPrizeGemMultiplier.MULTIPLIER_KEY, 1);
 
 		List<StoreManager.EquipType> spinnerEquipment = DetectSpinnerEquipment();
 		foreach( StoreManager.EquipType curType in spinnerEquipment ) {
@@ -1299,7 +1298,6 @@ public class GameHud : MonoBehaviour
 			}
 		} else {
 			if( AdStatus.Failed == adRunner.LastResult ) {
-				int startupCount = KeychainPrefs.GetInt("StartupCount", 0);
 				if( SpinnerEnabled() &&  mainMenuPanel.IsShowing && spinnerManager.HasFreeSpins() ) {
 					ThrobSpinner();
 				} 
@@ -1604,7 +1602,7 @@ public class GameHud : MonoBehaviour
 				// with a count of zero.
 				if (InventoryManager.instance.GetItemCount(mount.productKey) > 0 || mount.mountUpgrade != null && mount.mountUpgrade.IsMaxed())
 				{
-					ownedMounts.Add((MountItem)item);
+					ownedMounts.Add(mount);
 				}
 			}
 		}
