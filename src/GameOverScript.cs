@@ -105,7 +105,7 @@ public class GameOverScript : MonoBehaviour {
 	int gameOverSeen = 0;
 	int gameOversSinceLastTruck = 1000;
 	bool forceFBLeaderboardFirstSession = true;
-	bool boughtFemale = false;
+	bool showingFemalePromo = false;
 	
 	public enum DeathType {
 		None,		
@@ -194,7 +194,7 @@ public class GameOverScript : MonoBehaviour {
 		string promoStreaker = FetchSettings.GetInstance.GetSetting("OktoberStreaker", "checkOutStreakerName");
 		int showFemale = FetchSettings.GetInstance.GetSetting(0, "showCheckOutFemale");
 		// The free-streaker promo replaces the upsell while the promo streaker is not owned.
-		// boughtFemale routes the upsell button to BuyFemaleAndPlay instead of the store.
+		// showingFemalePromo routes the upsell button to BuyFemaleAndPlay instead of the store.
 		// UpdateGameOverStuff resets this flag on every game over.
 		if(showFemale == 1 && !InventoryManager.instance.OwnsItem(promoStreaker)) {
 			buySomethingProdImg.material.mainTexture = femaleButtonIcon;
@@ -208,7 +208,7 @@ public class GameOverScript : MonoBehaviour {
 				saleIcon.active = false;
 			}
 			
-			boughtFemale = true;
+			showingFemalePromo = true;
 		}
 		// One frame is waited so other objects finish Start before this panel hides itself. The
 		// panel is then only shown by GameHud.
@@ -372,7 +372,7 @@ public class GameOverScript : MonoBehaviour {
 
 		bool noAdsPurchased = InventoryManager.instance.IsNoAdsPurchased();
 		StoreItem lastUnlockedItem = AchievementsManager.instance.GetLastUnlockedItem();
-		boughtFemale = false;
+		showingFemalePromo = false;
 		
 		gemPriceIcon.SetActive(false);
 		buckPriceIcon.SetActive(false);
@@ -847,8 +847,8 @@ public class GameOverScript : MonoBehaviour {
 	
 	protected void BuySomethingButtonDelegate(ref POINTER_INFO pointer) {
 		if(pointer.evt == POINTER_INFO.INPUT_EVENT.RELEASE) {
-			print ("RIGHT BEFORE " + boughtFemale);
-			if(boughtFemale) {
+			print ("RIGHT BEFORE " + showingFemalePromo);
+			if(showingFemalePromo) {
 				GameHud.GetInstance.PlayButtonSound();
 				GameHud.GetInstance.BuyFemaleAndPlay();
 			}else {
