@@ -114,7 +114,7 @@ public class ResurrectScript : MonoBehaviour
 		// can refresh.
 		InventoryManager.instance.AddItemCount(InventoryManager.ComsumableType.Coins, 0, InventoryManager.TransactionType.Earned);
 		
-		int currResurrects = (int)InventoryManager.instance.GetItemCount(InventoryManager.ComsumableType.Resurrects);
+		int currResurrects = InventoryManager.instance.GetItemCount(InventoryManager.ComsumableType.Resurrects);
 
 		// Everything is hidden first, then exactly one of the three option groups is shown below.
 		resurrectCostBG.SetActive(false);
@@ -253,14 +253,14 @@ public class ResurrectScript : MonoBehaviour
 			return;
 		}
 		
-		int currBucks = (int)InventoryManager.GetConsumableCount(resurrectProduct.GetCurrencyUsed());
+		int currencyCount = InventoryManager.GetConsumableCount(resurrectProduct.GetCurrencyUsed());
 
 		// Equal balance is enough; for a cost of 50 and a balance of 50 the charge leaves 0.
-		if (currBucks >= fetchPrices.resurrectInGameCost)
+		if (currencyCount >= fetchPrices.resurrectInGameCost)
 		{
 			Debug.LogError("Charging for resurrect: " + fetchPrices.resurrectInGameCost);
 			// Cost is negated so AddItemCount subtracts it.
-			InventoryManager.instance.AddItemCount(resurrectProduct.GetCurrencyUsed(), (int)(-fetchPrices.resurrectInGameCost), InventoryManager.TransactionType.Spent);
+			InventoryManager.instance.AddItemCount(resurrectProduct.GetCurrencyUsed(), -fetchPrices.resurrectInGameCost, InventoryManager.TransactionType.Spent);
 			player.Resurrect();
 			
 			myStateInteractivePanel.Dismiss();
