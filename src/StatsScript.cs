@@ -116,7 +116,7 @@ public class StatsScript : MonoBehaviour
 			}
 		}
 		
-		Color bucksColor = new Color(0.19215687f, 0.65882355f, 1f, 1f);
+		Color gemsColor = new Color(0.19215687f, 0.65882355f, 1f, 1f);
 
 		// Shown multiplier is the completed achievement count plus 10, so 3 completed shows "13*".
 		multiplierText.Text = (AchievementsManager.instance.GetCompletedAchievementCount() + 10).ToString() + "*";
@@ -129,9 +129,9 @@ public class StatsScript : MonoBehaviour
 		totalCoins = KeychainPrefs.GetFloat("totalCollected");
 		
 		hiScoreText.Text = hiScore.ToString();
-		earnedRingsText.Text = ">  " + bucksColor + earnedRings.ToString();
+		earnedRingsText.Text = ">  " + gemsColor + earnedRings.ToString();
 		bestDistText.Text = bestDist + "<";
-		totalCoinsText.Text = ">  " + bucksColor + totalCoins.ToString();
+		totalCoinsText.Text = ">  " + gemsColor + totalCoins.ToString();
 		totalDistanceText.Text = totalDistance + "<";
 		totalGamesCount.Text = gameCount.ToString();
 	}
@@ -145,8 +145,6 @@ public class StatsScript : MonoBehaviour
 			GameHud.GetInstance.PlayButtonSound();
 		}
 	}
-
-    static SocialManager.FbConnectSuccess mx;
 
     void FBLeaderboardDelegate(ref POINTER_INFO pointer)
 	{
