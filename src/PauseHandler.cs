@@ -28,7 +28,7 @@ public class PauseHandler : MonoBehaviour {
 	}
 	
 	void Awake () {
-		// Overwritten by StopTime before it is read.
+		// Not read: StopTime keeps the scale to resume to in timeScaleBeforePause.
 		baseTimeScale = 1.5f;
 		myInstance = this;
 		DontDestroyOnLoad(gameObject);
