@@ -28,8 +28,7 @@ public class ConsumableDisplay : MonoBehaviour
 	/// </summary>
 	public const float CooldownTime = 0.5f;
 	/// <summary>
-	/// UpdateState compares against a literal 5 rather than this value, so changing it alone does
-	/// not move the low band.
+	/// The top of the low band: UpdateState shows a count of 1 to this value in the low state.
 	/// </summary>
 	public const int BombCountLow = 5;
 	
@@ -172,7 +171,7 @@ public class ConsumableDisplay : MonoBehaviour
 		{
 			state = this.isDown ? ConsumableDisplay.EmptyDownState : ConsumableDisplay.EmptyUpState;
 		}
-		else if (InventoryManager.GetConsumableCount(InventoryManager.ComsumableType.Coins) <= 5)
+		else if (InventoryManager.GetConsumableCount(InventoryManager.ComsumableType.Coins) <= BombCountLow)
 		{
 			state = this.isDown ? ConsumableDisplay.LowDownState : ConsumableDisplay.LowUpState;
 		}

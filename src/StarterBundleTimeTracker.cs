@@ -15,9 +15,9 @@ public static class StarterBundleTimeTracker
     const float HOUR = 3600f;
     const float DAY = 86400f;
     /// <summary>
-    /// Two days, that is 2 * DAY.
+    /// Two days.
     /// </summary>
-    const float DEFAULT_DURATION = 172800f;
+    const float DEFAULT_DURATION = 2 * DAY;
 
     static bool initialized = false;
     // Call this once at the beginning of pretty much anything
