@@ -501,8 +501,8 @@ public class StorePopupManager : SlideUpPanelScript
 
         // Requires scrollListObject to be a StoreAchievementItemList. Any other subtype throws
         // InvalidCastException here.
-        StoreAchievementItemList storefunk = ((StoreAchievementItemList)scrollListObject);
-        storefunk.list.ClearList(false);
+        StoreAchievementItemList storeList = (StoreAchievementItemList)scrollListObject;
+        storeList.list.ClearList(false);
 
         // All category buttons are reset and "All" is highlighted, whatever category is actually
         // being loaded.
