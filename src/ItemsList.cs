@@ -40,7 +40,7 @@ public class ItemsList : AbstractItemsList {
 	{
 		storeManager = StoreManager.instance;
 		
-	    itemScrollList = GetComponent<UIScrollList>() as UIScrollList;
+	    itemScrollList = GetComponent<UIScrollList>();
 		
 		prevPageButton.AddInputDelegate(PrevPageButtonDelegate);
 		nextPageButton.AddInputDelegate(NextPageButtonDelegate);
@@ -135,10 +135,10 @@ public class ItemsList : AbstractItemsList {
 				UtilScript.LogError("File '" + Path.GetFileName(path) + "' is not an asset bundle");
 			} else {
 				Object[] objects = bundle.LoadAll(typeof(StoreItem));
-				foreach (StoreItem button in objects) {
-					if (button != null) {
-						UtilScript.Log("Adding downloaded button: " + button.name);
-						storeItems.Add(button);
+				foreach (StoreItem downloadedItem in objects) {
+					if (downloadedItem != null) {
+						UtilScript.Log("Adding downloaded button: " + downloadedItem.name);
+						storeItems.Add(downloadedItem);
 					}
 				}
 			}
