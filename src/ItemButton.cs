@@ -456,18 +456,14 @@ public class ItemButton : MonoBehaviour
                     // The bar shows the fraction of levels bought, for example level 2 of 6 boosts
                     // gives 0.333. The bar is chosen by levelCosts length (6 or 3), but the
                     // fraction is divided by levelBoosts length.
-                    float value = (float)currentLevel / (float)upgradeItem.levelBoosts.Length;
-
-                    progressBar.Value = value;
+                    progressBar.Value = (float)currentLevel / (float)upgradeItem.levelBoosts.Length;
                 }
                 else if (progressBar2 != null && upgradeItem.levelCosts.Length == 3)
                 {
                     progressBar2.gameObject.SetActive(true);
                     progressBarOverlay2.gameObject.SetActive(true);
 
-                    float value = (float)currentLevel / (float)upgradeItem.levelBoosts.Length;
-
-                    progressBar2.Value = value;
+                    progressBar2.Value = (float)currentLevel / (float)upgradeItem.levelBoosts.Length;
                 }
 
                 // Once the level reaches the boost count, the price is hidden and the button is
