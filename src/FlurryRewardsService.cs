@@ -40,33 +40,33 @@ public class FlurryRewardsService : FLU.Service
 	
 	protected override void OnData(byte[] data)
 	{		
-		int remainder = 0;
+		int totalBucks = 0;
 		// Starts at the caller's timestamp so an empty or unparsable response reports the same
 		// time back with a count of zero.
-		double ltimestamp = currentTimestamp;
+		double latestTimestamp = currentTimestamp;
 			
-		string s = System.Text.Encoding.UTF8.GetString(data);
+		string json = System.Text.Encoding.UTF8.GetString(data);
 			
 		List<Reward> rewards = new List<Reward>();
 		try
 		{
 			// Any parse or cast failure drops to the finally block, which still reports whatever
 			// rewards were gathered before the throw.
-			var dict = (IDictionary<string, object>)Json.Deserialize(s);
+			var dict = (IDictionary<string, object>)Json.Deserialize(json);
 			var installInfo = dict["incentivizedInstall"];
 			// if installInfo is a dictionary just add it, if its a list add the dictionaries in the list 
 			if (installInfo.GetType() == typeof(Dictionary<string,object>))
 			{
-				Reward dictObj = new Reward((Dictionary<string,object>) installInfo);
-				if (dictObj.isValid) rewards.Add(dictObj);
+				Reward reward = new Reward((Dictionary<string,object>) installInfo);
+				if (reward.isValid) rewards.Add(reward);
 			}
 			else if (installInfo.GetType() == typeof(List<object>))
 			{
 				List<object> objList = (List<object>)installInfo;
 				foreach (object obj in objList) {
 					Dictionary<string, object> objDict = (Dictionary<string,object>) obj;
-					Reward dictObj = new Reward(objDict);
-					if (dictObj.isValid) rewards.Add(dictObj);
+					Reward reward = new Reward(objDict);
+					if (reward.isValid) rewards.Add(reward);
 				}
 			}
 		}
@@ -79,19 +79,19 @@ public class FlurryRewardsService : FLU.Service
 				// reported timestamp never counts an install twice.
 				if (r.installTimestamp > currentTimestamp && r.cookies.ContainsKey("currency"))
 				{
-					int u = 0;
-					if (Int32.TryParse(r.cookies["currency"], out u)) {
-						remainder += u;
+					int currency = 0;
+					if (Int32.TryParse(r.cookies["currency"], out currency)) {
+						totalBucks += currency;
 					
 						// Only installs whose currency parsed can advance the reported time, so a
 						// bad cookie is retried on the next fetch.
-						if (r.installTimestamp > ltimestamp) ltimestamp = r.installTimestamp;
+						if (r.installTimestamp > latestTimestamp) latestTimestamp = r.installTimestamp;
 					}
 				}
 			}
 		
 			if (gotCrackBucksDelegate != null)
-				gotCrackBucksDelegate(remainder, ltimestamp);
+				gotCrackBucksDelegate(totalBucks, latestTimestamp);
 		}
 		base.OnData (data);
 	}
