@@ -125,8 +125,7 @@ public abstract class FetchService : MonoBehaviour
 	        sBuilder.Append(data[i].ToString("x2").ToLower());
 	    }
 	 
-	    string returnHash = sBuilder.ToString();
-	    return returnHash;
+	    return sBuilder.ToString();
 	}
 
 
@@ -199,15 +198,15 @@ public abstract class FetchService : MonoBehaviour
 		if (DisableVersioning())
 			return CacheStatus.Ignored;
 
-		int cloudVersions = FetchSettings.GetInstance.GetSetting<int>(-1, VersionsJSONObject, BaseKeyString());
-		int cachedVersions = PlayerPrefs.GetInt(LastVersionDownloadKey(), -1);
+		int cloudVersion = FetchSettings.GetInstance.GetSetting<int>(-1, VersionsJSONObject, BaseKeyString());
+		int cachedVersion = PlayerPrefs.GetInt(LastVersionDownloadKey(), -1);
 		
-		if (cloudVersions < 0)
+		if (cloudVersion < 0)
 			return CacheStatus.Ignored;
-		if (downloadingVersion.HasValue && downloadingVersion.Value == cloudVersions)
+		if (downloadingVersion.HasValue && downloadingVersion.Value == cloudVersion)
 			return CacheStatus.Ignored;
 
-		return cachedVersions == cloudVersions ? CacheStatus.Valid : CacheStatus.Invalid;
+		return cachedVersion == cloudVersion ? CacheStatus.Valid : CacheStatus.Invalid;
 	}
 
 	private void StartDownloadIfNeeded(bool fullBootup)

@@ -140,8 +140,7 @@ public class FetchSettings : FetchService {
 		}
 		bool canBeNumeric = NumberConverter.IsNumeric(typeof(T));
 		var ret = new List<T>(list.Count);
-		foreach (var value in list) {
-			object currentValue = value;
+		foreach (object currentValue in list) {
 			object convertedValue = null;
 			if (currentValue is T) {
 				convertedValue = currentValue;
