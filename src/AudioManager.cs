@@ -206,8 +206,7 @@ public class AudioManager : MonoBehaviour {
 
 	public void updateAudio(int layerIndex, AudioParam param)
 	{
-		List<AudioSource> aSources = new List<AudioSource>();
-		aSources = activePool.pop( layerIndex );
+		List<AudioSource> aSources = activePool.pop( layerIndex );
 		foreach ( AudioSource child in aSources )
 		{
 			child.volume = param.volume;

@@ -39,7 +39,7 @@ public class OfferwallButton : MonoBehaviour
 		RefreshVisibility();	
 	}
 
-	private void OfferwallAvailabilityChanged(OfferwallManager.Availability availabilty)
+	private void OfferwallAvailabilityChanged(OfferwallManager.Availability availability)
 	{
 		RefreshVisibility();
 	}

@@ -139,8 +139,8 @@ public class OfferwallManager : MonoBehaviour
       }
 
       this.videoProviders = new List<VideoProvider>();
-      VideoProvider[] videoProviders = this.GetComponentsInChildren<VideoProvider>();
-      foreach (VideoProvider provider in videoProviders)
+      VideoProvider[] foundVideoProviders = this.GetComponentsInChildren<VideoProvider>();
+      foreach (VideoProvider provider in foundVideoProviders)
       {
          if (provider.SupportsPlatform(Application.platform))
          {

@@ -43,9 +43,9 @@ public class TapjoyAndroidAdProvider : GameOverAdProvider
 		private void StartAdRequest ()
 		{
 				if (adListener == null) {
-						GameObject tempGameObj = new GameObject ();
-						tempGameObj.transform.parent = gameObject.transform;
-						adListener = tempGameObj.AddComponent <TapjoyAndroidAdListener> ();
+						GameObject listenerObject = new GameObject ();
+						listenerObject.transform.parent = gameObject.transform;
+						adListener = listenerObject.AddComponent <TapjoyAndroidAdListener> ();
 				}
 
 				// Stops any wait still running, so only one runs at a time.

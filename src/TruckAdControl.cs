@@ -413,10 +413,8 @@ public class TruckAdControl : MonoBehaviour
 	
 	private string GetRemoteUrl(string fileToGet)
 	{
-		string url1 = "https://content.brinerex.com/" + GameConstants.bucketFolder + "/" + GameConstants.app_platform
+		return "https://content.brinerex.com/" + GameConstants.bucketFolder + "/" + GameConstants.app_platform
 			+ "/" + GameConstants.versionNumber + "/" + GameConstants.AB_TAG + "/ads/" + fileToGet;
-
-		return url1;
 	}
 	
 	// called when user clicks on / dismisses the ad in the game over screen
