@@ -13,8 +13,7 @@ public class AndroidBackButtonSupport : MonoBehaviour
 	void Update()
 	{
 		if (Input.GetKeyDown(KeyCode.Escape) && BackButtonPressed != null) {
-			BackButtonDelegate handler = BackButtonPressed;
-			handler();
+			BackButtonPressed();
 		}
 	}
 }
