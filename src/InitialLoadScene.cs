@@ -67,7 +67,7 @@ public class InitialLoadScene : MonoBehaviour
     {
         // The background must be detached from the material before UnloadUnusedAssets, or the
         // texture stays referenced and is not freed.
-        loadImageRenderer.material.mainTexture = (Texture2D)dummyTex;
+        loadImageRenderer.material.mainTexture = dummyTex;
         bgTexture = null;
         Resources.UnloadUnusedAssets();
     }
