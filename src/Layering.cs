@@ -166,8 +166,7 @@ public class Layering
 	/// Returns Count-1 in both cases. That is the new layer's index only when a layer was added.
 	/// </summary>
 	public int newLayer(string name){
-		layerData localData = new layerData();
-		localData	= layerExist(name);
+		layerData localData = layerExist(name);
 		if(!localData.exists){
 			layers.Add(new LayerBase());
 			layers[layers.Count-1].name = name;
@@ -217,8 +216,7 @@ public class Layering
 	/// Returns -1 when no layer has this name.
 	/// </summary>
 	public int getIndex(string name){
-		layerData localData = new layerData();
-		localData	= layerExist(name);
+		layerData localData = layerExist(name);
 		return localData.index;
 	}
 	
