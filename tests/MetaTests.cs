@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
+using static InProcessGameObjects;
 
 /// <summary>Achievements, the collection gallery, the badges and the spinner, through the start as a player would.</summary>
 public class MetaTests
@@ -278,13 +279,6 @@ public class MetaRunTests
 [Collection("In-process game objects")]
 public class MetaRules
 {
-    static T Part<T>(string name) where T : UnityEngine.Component
-    {
-        var go = new UnityEngine.GameObject(name);
-        go.SetActive(false);
-        return go.AddComponent<T>();
-    }
-
     static void Forget(params string[] keys)
     {
         foreach (string key in keys) KeychainPrefs.DeleteKey(key);
@@ -407,11 +401,6 @@ public class MetaRules
             UnityEngine.Object.Destroy(list.gameObject);
             Step(1);
         }
-    }
-
-    static void Step(int frames)
-    {
-        for (int i = 0; i < frames; i++) UnityEngine.Engine.Step();
     }
 
     static Collectable NewPhoto(string runner, GameOverScript.DeathType death, string caption)

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
+using static InProcessGameObjects;
 
 /// <summary>Power-ups on the track, ride-on mounts, resurrect and the gem regeneration, through the start as a player would.
 /// Runs are on a made-up track: straights up to 500 m (the first pickup lies at 400 m), then the tiles a test asks for. The
@@ -239,13 +240,6 @@ public class PowerupTests
 [Collection("In-process game objects")]
 public class PowerupRules
 {
-    static T Part<T>(string name) where T : UnityEngine.Component
-    {
-        var go = new UnityEngine.GameObject(name);
-        go.SetActive(false);
-        return go.AddComponent<T>();
-    }
-
     /// <summary>One gem per 600 s away while under ten, never past ten; five more past a day away and five more past three days,
     /// on top of the maximum.</summary>
     [Theory]

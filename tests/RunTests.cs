@@ -8,6 +8,7 @@ using System.Net.Sockets;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
+using static InProcessGameObjects;
 
 /// <summary>A run, played through the start as a player would: the intro, the HUD, steering, gems, the chaser, obstacles, game
 /// over, pause and the tutorial. Runs on a made-up track take their tile weights from the content server.</summary>
@@ -244,13 +245,6 @@ public class RunTests
 [Collection("In-process game objects")]
 public class RunRules
 {
-    static T Part<T>(string name, bool active = false) where T : Component
-    {
-        var go = new GameObject(name);
-        go.SetActive(active);
-        return go.AddComponent<T>();
-    }
-
     class Weights : FetchTileWeights
     {
         public static void Load(string text)

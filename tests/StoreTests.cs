@@ -6,6 +6,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
+using static InProcessGameObjects;
 
 /// <summary>The store as a returning player uses it: open it from the menu, list, buy, equip, close.</summary>
 public class StoreTests
@@ -144,6 +145,18 @@ public class StoreTests
 [CollectionDefinition("In-process game objects", DisableParallelization = true)]
 public class InProcessGameObjects
 {
+    /// <summary>A new object of that name with that component, inactive unless asked.</summary>
+    public static T Part<T>(string name, bool active = false) where T : Component
+    {
+        var go = new GameObject(name);
+        go.SetActive(active);
+        return go.AddComponent<T>();
+    }
+
+    public static void Step(int frames)
+    {
+        for (int i = 0; i < frames; i++) Engine.Step();
+    }
 }
 
 /// <summary>The rules the store rests on, in-process: a fresh store and inventory over empty prefs, with the bundled prices.</summary>
@@ -322,10 +335,5 @@ public class StoreRuleTests
             UnityEngine.Object.Destroy(button.gameObject);
             Step(1);
         }
-    }
-
-    static void Step(int frames)
-    {
-        for (int i = 0; i < frames; i++) Engine.Step();
     }
 }
